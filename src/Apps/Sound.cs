@@ -55,7 +55,7 @@ namespace calvaVan.Apps
         /// 音声を再生
         /// </summary>
         /// <param name="type"></param>
-        public static void Play(Sounds type = Global.Sounds.NOTIFY)
+        public static void Play(Sounds type = Sounds.NOTIFY)
         {
             if (!File.Exists(_soundsPath[type]))
             {

@@ -54,7 +54,7 @@ namespace calvaVan.Common
 			using( var encryptor = scheme.CreateEncryptor() )
 			{
 				var encrypt = encryptor.TransformFinalBlock( src, 0, src.Length );
-				outputString = Convert.ToBase64String( encrypt );
+				outputString = System.Convert.ToBase64String( encrypt );
 			}
 			return outputString;
 		}
@@ -72,7 +72,7 @@ namespace calvaVan.Common
 				var key = GenerateKeyFromPassword( password, scheme.KeySize, scheme.BlockSize );
 				scheme.Key = key[0];
 				scheme.IV = key[1];
-				var src = Convert.FromBase64String( inputString );
+				var src = System.Convert.FromBase64String( inputString );
 
 				string outputString;
 				using( var encryptor = scheme.CreateDecryptor() )

@@ -200,7 +200,7 @@ namespace calvaVan.Common
         /// <param name="filePath"></param>
         /// <param name="charaCode"></param>
         /// <returns></returns>
-        public static List<string> ReadLines(string filePath, int skip = 0, CharCode charaCode = CharCode.Utf8)
+        public static List<string> ReadLines(string filePath, int skip = 0, CharCode charaCode = CharCode.UTF8)
         {
             // The skip counts lines left after comment lines are removed, not raw lines in the
             // file.
@@ -335,7 +335,7 @@ namespace calvaVan.Common
         {
             string serial = Serialize<T>(obj);
             // Written as UTF-8 so that ReadXml, which reads UTF-8, can load it back.
-            return serial is not null ? Write(filePath, serial, CharCode.Utf8) : false;
+            return serial is not null ? Write(filePath, serial, CharCode.UTF8) : false;
         }
 
         /// <summary>
@@ -385,7 +385,7 @@ namespace calvaVan.Common
         /// <returns></returns>
         public static T ReadXml<T>(string filePath)
         {
-            return Deserialize<T>(Read(filePath, CharCode.Utf8));
+            return Deserialize<T>(Read(filePath, CharCode.UTF8));
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ using calvaVan.Global;
 
 namespace calvaVan.Common
 {
-    public class Melvomex3Debug : Log
+    public static class Melvomex3Debug
     {
         private static readonly StringBuilder _builder = new StringBuilder();
         /// <summary>

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System;
 using System.Text;
+using calvaVan.Apps;
 
 namespace calvaVan.Common
 {
@@ -53,46 +54,7 @@ namespace calvaVan.Common
             _swList.RemoveAt(_index);
             --_index;
 
-            var timeString = new StringBuilder();
-            if (ts.Hours > 0) timeString.Append($"{ts.Hours}時間");
-
-            if (ts.Minutes > 0) timeString.Append($"{ts.Minutes}分");
-
-            if (ts.Seconds > 0) timeString.Append($"{ts.Seconds}秒");
-
-            if (ts.Milliseconds > 0) timeString.Append($"{ts.Milliseconds}ミリ秒");
-
-            // Under one millisecond every component is zero, so the fractional total is shown
-            // instead, e.g. "0.4321ミリ秒".
-            if (timeString.Length == 0)
-            {
-                timeString.Append($"{ts.TotalMilliseconds}ミリ秒");
-            }
-
-            return new Time(timeString.ToString(), ts.TotalSeconds);
-        }
-    }
-
-    /// <summary>
-    /// 処理時間情報を返す
-    /// </summary>
-    public class Time
-    {
-        public string Display { get; set; }
-
-        public double TotalSeconds { get; set; }
-
-        public Time() { }
-
-        public Time(string test, double ttete)
-        {
-            Display = test;
-            TotalSeconds = ttete;
-        }
-
-        public override string ToString()
-        {
-            return Display;
+            return new Time(Time.Format(ts), ts.TotalSeconds);
         }
     }
 }

@@ -120,7 +120,7 @@ namespace calvaVan.Common
             {
                 case nameof(System.Windows.Forms.StatusStrip):
                     var ss = Convert.ToObject<System.Windows.Forms.StatusStrip>(ctrl);
-                    ss.Renderer = new Controls.Melvomex3Renderer(style);
+                    ss.Renderer = new Controls.Melvomex3Renderer((Controls.Style)style);
                     ss.BackColor = theme.BackColorSub;
                     break;
                 case nameof(Controls.Melvomex3ComboBox):
@@ -157,7 +157,7 @@ namespace calvaVan.Common
                     }
                     break;
                 case nameof(System.Windows.Forms.DataGridView):
-                    calvaVan.Controls.DataGridViewUtility.SetStyle(Convert.ToObject<System.Windows.Forms.DataGridView>(ctrl), style, false);
+                    calvaVan.Controls.DataGridViewUtility.SetStyle(Convert.ToObject<System.Windows.Forms.DataGridView>(ctrl), (Controls.Style)style, false);
                     break;
                 default: break;
             }

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace calvaVan.Common
 {
-    public class UColor
+    public static class UColor
     {
         /// <summary>
         /// 色の輝度から補正後のR～G～B値を求める.
@@ -14,7 +14,7 @@ namespace calvaVan.Common
         /// <param name="baseColor">対象系</param>
         /// <param name="addNum">色温度</param>
         /// <returns></returns>
-        public static Color GetAdjustColor(Color baseColor, int addNum = 25)
+        public static Color GetAdjustColor(this Color baseColor, int addNum = 25)
         {
             // Brightness is the plain mean of R, G and B. Above 128 the offset is negated, so
             // (200,200,200) with 25 gives (175,175,175).

@@ -33,7 +33,7 @@ namespace calvaVan.Common
 
 		/// <summary> 文字列を結合する </summary>
 		/// <param name="separater">区切り文字</param>
-		public static string Combine<T>( IEnumerable<T> strings, string separater = "" )
+		public static string Combine<T>( this IEnumerable<T> strings, string separater = "" )
 		{
 			if( strings != null && strings.Count() == 0 )
 			{

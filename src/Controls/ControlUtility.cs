@@ -40,7 +40,7 @@ namespace calvaVan.Controls {
         /// Stores the cache in Tag, which overwrites anything else kept there.
         /// </summary>
         public static ControlCache SetCache(this Control ctrl, bool isChanged, int index) {
-            var cache = ctrl.GetCache();
+            var cache = UControl.GetCache(ctrl);
             cache.IsChanged = isChanged;
             cache.SelectedIndex = index;
 
@@ -184,11 +184,11 @@ namespace calvaVan.Controls {
             ctrl.DownAndUp();
             if (drag) {
                 // ドラッグをするコントロールのスタイルを変更
-                ctrl.SetDoubleBuffer(true);
+                UControl.SetDoubleBuffer(ctrl, true);
                 ctrl.Controls
                     .Cast<Control>()
                     .ToList()
-                    .ForEach(c => c.SetDoubleBuffer(true));
+                    .ForEach(c => UControl.SetDoubleBuffer(c, true));
                 ctrl.Drag();
                 if (displayRectangle) {
                     ctrl.Paint += Ctrl_Paint;

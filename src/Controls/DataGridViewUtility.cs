@@ -45,12 +45,12 @@ namespace calvaVan.Controls
             bool checkBox = false,
             bool bolder = false,
             bool isDoubleBuffer = false,
-            Common.Style style = Common.Style.Bright,
+            Style style = Style.Bright,
             DockStyle dock = DockStyle.None,
             DataGridViewCellBorderStyle cellBorderStyle = DataGridViewCellBorderStyle.Single)
         {
             dgv.SetStyle(style, bolder);
-            dgv.SetDoubleBuffer(isDoubleBuffer);
+            UControl.SetDoubleBuffer(dgv, isDoubleBuffer);
             dgv.Dock = dock;
 
             dgv.ClipboardCopyMode = DataGridViewClipboardCopyMode.EnableWithoutHeaderText;
@@ -116,7 +116,7 @@ namespace calvaVan.Controls
                     if (datagridView.Tag == null)
                         datagridView.Tag = false;
 
-                    SortOrder sort = (bool)datagridView.Tag ? SortOrder.Ascending : SortOrder.Descending;
+                    ListSortDirection sort = (bool)datagridView.Tag ? ListSortDirection.Ascending : ListSortDirection.Descending;
                     datagridView.Sort(new CustomComparer(sort));
                     datagridView.Tag = !((bool)datagridView.Tag);
                 };
@@ -130,7 +130,7 @@ namespace calvaVan.Controls
         /// Also stores the theme colors in static fields that GetCellColor and RowSelected read
         /// later.
         /// </summary>
-        public static void SetStyle(this DataGridView dgv, Common.Style style, bool bolder = false)
+        public static void SetStyle(this DataGridView dgv, Style style, bool bolder = false)
         {
             float size = dgv.Font.Size;
             FontFamily ff = dgv.Font.FontFamily;

@@ -4,7 +4,7 @@ using System.Drawing.Text;
 
 namespace calvaVan.Controls
 {
-    public static class GraphicsUtility
+    public static class UGraphics
     {
         /// <summary>
         /// Keeps the current smoothing and text hint so they can be put back after drawing. The

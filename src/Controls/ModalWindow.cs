@@ -124,7 +124,7 @@ namespace calvaVan.Controls
 
         public void ViewText(List<string> list, bool WordWrap = false)
         {
-            ViewText_Internal(string.Join(Const.CRLF, list), WordWrap);
+            ViewText_Internal(string.Join(Items.Const.CRLF, list), WordWrap);
         }
 
         /// <summary>
@@ -382,7 +382,7 @@ namespace calvaVan.Controls
                 Type = DataGridViewCustomType.Customize
             };
             Show();
-            CSV.View(_dgv, log, true);
+            Items.CSV.View(_dgv, log, true);
             _dgv.AutoReSizeColumns();
             _dgv.ClearCurrentCell();
         }

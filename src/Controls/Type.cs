@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using calvaVan.Common;
-using calvaVan.Global.Const;
+using static calvaVan.Global.Const;
 
 namespace calvaVan.Controls
 {

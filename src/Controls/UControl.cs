@@ -1,6 +1,5 @@
 using calvaVan.Common;
 using calvaVan.Global;
-using calvaVan.Properties;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -76,7 +75,7 @@ namespace calvaVan.Controls
         public static ControlCache GetCache(this Control ctrl) => ctrl.Tag == null ? new ControlCache() : ctrl.Tag as ControlCache;
         public static ControlCache SetCache(this Control ctrl, bool isChanged, int selectedIndex)
         {
-            var cache = ctrl.GetCache();
+            var cache = GetCache(ctrl);
             cache.IsChanged = isChanged;
             cache.SelectedIndex = selectedIndex;
             ctrl.Tag = cache;
@@ -206,7 +205,7 @@ namespace calvaVan.Controls
         public static bool IsClick() => _timeSpan.TotalMilliseconds < 173;
         private static void DownAndUp(this Control ctrl)
         {
-            ctrl.SetDoubleBuffer(true);
+            SetDoubleBuffer(ctrl, true);
             ctrl.MouseDown += Ctrl_MouseDown;
             ctrl.MouseUp += Ctrl_MouseUp;
         }
@@ -393,7 +392,7 @@ namespace calvaVan.Controls
                         t.Tag = m.Type;
                         t.Checked = m.Checked;
                         t.Enabled = m.Enable;
-                        if (m.HotKey != Keys.None) SetHotKeys(m, t);
+                        if (m.HotKey != Const.HotKeys.None) SetHotKeys(m, t);
                         return t;
                     }).ToArray());
                 }
@@ -415,7 +414,7 @@ namespace calvaVan.Controls
         {
             try
             {
-                if (data.HotKey != Keys.None) tsmi.ShortcutKeys = data.HotKey;
+                if (data.HotKey != Const.HotKeys.None) tsmi.ShortcutKeys = (Keys)data.HotKey;
             }
             catch (Exception e)
             {

@@ -1,5 +1,4 @@
 using calvaVan.Common;
-using calvaVan.Resources;
 using System.Drawing;
 using System.Windows.Forms;
 using static System.Windows.Forms.DataGridViewCellBorderStyle;

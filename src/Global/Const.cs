@@ -24,6 +24,9 @@ namespace calvaVan.Global {
 
 		public static string UID => PathInfo.GetUID();
 
+		// アプリケーションのフォルダ
+		public static string Current => SystemPath.Current;
+
 		// UTF8
 		public static string InternalEncoding
 			=> "utf-8";

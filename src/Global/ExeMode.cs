@@ -33,10 +33,4 @@ namespace calvaVan.Global
         Single,
         CommandLine,
     }
-
-    public delegate void HttpEventHandler(HttpStateEventArgs e);
-
-    public delegate void OrganizeProgressEventHandler(OrganizeEventArgs e);
-
-    public delegate void ProgressEventHandler(ProgressEventArgs e);
 }

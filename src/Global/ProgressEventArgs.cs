@@ -32,6 +32,16 @@ namespace calvaVan.Global {
 			set;
 		}
 
+		public long Count {
+			get;
+			set;
+		}
+
+		public Exception? Exception {
+			get;
+			set;
+		}
+
 		/// <summary>
 		/// イベント ログをコンソールに出力したい時用の実装.
 		/// </summary>

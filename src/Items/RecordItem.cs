@@ -389,7 +389,7 @@ namespace calvaVan.Items {
             public int GetHashCode(RecordItem ri) => ri.FullName.GetHashCode();
         }
         private static UpDateItem<RecordItem> CheckUpDate_Internal(string directory, List<RecordItem> source) {
-            StopWatch.Start();
+            Common.StopWatch.Start();
             var item = new UpDateItem<RecordItem>();
             DifferenceType type = DifferenceType.NoChange;
             int count = 0;
@@ -455,7 +455,7 @@ namespace calvaVan.Items {
                 Console.WriteLine("\t=> 増減確認");
                 if( isChanged ) {
                     count += FileChanged(newList, localFiles, out bool isGain);
-                    type = isGain ? DifferenceType.Gain : DifferenceType.Loss;
+                    type = isGain ? DifferenceType.Increase : DifferenceType.Decrease;
                 }
                 // A move alone still counts as a change so that newList is returned.
                 if( isMoved ) {
@@ -509,7 +509,7 @@ namespace calvaVan.Items {
                         // Rebuilds the entry from the new path but keeps Id, IsPlay, Duration,
                         // BookMark and Guid from the old one.
                         result = new RecordItem(result.FullName, ri);
-                        checkedList.Replace(ri, result);
+                        Collection.Replace(checkedList, ri, result);
                         count++;
                         Console.WriteLine($"\t{ri.FullName} => {result.FullName}");
                     }
@@ -636,7 +636,7 @@ namespace calvaVan.Items {
                         }
                         Console.WriteLine(fi);
 
-                        source.Replace(fi, new RecordItem(item.FullName, fi));
+                        Collection.Replace(source, fi, new RecordItem(item.FullName, fi));
                     }
                 }
             }

@@ -8,7 +8,6 @@ using calvaVan.Collections;
 using calvaVan.Common;
 using calvaVan.Common.Data;
 using calvaVan.Global;
-using calvaVan.Global.Extensions;
 using calvaVan.Items;
 using Microsoft.VisualBasic.FileIO;
 using static calvaVan.Global.Const;
@@ -58,7 +57,7 @@ namespace calvaVan.Net
         {
             var t = target ? " target=\"_blank\"" : "";
             var hr = anchor.Replace("#", "%23");
-            return "<a href=\"" + WebUtility.HtmlEncode(schema + hr) + "\"" + t + ">" + WebUtility.HtmlEncode(anchor) + "</a>";
+            return "<a href=\"" + System.Net.WebUtility.HtmlEncode(schema + hr) + "\"" + t + ">" + System.Net.WebUtility.HtmlEncode(anchor) + "</a>";
         }
 
         public async Task<string> MakeHtmlAsync(List<RecordItem> list, string logfile,
@@ -130,7 +129,7 @@ namespace calvaVan.Net
                           { "録画日", "ファイル名", "サイズ" };
 
             // Each chunk becomes one file named logfile_N.html, with N starting at 1.
-            var chunks = list.Chunk(_chunkSize).ToList();
+            var chunks = Collection.Chunk(list, _chunkSize).ToList();
             chunks.ForEach(r =>
             {
                 var pager = string.Empty;
@@ -198,7 +197,7 @@ namespace calvaVan.Net
                         }
                         else
                         {
-                            s = WebUtility.HtmlEncode(p);
+                            s = System.Net.WebUtility.HtmlEncode(p);
                         }
 
                         body.Add($@"{TAB}{TAB}<td>{s}</td>{CRLF}");

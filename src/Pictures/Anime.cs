@@ -159,10 +159,8 @@ namespace calvaVan.Pictures {
 				// The effect is stored so the next tick, which passes Effect, keeps the same
 				// filter.
 				Effect = effect;
-				using Bitmap clone = new Bitmap(_currentBmp);
-				// Drawing works on a copy of the active frame; the copy is disposed when the block
-				// ends.
-				DrawImage(source: clone, effect: Effect, disposeBitmap: false);
+				// Drawing works on a copy of the active frame; DrawImage disposes the copy.
+				DrawImage(new Bitmap(_currentBmp), Effect);
 
 				FrameInfo();
 			}

@@ -11,6 +11,7 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using calvaVan.Common;
+using calvaVan.Controls;
 using Image = System.Drawing.Image;
 
 namespace calvaVan.Pictures
@@ -441,7 +442,7 @@ namespace calvaVan.Pictures
                     {
                         image.Save(ms, ImageFormat.Png);
                         var bytes = ms.ToArray();
-                        return Convert.ToBase64String(bytes);
+                        return System.Convert.ToBase64String(bytes);
                     }
                 }
             }
@@ -460,7 +461,7 @@ namespace calvaVan.Pictures
             {
                 try
                 {
-                    var bytes = Convert.FromBase64String(base64);
+                    var bytes = System.Convert.FromBase64String(base64);
                     using (var ms = new MemoryStream(bytes))
                     {
                         return new Bitmap(ms);
