@@ -1,6 +1,9 @@
 using System.Threading;
 using Xunit;
 
+// The library keeps paths, caches and forms in static state, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace calvaVan.Tests
 {
     public class UtilityTests
