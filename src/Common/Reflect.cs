@@ -87,7 +87,7 @@ namespace calvaVan.Common
 					var sprt = crlf ? Environment.NewLine : " | ";
 					builder.Append( $"{prop.Name} => {val}{sprt}" );
 				}
-				ret = crlf ? builder.ToString().Substring( 0, builder.Length - 2 ) : builder.ToString();
+				ret = crlf ? builder.ToString().Substring( 0, builder.Length - Environment.NewLine.Length ) : builder.ToString();
 			}
 			catch( Exception )
 			{
