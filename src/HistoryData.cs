@@ -25,22 +25,28 @@ namespace calvaVan {
 
 		public List<List<HistoryData>> actionHistory;
 
+		/// <summary>
+		/// In the shared holder (parameterless constructor) Id is the position in actionHistory: the count
+		/// of actions now applied. Adding drops the actions that could have been redone.
+		/// </summary>
 		public int Add(List<HistoryData> dic) {
-			return currentIndex;
+			RemoveRange(actionHistory, Id);
+			actionHistory.Add(dic);
+			return Id = actionHistory.Count;
 		}
 
 		public EditMode currentAction;
 
 		public List<HistoryData> Back() {//undo
-			return null;
+			return Id > 0 ? GetValue(--Id) : null;
 		}
 
 		public List<HistoryData> Prev() {//redo
-			return null;
+			return Id < actionHistory.Count ? GetValue(Id++) : null;
 		}
 
 		public List<HistoryData> GetValue(int idx = 0) {
-			return null;
+			return idx > -1 && idx < actionHistory.Count ? actionHistory[idx] : null;
 		}
 
 		/// <summary>
