@@ -38,8 +38,8 @@ namespace calvaVan.Apps.Encode
 
         public string GetParameter(string tmpfile, string encFile, Quality quality = Quality.Normal)
         {
-            var rectangle = GetRectangle(tmpfile, quality);
-            // The result holds only the quoted input, the size options and the quoted output path.
+            var rectangle = GenerateParameter(tmpfile, quality);
+            // The quoted input, the video, audio, size and optional options, then the quoted output path.
             return "-i \"" + tmpfile + "\" " + rectangle + " \"" + encFile + "\"";
         }
     }

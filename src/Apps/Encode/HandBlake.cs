@@ -6,7 +6,7 @@ namespace calvaVan.Apps.Encode
 {
     /// <summary>
     /// Supplies HandBrakeCLI argument fragments per quality level; the base class assembles them
-    /// through GetRectangle.
+    /// through GenerateParameter.
     /// </summary>
     public class HandBlake : Encoder
     {
@@ -35,7 +35,7 @@ namespace calvaVan.Apps.Encode
         /// </summary>
         public string GetParameter(string tmpfile, string encFile, Quality quality = Quality.Normal)
         {
-            var rect = GetRectangle(tmpfile, quality);
+            var rect = GenerateParameter(tmpfile, quality);
             return "--input \"" + tmpfile + "\" " + rect + " --output \"" + encFile + "\"";
         }
     }

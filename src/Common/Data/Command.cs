@@ -51,7 +51,14 @@ namespace calvaVan.Common.Data
                     return string.Empty;
                 }
 
-                process.PriorityClass = priority;
+                try
+                {
+                    process.PriorityClass = priority;
+                }
+                catch (Exception) when (process.HasExited)
+                {
+                    // 優先度を設定する前に終了した. 出力は読み取る.
+                }
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
                 process.WaitForExit();

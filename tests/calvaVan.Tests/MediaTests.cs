@@ -1,0 +1,227 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Media;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using calvaVan.Apps;
+using calvaVan.Apps.Encode;
+using calvaVan.Global;
+using Xunit;
+
+namespace calvaVan.Tests
+{
+    /// <summary>
+    /// J01-J06 against Debian's ffmpeg, linked under the names the library looks for
+    /// (bin/ffmpeg/ffmpeg.exe, ffprobe.exe, ffplay.exe beside the test runner).
+    /// </summary>
+    public class MediaTests
+    {
+        static readonly string Dir = "/tmp/calvaVan-media";
+        static readonly string BinDir = Path.Combine(SystemPath.Binary, "ffmpeg");
+        static readonly string Clip = Path.Combine(Dir, "a.mp4");
+
+        static MediaTests()
+        {
+            Directory.CreateDirectory(BinDir);
+            foreach (var tool in new[] { "ffmpeg", "ffprobe", "ffplay" })
+                Run("ln", $"-sf /usr/bin/{tool} \"{Path.Combine(BinDir, tool + ".exe")}\"");
+            if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
+            Directory.CreateDirectory(Dir);
+            MakeClip(Clip);
+        }
+
+        static string Run(string file, string args)
+        {
+            var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true });
+            var output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return output;
+        }
+
+        /// <summary>One second of test pattern (320x240 h264) with a sine tone (aac).</summary>
+        static void MakeClip(string path, string video = "-c:v libx264", string audio = "-f lavfi -i sine=d=1 -c:a aac")
+            => Run("/usr/bin/ffmpeg", $"-v error -y -f lavfi -i testsrc=d=1:s=320x240:r=25 {audio} {video} -shortest \"{path}\"");
+
+        [Fact]
+        public void J01_ProbesStreamsAndChecksFile()
+        {
+            Assert.Equal(2, FFMPEG.GetStreamsCount(Clip));
+            var video = FFMPEG.GetProperties(Clip);
+            Assert.Equal("h264", video["codec_name"]);
+            Assert.Equal("aac", FFMPEG.GetProperties(Clip, StreamType.Audio)["codec_name"]);
+            Assert.Equal("240", FFMPEG.GetProperty(Clip, "height", StreamType.Video));
+            Assert.Equal("320", FFMPEG.GetProperty(Clip, "width"));
+            Assert.Equal("aac", FFMPEG.GetPropertiesEx(Clip, StreamType.Audio).First(p => p.Name == "codec_name").Value);
+            Assert.True(FFMPEG.CheckFile(Clip));
+
+            var cut = Path.Combine(Dir, "cut.mp4");
+            var bytes = File.ReadAllBytes(Clip);
+            File.WriteAllBytes(cut, bytes.Take(bytes.Length / 2).ToArray());
+            Assert.False(FFMPEG.CheckFile(cut));
+            Assert.False(FFMPEG.CheckFile(Path.Combine(Dir, "missing.mp4")));
+        }
+
+        [Fact]
+        public void StreamBlocksAndKeyValueRules()
+        {
+            // key=value: GetProperties lower-cases keys and blanks N/A, GetPropertiesEx keeps both.
+            var video = FFMPEG.GetProperties(Clip);
+            Assert.Equal("1", video["disposition:default"]);
+            Assert.Equal("High 4:4:4 Predictive", video["profile"]);
+            Assert.Equal("", video["nb_read_frames"]);
+            var ex = FFMPEG.GetPropertiesEx(Clip);
+            Assert.Contains(ex, p => p.Name == "DISPOSITION:default");
+            Assert.Equal("N/A", ex.First(p => p.Name == "nb_read_frames").Value);
+            Assert.Equal("", FFMPEG.GetProperty(Clip, "no_such_key", StreamType.Video));
+
+            // Stream blocks: one stream only gives no properties.
+            var silent = Path.Combine(Dir, "silent.mp4");
+            MakeClip(silent, audio: "");
+            Assert.Equal(1, FFMPEG.GetStreamsCount(silent));
+            Assert.Empty(FFMPEG.GetProperties(silent));
+            Assert.Empty(FFMPEG.GetPropertiesEx(silent));
+        }
+
+        [Fact]
+        public void J02_FindsToolsAndGpuEncoder()
+        {
+            try
+            {
+                Environment.SetEnvironmentVariable("Path", "/nowhere;" + BinDir);
+                FFMPEG.LoadEnvironment();
+                Assert.True(FFMPEG.EnableEnvPath);
+                Assert.Equal(Path.Combine(BinDir, "ffmpeg.exe"), FFMPEG.FFmpeg);
+                Environment.SetEnvironmentVariable("Path", "/nowhere");
+                FFMPEG.LoadEnvironment();
+                Assert.False(FFMPEG.EnableEnvPath);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("Path", null);
+            }
+
+            var codecs = Run("/usr/bin/ffmpeg", "-hide_banner -codecs");
+            bool listed = Regex.IsMatch(codecs, @"\(encoders:[^)]*\sh264_nvenc\s");
+            Assert.Equal(listed, FFMPEG.LoadGpu());
+            Assert.Equal(listed, FFMPEG.EnableGPU);
+        }
+
+        [Fact]
+        public void CodecListRules()
+        {
+            // Implementations come from the "(encoders: ...)" or "(decoders: ...)" lists, codecs by their flags.
+            var get = typeof(FFMPEG).GetMethod("GetEncoders", BindingFlags.NonPublic | BindingFlags.Static);
+            Func<CodecType, List<string>> names = t => ((List<FFMPEGEncoder>)get.Invoke(null, new object[] { t })).Select(e => e.Name).ToList();
+            var encoders = names(CodecType.Encoder);
+            var decoders = names(CodecType.Decoder);
+            Assert.Contains("libx264", encoders);
+            Assert.Contains("h264", encoders);
+            Assert.DoesNotContain("h264_cuvid", encoders);
+            Assert.Contains("h264_cuvid", decoders);
+            Assert.DoesNotContain("libx264", decoders);
+            Assert.DoesNotContain("=", encoders);
+        }
+
+        [Fact]
+        public void J03_EncodesBesideSourceWithNumberedName()
+        {
+            var dir = Path.Combine(Dir, "enc");
+            Directory.CreateDirectory(dir);
+            var src = Path.Combine(dir, "src.ts");
+            MakeClip(src);
+            Assert.True(FFMPEG.Encode(src, ProcessingUnit.Cpu, false));
+            Assert.Equal("h264", FFMPEG.GetProperties(Path.Combine(dir, "src.mp4"))["codec_name"]);
+            Assert.True(FFMPEG.Encode(src, ProcessingUnit.Cpu, false));
+            Assert.True(FFMPEG.CheckFile(Path.Combine(dir, "src_1.mp4")));
+            Assert.False(FFMPEG.Encode(""));
+        }
+
+        [Fact]
+        public void J04_ConcatListsBothClipsForFfmpeg()
+        {
+            var dir = Path.Combine(Dir, "concat");
+            Directory.CreateDirectory(dir);
+            var clips = new[] { "one clip.mp4", "two.mp4" }.Select(n => new FileInfo(Path.Combine(dir, n))).ToList();
+            clips.ForEach(c => MakeClip(c.FullName));
+            var stdin = Console.In;
+            var stdout = Console.Out;
+            var console = new StringWriter();
+            string list = null;
+            DataReceivedEventHandler peek = (s, e) =>
+            {
+                var m = Regex.Match(console.ToString(), "concat -safe 0 -i \"([^\"]+)\"");
+                if (list == null && m.Success && File.Exists(m.Groups[1].Value)) list = File.ReadAllText(m.Groups[1].Value);
+            };
+            bool result;
+            try
+            {
+                Console.SetIn(new StringReader("\n"));
+                Console.SetOut(console);
+                Common.Data.Command.ProgressInvoker.DataReceived += peek;
+                result = FFMPEG.Concat(dir, Path.Combine(dir, "joined.mp4"), clips);
+            }
+            finally
+            {
+                Common.Data.Command.ProgressInvoker.DataReceived -= peek;
+                Console.SetIn(stdin);
+                Console.SetOut(stdout);
+            }
+            Assert.Equal("file " + Regex.Escape(clips[0].FullName) + Environment.NewLine + "file " + Regex.Escape(clips[1].FullName) + Environment.NewLine, list);
+            Assert.Contains("-c:v h264_nvenc", console.ToString());
+            Assert.Contains("Input #0, concat", console.ToString());
+            Assert.Equal(File.Exists(Path.Combine(dir, "joined.mp4")), result);
+        }
+
+        [Fact]
+        public void J05_BuildsEncoderCommandLines()
+        {
+            var encoder = new Encoder();
+            string sizes = "";
+            foreach (Quality q in Enum.GetValues(typeof(Quality)))
+            {
+                var ff = encoder.GetParameter("in.ts", "out.mp4", EncoderType.FFMPEG, q, true);
+                Assert.Equal(Path.Combine(SystemPath.Binary, "ffmpeg.exe"), ff.ApplicationPath);
+                Assert.StartsWith("-i \"in.ts\" -vf pullup -r 24000/1001 -crf 22 -acodec copy -bsf:a aac_adtstoasc -s ", ff.Parameters);
+                Assert.EndsWith(" -aspect 16:9 -threads 2 -err_detect ignore_err -fflags +discardcorrupt -nostdin -y \"out.mp4\"", ff.Parameters);
+                sizes += Regex.Match(ff.Parameters, @"-s (\S+)").Groups[1].Value + " ";
+                Assert.Contains("-acodec aac ", encoder.GetParameter("in.ts", "out.mp4", EncoderType.FFMPEGGPU, q).Parameters);
+                var hb = encoder.GetParameter("in.ts", "out.mp4", EncoderType.HANDBLAKE, q);
+                Assert.Matches("^--input \"in.ts\" --encoder x264 .* --aencoder aac --audio 1 --mixdown auto --width \\d+ --height \\d+ --pixel-aspect 16:9 --crop 0:0:0:0 .* --turbo --output \"out.mp4\"$", hb.Parameters);
+                Assert.Equal("-SD -1SEG -BUFF 512 -WAIT2 -OUT \"in.ts\" \"out.mp4\"", encoder.GetParameter("in.ts", "out.mp4", EncoderType.TSSPLITTER, q).Parameters);
+            }
+            Assert.Equal("1280x720 1920x1080 640x360 ", sizes);
+            Assert.Contains("--cfr 23 ", encoder.GetParameter("in.ts", "out.mp4", EncoderType.HANDBLAKE, Quality.High).Parameters);
+
+            encoder.SetAutoSize(true);
+            try
+            {
+                Assert.Contains("-s 320x240 ", encoder.GetParameter(Clip, "out.mp4", EncoderType.FFMPEG).Parameters);
+            }
+            finally
+            {
+                encoder.SetAutoSize(false);
+            }
+        }
+
+        [Fact]
+        public void J06_PlaysTheMappedSystemSound()
+        {
+            // Stand-in for Windows' media folder: here C:\Windows\Media is a relative folder name in the working directory.
+            var media = @"C:\Windows\Media";
+            Directory.CreateDirectory(media);
+            var wav = Path.Combine(Dir, "tone.wav");
+            Run("/usr/bin/ffmpeg", $"-v error -y -f lavfi -i sine=d=0.1 \"{wav}\"");
+            foreach (var name in Enum.GetNames(typeof(Sounds)))
+                File.Copy(wav, Path.Combine(media, name + ".wav"), true);
+
+            Sound.Play(Sounds.TADA);
+            var player = (SoundPlayer)typeof(Sound).GetField("_player", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.Equal("TADA.wav", Path.GetFileName(player.SoundLocation));
+            Sound.Stop();
+            Sound.Play();
+        }
+    }
+}
