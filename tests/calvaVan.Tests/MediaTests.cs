@@ -209,13 +209,18 @@ namespace calvaVan.Tests
         [Fact]
         public void J06_PlaysTheMappedSystemSound()
         {
-            // Stand-in for Windows' media folder: here C:\Windows\Media is a relative folder name in the working directory.
+            // Stand-in for Windows' media folder: C:\Windows\Media is one folder name in the working directory, which
+            // Directory and File.Exists use; with MONO_IOMAP=all, FileStream maps it to C:/Windows/Media.
             var media = @"C:\Windows\Media";
             Directory.CreateDirectory(media);
+            Directory.CreateDirectory("C:/Windows/Media");
             var wav = Path.Combine(Dir, "tone.wav");
             Run("/usr/bin/ffmpeg", $"-v error -y -f lavfi -i sine=d=0.1 \"{wav}\"");
             foreach (var name in Enum.GetNames(typeof(Sounds)))
-                File.Copy(wav, Path.Combine(media, name + ".wav"), true);
+            {
+                Run("/bin/cp", $"\"{wav}\" \"{Path.Combine(media, name + ".wav")}\"");
+                File.Copy(wav, Path.Combine("C:/Windows/Media", name + ".wav"), true);
+            }
 
             Sound.Play(Sounds.TADA);
             var player = (SoundPlayer)typeof(Sound).GetField("_player", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
