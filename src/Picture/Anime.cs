@@ -124,7 +124,7 @@ namespace calvaVan.Picture {
 				}
 				this._currentFrame++;
 				var listArray = new List<object>() {
-					this._currentFrame.ToString("000"), " / ", this._frameCount.ToString("000"), " [", (this._interval / 100.00f).ToString("0.0"), " fps]"
+					this._currentFrame.ToString("000"), " / ", this._frameCount.ToString("000"), " [", (1000.00f / this._interval).ToString("0.0"), " fps]"
 				};
 				this._caption = StringUtility.Combine(listArray);
 			}

@@ -119,7 +119,7 @@ namespace calvaVan.Picture
             switch (value)
             {
                 case 3:
-                    bmp.RotateFlip(RotateFlipType.Rotate180FlipX);
+                    bmp.RotateFlip(RotateFlipType.Rotate180FlipNone);
                     break;
                 case 6:
                     bmp.RotateFlip(RotateFlipType.Rotate90FlipNone);

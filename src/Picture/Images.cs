@@ -30,9 +30,8 @@ namespace calvaVan.Picture
 
             int bytesPerPixel = Image.GetPixelFormatSize(bmp.PixelFormat) / 8;
             var heightInPixels = rectangle.Height;
-            // This width is in pixels but the loop steps x by bytes, so x is a byte offset that is
-            // also used as a drawing position.
-            var widthInBytes = rectangle.Width;
+            // The loop steps x by bytes, so the drawing position is x / bytesPerPixel.
+            var widthInBytes = rectangle.Width * bytesPerPixel;
 
             var lockObject = new object();
 
@@ -50,7 +49,7 @@ namespace calvaVan.Picture
                         Color clr = Color.FromArgb(255, currentLine[x + 2], currentLine[x + 1], currentLine[x + 0]);
                         using (SolidBrush myBrush = new SolidBrush(clr))
                         {
-                            grap.FillEllipse(myBrush, new Rectangle(x, y, bytesPerPixel, 1));
+                            grap.FillEllipse(myBrush, new Rectangle(x / bytesPerPixel, y, 1, 1));
                         }
                     }
                 }

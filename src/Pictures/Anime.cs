@@ -136,7 +136,8 @@ namespace calvaVan.Pictures {
 		}
 
 		public void Back() {
-			_currentFrame -= 1;
+			// Before the first frame it wraps to the last, as Play wraps after the last.
+			_currentFrame = _currentFrame > 0 ? _currentFrame - 1 : _frameCount - 1;
 		}
 
 		public void Play(ImageFilters effect = ImageFilters.None) {
@@ -172,13 +173,13 @@ namespace calvaVan.Pictures {
 		}
 
 		private void FrameInfo() {
-			// For example, frame 7 of 24 at interval 50 gives "007 / 024 [0.5 fps]".
+			// For example, frame 7 of 24 at interval 50 gives "007 / 024 [20.0 fps]".
 			var list = new List<dynamic> {
 				_currentFrame.ToString("000"),
 				" / ",
 				_frameCount.ToString("000"),
 				" [",
-				(_interval / 100f).ToString("0.0"),
+				(1000f / _interval).ToString("0.0"),
 				" fps]"
 			};
 			this._args.Message = list.Combine("");

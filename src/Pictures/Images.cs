@@ -42,11 +42,15 @@ namespace calvaVan.Pictures
         #region webp
 
         /// <summary>
-        /// The decoder sets width and height and returns packed RGB, three bytes per pixel.
-        /// ConvertBitmap copies exactly width * height * 3 bytes from that pointer.
+        /// The decoder sets width and height and returns packed BGR, three bytes per pixel, the
+        /// byte order of Format24bppRgb. ConvertBitmap copies it row by row and frees it with
+        /// WebPFree.
         /// </summary>
-        [DllImport("lib\\libwebp_x86.dll", EntryPoint = "WebPDecodeRGB", CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr WebPDecodeRGB(IntPtr data, UIntPtr data_size, out int width, out int height);
+        [DllImport("lib\\libwebp_x86.dll", EntryPoint = "WebPDecodeBGR", CallingConvention = CallingConvention.Cdecl)]
+        private static extern IntPtr WebPDecodeBGR(IntPtr data, UIntPtr data_size, out int width, out int height);
+
+        [DllImport("lib\\libwebp_x86.dll", EntryPoint = "WebPFree", CallingConvention = CallingConvention.Cdecl)]
+        private static extern void WebPFree(IntPtr ptr);
         
         /// <summary>
         /// ReadWebp checks this relative path against the current directory before any decode. When
@@ -75,7 +79,7 @@ namespace calvaVan.Pictures
             Console.WriteLine($"{bitmapdata.Scan0}, {bitmapdata.Stride}, {bitmapdata.Width}");
             var bytesPerPixel = Image.GetPixelFormatSize(bmp.PixelFormat) / 8;
             var heightInPixels = rectangle.Height;
-            var widthInBytes = rectangle.Width;
+            var widthInBytes = rectangle.Width * bytesPerPixel;
             var lockObj = new object();
             Parallel.For(0, heightInPixels, y =>
             {
@@ -91,7 +95,7 @@ namespace calvaVan.Pictures
 
                         using (var brush = new SolidBrush(color))
                         {
-                            grap.FillEllipse(brush, new Rectangle(x, y, bytesPerPixel, 1));
+                            grap.FillEllipse(brush, new Rectangle(x / bytesPerPixel, y, 1, 1));
                         }
                     }
                 }
@@ -217,7 +221,7 @@ namespace calvaVan.Pictures
             var data = File.ReadAllBytes(path);
             var pData = Marshal.AllocHGlobal(data.Length);
             Marshal.Copy(data, 0, pData, data.Length);
-            rgbData = WebPDecodeRGB(pData, (UIntPtr)data.Length, out width, out height);
+            rgbData = WebPDecodeBGR(pData, (UIntPtr)data.Length, out width, out height);
             Marshal.FreeHGlobal(pData);
         }
 
@@ -233,8 +237,12 @@ namespace calvaVan.Pictures
                 int size = width * height * 3;
                 byte[] data = new byte[size];
                 Marshal.Copy(rgbData, data, 0, size);
-                Marshal.Copy(data, 0, bmpData.Scan0, size);
-                Marshal.FreeHGlobal(rgbData);
+                // Each bitmap row starts at a multiple of Stride, which pads rows to four bytes.
+                for (var y = 0; y < height; y++)
+                {
+                    Marshal.Copy(data, y * width * 3, bmpData.Scan0 + y * bmpData.Stride, width * 3);
+                }
+                WebPFree(rgbData);
                 bitmap.UnlockBits(bmpData);
             }
             catch (Exception e) {
@@ -386,21 +394,22 @@ namespace calvaVan.Pictures
             // For landscape sources the square's side becomes the scaled height. For example,
             // 400x300 at width 200 gives 150, so the result is 150x150.
             var height = width * source.Height / source.Width;
+            var side = width;
             if (source.Height < source.Width)
             {
-                width = height;
+                side = height;
             }
 
-            var bmp = new Bitmap(width, width);
+            var bmp = new Bitmap(side, side);
             using (var grap = Graphics.FromImage(bmp))
             {
                 grap.SetSmoothingMode(smoothingMode, TextRenderingHint.SystemDefault, InterpolationMode.HighQualityBicubic);
                 var path = new GraphicsPath(FillMode.Alternate);
-                path.AddEllipse(new RectangleF(0, 0, width, width));
+                path.AddEllipse(new RectangleF(0, 0, side, side));
                 var reg = new Region(path);
                 grap.Clip = reg;
-                grap.DrawImage(source, 0, 0, width, height);
-                grap.DrawImage(bmp, grap.VisibleClipBounds);
+                // A landscape image keeps its aspect ratio and is centred, so both sides are cut.
+                grap.DrawImage(source, (side - width) / 2, 0, width, height);
                 return bmp;
             }
         }
@@ -629,10 +638,7 @@ namespace calvaVan.Pictures
                     continue;
                 }
 
-                if (x == 0)
-                {
-                    trimHeight = y;
-                }
+                trimHeight = y + 1;
             }
 
             if (trimHeight > 0)
