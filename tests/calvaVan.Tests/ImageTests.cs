@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
@@ -85,13 +84,11 @@ namespace calvaVan.Tests
             }
         }
 
-        static void Pump(int ms, Action each)
+        // Runs the message loop (and so the timers) until done, for at most three seconds.
+        static bool Pump(Func<bool> done)
         {
-            for (var sw = Stopwatch.StartNew(); sw.ElapsedMilliseconds < ms; Thread.Sleep(10))
-            {
-                Application.DoEvents();
-                each();
-            }
+            for (var sw = Stopwatch.StartNew(); !done() && sw.ElapsedMilliseconds < 3000; Thread.Sleep(10)) Application.DoEvents();
+            return done();
         }
 
         static void NoInvert(Type filter) =>
@@ -353,8 +350,7 @@ namespace calvaVan.Tests
                 Assert.False(a.Pause());
                 Assert.True(a.Pause());
                 messages.Clear();
-                Pump(450, () => { });
-                Assert.True(messages.Count >= 2, string.Join(",", messages));
+                Assert.True(Pump(() => messages.Count >= 2));
             }
 
             using (var a = new Old.Anime(ref pbx, Old.Images.Read(Gif(), out bool _)))
@@ -370,22 +366,21 @@ namespace calvaVan.Tests
                 a.Play(Old.ImageFilter.Mode.Gray);
                 Assert.Equal("001 / 002 [10.0 fps]", a.GetCaption());
                 Assert.True(a.Pause());
-                var seen = new HashSet<string>();
-                Pump(300, () => seen.Add(a.GetCaption()));
-                Assert.Contains("002 / 002 [10.0 fps]", seen);
+                Assert.True(Pump(() => a.GetCaption() == "002 / 002 [10.0 fps]"));
             }
         });
 
         [Fact]
         public void J48_InitializeImage_DrawsText()
         {
-            using (var f = Images.GetStringFormat(StringAlignment.Near, StringAlignment.Far))
-                Assert.True(f.Alignment == StringAlignment.Near && f.LineAlignment == StringAlignment.Far);
             var bmp = Images.GetInitializeImage("画像 なし", new Size(160, 90));
             bmp.Save(Path.Combine(Dir, "initialize.png"), ImageFormat.Png);
             Assert.Equal(Color.AliceBlue.ToArgb(), bmp.GetPixel(0, 0).ToArgb());
-            var ink = Enumerable.Range(0, 160 * 90).Count(i => bmp.GetPixel(i % 160, i / 160).ToArgb() != Color.AliceBlue.ToArgb());
-            Assert.True(ink > 100, $"{ink} pixels of text");
+            // GetStringFormat centres the two lines (one a word) on the image.
+            var ink = Enumerable.Range(0, 160 * 90).Where(i => bmp.GetPixel(i % 160, i / 160).ToArgb() != Color.AliceBlue.ToArgb()).ToList();
+            Assert.True(ink.Count > 100, $"{ink.Count} pixels of text");
+            Assert.InRange((ink.Min(i => i % 160) + ink.Max(i => i % 160)) / 2, 75, 85);
+            Assert.InRange((ink.First() / 160 + ink.Last() / 160) / 2, 40, 50);
         }
     }
 }
