@@ -73,6 +73,26 @@ namespace calvaVan.Common
 
             _watcher = new FileSystemWatcher();
             TargetDirectory = targetDirectory;
+
+            // The handlers are added once here, so Stop then Start raises each event once.
+            //エラー発生時のイベントハンドルを追加
+            _watcher.Error += (s, e) =>
+            {
+                // Once set, IsError stays true. Neither Stop nor Start clears it.
+                _isError = true;
+            };
+
+            //作成イベントのイベントハンドルを追加
+            _watcher.Created += (s, e) => OnFileChanged(new FileChangeEventArgs(FileChangeType.Created, e.FullPath));
+
+            //削除イベントのイベントハンドルを追加
+            _watcher.Deleted += (s, e) => OnFileChanged(new FileChangeEventArgs(FileChangeType.Deleted, e.FullPath));
+
+            //更新イベントのイベントハンドルを追加
+            _watcher.Changed += (s, e) => OnFileChanged(new FileChangeEventArgs(FileChangeType.Updated, e.FullPath));
+
+            //名前変更イベントのイベントハンドルを追加
+            _watcher.Renamed += (s, e) => OnFileRenamed(new FileRenameEventArgs(FileChangeType.Renamed, e.FullPath, e.OldFullPath));
         }
 
         /// <summary>
@@ -99,25 +119,6 @@ namespace calvaVan.Common
             _watcher.IncludeSubdirectories = true;
             _watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite;
             _watcher.EnableRaisingEvents = true;
-
-            //エラー発生時のイベントハンドルを追加
-            _watcher.Error += (s, e) =>
-            {
-                // Once set, IsError stays true. Neither Stop nor Start clears it.
-                _isError = true;
-            };
-
-            //作成イベントのイベントハンドルを追加
-            _watcher.Created += (s, e) => OnFileChanged(new FileChangeEventArgs(FileChangeType.Created, e.FullPath));
-
-            //削除イベントのイベントハンドルを追加
-            _watcher.Deleted += (s, e) => OnFileChanged(new FileChangeEventArgs(FileChangeType.Deleted, e.FullPath));
-
-            //更新イベントのイベントハンドルを追加
-            _watcher.Changed += (s, e) => OnFileChanged(new FileChangeEventArgs(FileChangeType.Updated, e.FullPath));
-
-            //名前変更イベントのイベントハンドルを追加
-            _watcher.Renamed += (s, e) => OnFileRenamed(new FileRenameEventArgs(FileChangeType.Renamed, e.FullPath, e.OldFullPath));
         }
 
         protected void OnFileChanged(FileChangeEventArgs e)

@@ -538,7 +538,7 @@ namespace calvaVan.Common
             GetAllDirectories(directory, false)
                 .Reverse()
                 .ToList()
-                .ForEach(d => Directory.Delete(d.FullName));
+                .ForEach(d => Directory.Delete(d.FullName, true));
         }
 
         /// <summary>

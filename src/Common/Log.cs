@@ -31,19 +31,19 @@ namespace calvaVan.Common
         /// <returns></returns>
         public static string CreateDirectory(string path)
         {
-            path = path.Replace("/", "\\");
             if (!path.StartsWith("./"))
             {
                 // Relative paths are placed under Const.Current before splitting, so the first
                 // segment is expected to be the drive name.
                 path = Path.Combine(Const.Current, path);
             }
+            path = path.Replace("/", "\\");
             string[] lines = path.Split('\\');                // ディレクトリを配列化
                                                               // ディレクトリ最初のドライブ名
             string first = lines.First() + "\\";
 
             // ドライブ以降の配列で親ディレクトリから作成していく
-            string[] arr = lines.Skip(1).Where(s => s != string.Empty && s != Path.GetFileName(path)).ToArray();
+            string[] arr = lines.Skip(1).Where(s => s != string.Empty && s != lines.Last()).ToArray();
             for (int i = 0; i < arr.Length; i++)
             {
                 first = Path.Combine(first, arr[i]);

@@ -58,7 +58,7 @@ namespace calvaVan.Common
                 if (match.Success)
                 {
                     Extention = match.Result("${EXTENTION}");
-                    NameOnly = Name.Replace(Extention, "");
+                    NameOnly = Name.Substring(0, Name.Length - Extention.Length);
                 }
                 else
                 {
