@@ -76,7 +76,7 @@ namespace calvaVan.Tests
         {
             using (var form = new Form { ClientSize = new Size(200, 100) })
             {
-                var pbx = new PictureBox { Dock = DockStyle.Fill, BackColor = Color.White };
+                var pbx = new PictureBox { Size = new Size(200, 100), BackColor = Color.White };
                 form.Controls.Add(pbx);
                 form.Show();
                 Application.DoEvents();
