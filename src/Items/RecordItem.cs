@@ -220,7 +220,8 @@ namespace calvaVan.Items {
                                 .Where(f => _allowExtentions.Contains(f.Extension))
                                 .OrderBy(f => f.FullName)
                                 .Select(f => new RecordItem(f))
-                                .Where(f => f.Id >= 0);
+                                .Where(f => f.Id >= 0)
+                                .ToList();
 
             var result = new List<RecordItem>();
             if( netItem.Count() > 0 ) result.AddRange(RecordItem.OrderByRequest(netItem, sortKey, orderBy));
@@ -404,6 +405,8 @@ namespace calvaVan.Items {
                                               _ctnSub.ThrowIfCancellationRequested();
                                               return !IsDenyDirectory(f.DirectoryName) && _allowExtentions.Contains(f.Extension);
                                           });
+                // A cancelled scan comes back empty, so it must stop here before source is cleared.
+                _ctnSub.ThrowIfCancellationRequested();
                 // With no matching files on disk, the caller's list is emptied in place, yet the
                 // result reports no change.
                 if( diskCount == 0 ) {
@@ -629,14 +632,14 @@ namespace calvaVan.Items {
                 if( except.Count > 0 ) {
                     Console.WriteLine($"Moved => {source.Count}, {except.Count}, {directory}");
                     foreach( var item in except ) {
-                        var fi = source.FirstOrDefault(f => f == item);
+                        var fi = localFiles.FirstOrDefault(f => f == item);
                         if( fi == default ) {
                             Console.WriteLine("みつかりません => " + item.FullName);
                             continue;
                         }
                         Console.WriteLine(fi);
 
-                        Collection.Replace(source, fi, new RecordItem(item.FullName, fi));
+                        Collection.Replace(source, item, new RecordItem(fi.FullName, item));
                     }
                 }
             }

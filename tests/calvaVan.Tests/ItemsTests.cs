@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using calvaVan.Items;
+using calvaVan.Net;
+using Xunit;
+
+namespace calvaVan.Tests
+{
+    public class ItemsTests
+    {
+        private static readonly Encoding Sjis = Encoding.GetEncoding("shift_jis");
+        private readonly string _root;
+
+        /// <summary>
+        /// A folder of recordings under /tmp, and csv/tvdb.csv and csv/replace.csv beside the assembly.
+        /// </summary>
+        public ItemsTests()
+        {
+            _root = Path.Combine("/tmp/calvaVan-items", Guid.NewGuid().ToString("N"), "rec");
+            Make("番組 (20200101-1900).ts", 1000);
+            Make("番組 (20200102-2100).mp4", 3000);
+            Make("ニュース (20200103-0700).ts", 2000);
+            Make("番組/番組 第1話「サブ」.mp4", 400);
+            Make("ARCHIVES/ニュース (20190101-0600).ts", 500);
+            Make("encResult/番組 (20200104-1900).ts", 600);
+            Make("曲/歌.mp3", 100);
+            Make("memo.txt", 10);
+            File.WriteAllText(SystemPath.TVDB, "タグ,番組名\r\nアニメ,番組\r\nドラマ,ドラマ\r\nアニメ,別番組\r\n", Sjis);
+            File.WriteAllText(SystemPath.Replace, "前,後\r\nＳＰ,スペシャル\r\n", Sjis);
+            TVDB.SetPath_TVDB(SystemPath.TVDB);
+            TVDB.SetPath_Replace(SystemPath.Replace);
+            TVDB.Reload();
+        }
+
+        private string Make(string name, int size)
+        {
+            var path = Path.Combine(_root, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, new byte[size]);
+            return path;
+        }
+
+        private List<RecordItem> All(SortKey key = SortKey.None, OrderBy order = OrderBy.Asc)
+            => RecordItem.GetAllRecordItems(_root, SearchOption.AllDirectories, key, order);
+
+        [Fact]
+        public void GetAllRecordItems_IndexesFolder()
+        {
+            var top = RecordItem.GetAllRecordItems(_root, SearchOption.TopDirectoryOnly);
+            Assert.Equal(3, top.Count);
+            var items = All();
+            Assert.Equal(Enumerable.Range(1, 6), items.Select(i => i.Id));
+            Assert.DoesNotContain(items, i => i.FullName.Contains("encResult") || i.Extension == ".txt");
+
+            var rec = items.Single(i => i.FileName == "番組 (20200101-1900).ts");
+            Assert.Equal(new DateTime(2020, 1, 1, 19, 0, 0), rec.RecDate);
+            Assert.Equal("アニメ", rec.Tag);
+            Assert.Equal("#アニメ", rec.HashTag);
+            Assert.Equal("番組", rec.ProgramName);
+            Assert.Equal("番組.ts", rec.Name);
+            Assert.Equal(1000, rec.Length);
+            Assert.False(string.IsNullOrEmpty(rec.Size));
+            Assert.True(rec.IsRoot);
+            Assert.False(rec.HasSeries);
+
+            var series = items.Single(i => i.FileName.Contains("第1話"));
+            Assert.True(series.HasSeries);
+            Assert.Equal("番組", series.ProgramName);
+            Assert.Equal("第1話「サブ」", series.SubProgramName);
+            Assert.Equal("アニメ", series.Tag);
+            Assert.Equal(series.FileName, series.Name);
+
+            var song = items.Single(i => i.Extension == ".mp3");
+            Assert.True(song.HasSeries);
+            Assert.Equal("曲", song.ProgramName);
+            Assert.Equal(TVDB.DefaultGenre, song.Tag);
+            Assert.Equal(File.GetLastWriteTime(song.FullName), song.RecDate);
+            Assert.False(items.Single(i => i.DirectoryName == "ARCHIVES").IsRoot);
+
+            Assert.Equal(Path.Combine("/x", "encResult", "番組 (20200101-1900).ts_encinfo.txt"), RecordItem.GetLogFilePath(rec, "/x"));
+        }
+
+        [Fact]
+        public void OrderByRequest_SortsByEachKey()
+        {
+            var keys = new Dictionary<SortKey, Func<RecordItem, object>>
+            {
+                { SortKey.None, i => i.Id }, { SortKey.Date, i => i.RecDate }, { SortKey.Size, i => i.Length },
+                { SortKey.Tag, i => i.Tag }, { SortKey.DirectoryFullName, i => i.DirectoryFullName },
+                { SortKey.ProgramName, i => i.ProgramName }, { SortKey.Duration, i => i.Duration }, { SortKey.Bookmark, i => i.BookMark },
+            };
+            foreach (var key in keys)
+            {
+                Assert.Equal(All().OrderBy(key.Value).Select(key.Value), All(key.Key).Select(key.Value));
+                Assert.Equal(All().OrderByDescending(key.Value).Select(key.Value), All(key.Key, OrderBy.Desc).Select(key.Value));
+            }
+            Assert.Equal(new[] { 100, 400, 500 }, All(SortKey.Size).Take(3).Select(i => (int)i.Length));
+            var named = new[] { "番組10", "番組2", "番組1" }.Select(n => new RecordItem { Name = n }).ToList();
+            Assert.Equal(new[] { "番組1", "番組2", "番組10" }, RecordItem.OrderByRequest(named, SortKey.Name).Select(i => i.Name));
+            Assert.Equal(new[] { "番組10", "番組2", "番組1" }, RecordItem.OrderByRequest(named, SortKey.Name, OrderBy.Desc).Select(i => i.Name));
+            Assert.Empty(RecordItem.OrderByRequest(new List<RecordItem>(), SortKey.Date));
+        }
+
+        [Fact]
+        public void GetProgramInfo_CountsPerTagAndProgramme()
+        {
+            var info = RecordItem.GetProgramInfo(All());
+            Assert.Equal(new[] { "アニメ", TVDB.DefaultGenre }, info.Keys);
+            var anime = Assert.Single(info["アニメ"]);
+            Assert.Equal(("番組", 3, 4400L), (anime.Program, anime.Count, anime.TotalLength));
+            var other = info[TVDB.DefaultGenre].ToDictionary(p => p.Program);
+            Assert.Equal((2, 2500L), (other["ニュース"].Count, other["ニュース"].TotalLength));
+            Assert.Equal((1, 100L), (other["曲"].Count, other["曲"].TotalLength));
+            Assert.Empty(RecordItem.GetProgramInfo(null));
+        }
+
+        [Fact]
+        public async Task CheckUpDate_ReportsChanges()
+        {
+            var source = All();
+            var same = await RecordItem.CheckUpDate(_root, source);
+            Assert.Equal((false, DifferenceType.NoChange), (same.IsChanged, same.Type));
+
+            Make("ドラマ (20200105-2200).ts", 700);
+            var gain = await RecordItem.CheckUpDate(_root, source);
+            Assert.Equal((true, DifferenceType.Increase, 1, 7), (gain.IsChanged, gain.Type, gain.Count, gain.Items.Count));
+            Assert.Contains(gain.Items, i => i.FileName.StartsWith("ドラマ"));
+
+            source = gain.Items;
+            File.Delete(Path.Combine(_root, "ニュース (20200103-0700).ts"));
+            var loss = await RecordItem.CheckUpDate(_root, source);
+            Assert.Equal((true, DifferenceType.Decrease, 1, 6), (loss.IsChanged, loss.Type, loss.Count, loss.Items.Count));
+            Assert.DoesNotContain(loss.Items, i => i.FileName.StartsWith("ニュース (2020"));
+
+            source = loss.Items;
+            var old = source.Single(i => i.Length == 1000);
+            old.BookMark = true;
+            File.Move(old.FullName, Path.Combine(_root, "ARCHIVES", old.FileName));
+            var moved = await RecordItem.CheckUpDate(_root, source);
+            Assert.Equal((true, DifferenceType.Moved, 1, 6), (moved.IsChanged, moved.Type, moved.Count, moved.Items.Count));
+            var now = moved.Items.Single(i => i.Length == 1000);
+            Assert.Equal((old.Id, true, false), (now.Id, now.BookMark, now.IsRoot));
+            Assert.Contains("ARCHIVES", now.FullName);
+        }
+
+        [Fact]
+        public async Task CheckUpDateCancel_StopsCheck()
+        {
+            for (int i = 0; i < 3000; i++) Make($"many/{i % 30}/番組{i} ({20200101 + i % 28}-{1000 + i % 50}).ts", i + 1);
+            var source = All();
+            Make("ドラマ (20200105-2200).ts", 700);
+            var log = new StringWriter();
+            var stdout = Console.Out;
+            Console.SetOut(TextWriter.Synchronized(log));
+            var task = RecordItem.CheckUpDate(_root, source);
+            while (!log.ToString().Contains("検査開始")) await Task.Delay(1);
+            RecordItem.CheckUpDateCancel();
+            var result = await task;
+            Console.SetOut(stdout);
+            Assert.Equal(3006, source.Count);
+            Assert.Equal((false, DifferenceType.NoChange), (result.IsChanged, result.Type));
+            Assert.True((await RecordItem.CheckUpDate(_root, source)).IsChanged);
+        }
+
+        [Fact]
+        public void Test_UpdatesSource()
+        {
+            var source = All();
+            Assert.False(RecordItem.Test(_root, ref source));
+            Make("ドラマ (20200105-2200).ts", 700);
+            Assert.True(RecordItem.Test(_root, ref source));
+            Assert.Equal(7, source.Count);
+            File.Delete(Path.Combine(_root, "ニュース (20200103-0700).ts"));
+            Assert.True(RecordItem.Test(_root, ref source));
+            Assert.Equal(6, source.Count);
+            var old = source.Single(i => i.Length == 1000);
+            File.Move(old.FullName, Path.Combine(_root, "ARCHIVES", old.FileName));
+            Assert.True(RecordItem.Test(_root, ref source));
+            var now = source.Single(i => i.Length == 1000);
+            Assert.Equal((old.Id, Path.Combine(_root, "ARCHIVES", old.FileName)), (now.Id, now.FullName));
+        }
+    }
+}
