@@ -455,8 +455,8 @@ namespace calvaVan.Items
         }
 
         /// <summary>
-        /// Returns the second space-separated word before the first ".", trimmed of one leading and
-        /// trailing decoration mark. A name without "." gives an empty string, and a name with one
+        /// Returns the second space-separated word before the first ".", trimmed of one leading
+        /// decoration mark. A name without "." gives an empty string, and a name with one
         /// word gives null.
         /// </summary>
         public static string GetSubProgramName(string name)
@@ -471,7 +471,7 @@ namespace calvaVan.Items
             if (string.IsNullOrEmpty(input))
                 return input;
 
-            return _rgxSubProgramName.Match(input).Value;
+            return _rgxSubProgramName.Match(input).Groups["SUB"].Value;
         }
 
 

@@ -184,5 +184,78 @@ namespace calvaVan.Tests
             var now = source.Single(i => i.Length == 1000);
             Assert.Equal((old.Id, Path.Combine(_root, "ARCHIVES", old.FileName)), (now.Id, now.FullName));
         }
+
+        [Fact]
+        public void TVDB_TagLookupOrder()
+        {
+            Assert.Equal(3, TVDB.Reload().Count);
+            Assert.Equal("アニメ", TVDB.TryGetTag(@"C:\rec\#時代劇\番組 (20200101-1900).ts"));
+            Assert.Equal("時代劇", TVDB.TryGetTag(@"C:\rec\#時代劇\剣客 (20200101-1900).ts"));
+            Assert.Equal("#" + TVDB.DefaultGenre, TVDB.TryGetHashTag(@"C:\rec\剣客 (20200101-1900).ts"));
+            Assert.Equal("#アニメ", TVDB.TryGetHashTag(Path.Combine(_root, "番組 (20200101-1900).ts")));
+
+            var other = Path.Combine(_root, "other.csv");
+            File.WriteAllText(other, "タグ,番組名\r\n時代劇,剣客\r\n", Sjis);
+            TVDB.SetPath_TVDB(Path.Combine(_root, "none.csv"));
+            Assert.Empty(TVDB.Reload());
+            Assert.Equal("アニメ", TVDB.TryGetTag("番組 (20200101-1900).ts"));
+            TVDB.SetPath_TVDB(other);
+            Assert.Single(TVDB.Reload());
+            Assert.Equal("時代劇", TVDB.TryGetTag("剣客 (20200101-1900).ts"));
+            Assert.Equal(TVDB.DefaultGenre, TVDB.TryGetTag("番組 (20200101-1900).ts"));
+        }
+
+        [Fact]
+        public void TVDB_ProgramNames()
+        {
+            Assert.Equal("番組", TVDB.GetProgramName("/r/番組 (20200101-1900).ts"));
+            Assert.Equal("番組", TVDB.GetProgramName("/r/01_番組 (20200101-1900).ts"));
+            Assert.Equal("特集", TVDB.GetProgramName("/r/【特集】番組 (20200101-1900).ts"));
+            Assert.Equal("The Movie", TVDB.GetProgramName("/r/The Movie Night (20200101-1900).ts"));
+            Assert.Equal("シリーズ", TVDB.GetProgramName("/r/シリーズ/番組 第1話「サブ」.mp4"));
+            Assert.Equal("シリーズ", TVDB.GetProgramName("/r/シリーズ/mp4/番組 第2話.mp4"));
+            Assert.Equal("シリーズ", TVDB.GetProgramName("/r/シリーズ/enc/番組 第3話.mp4"));
+            Assert.Equal("曲", TVDB.GetProgramName("/r/曲/歌.mp3"));
+
+            Assert.False(TVDB.HasSeries("/r/番組 (20200101-1900).ts"));
+            Assert.False(TVDB.HasSeries("/r/番組.ts"));
+            Assert.True(TVDB.HasSeries("/r/番組 第1話.mp4"));
+            Assert.True(TVDB.HasSeries("/r/歌.mp3"));
+
+            Assert.Equal("サブ", TVDB.GetSubProgramName("番組 ★サブ.ts"));
+            Assert.Equal("第1話「サブ」", TVDB.GetSubProgramName("番組 第1話「サブ」.mp4"));
+            Assert.Null(TVDB.GetSubProgramName("番組.ts"));
+            Assert.Equal(string.Empty, TVDB.GetSubProgramName("番組"));
+        }
+
+        [Fact]
+        public void TVDB_ProgramNameReplace()
+        {
+            const string name = "/r/番組「サブ」ＳＰ (20200101-1900).ts";
+            Assert.Equal("番組 「サブ」スペシャル (20200101-1900)", TVDB.ProgramNameReplace(name));
+            Assert.Equal("(20200101-1900) 番組 「サブ」スペシャル.ts", TVDB.ProgramNameReplace(name, true, DatePosition.Front));
+            Assert.Equal("番組 「サブ」スペシャル (20200101-1900)", TVDB.ProgramNameReplace(name, false, DatePosition.Rear));
+            Assert.Equal("(20200101-1900) 番組", TVDB.ProgramNameReplace("(20200101-1900) 番組.ts"));
+            Assert.Equal("番組 ＃1.mp4", TVDB.ProgramNameReplace("番組＃1.mp4"));
+            var replace = Path.Combine(_root, "replace.csv");
+            File.WriteAllText(replace, "前,後\r\n番組,BANGUMI\r\n", Sjis);
+            TVDB.SetPath_Replace(replace);
+            Assert.Equal("BANGUMI ＃1.mp4", TVDB.ProgramNameReplace("番組＃1.mp4"));
+        }
+
+        [Fact]
+        public void TVDB_GenresAndAddProgram()
+        {
+            Assert.Equal(new[] { "アニメ", "ドラマ" }, TVDB.GetGenreList());
+            Assert.Equal(new[] { "すべて" }, TVDB.GetGenreListByLinq(null));
+            Assert.Equal(new[] { "録画", "すべて" }, TVDB.GetGenreListByLinq(new List<string> { "録画" }));
+
+            TVDB.AddProgramByLinq(Path.Combine(_root, "新番組 (20200105-1900).ts"), SystemPath.TVDB);
+            TVDB.AddProgramByLinq(Path.Combine(_root, "番組 (20200105-1900).ts"), SystemPath.TVDB);
+            Assert.Equal("タグ,番組名", File.ReadLines(SystemPath.TVDB).First());
+            var rows = TVDB.Reload();
+            Assert.Equal(4, rows.Count);
+            Assert.Equal((TVDB.DefaultGenre, "新番組"), (rows[3].Cell1, rows[3].Cell2));
+        }
     }
 }
