@@ -87,11 +87,11 @@ namespace calvaVan.Items
                 var index = dgv.Columns.Add(item, item);
                 dgv.Columns[index].SortMode = DataGridViewColumnSortMode.Programmatic;
             }
-            // Only lines after the first are added as rows, and the return value counts them: a
-            // header plus 3 lines gives 3.
-            if (csvs.Count > 1)
+            // Without nocolumns the first line is the header, so a header plus 3 lines gives 3
+            // rows; with it every line is a row.
+            if (csvs.Count > (nocolumns ? 0 : 1))
             {
-                foreach (var csv in csvs.Skip(1))
+                foreach (var csv in csvs.Skip(nocolumns ? 0 : 1))
                 {
                     dgv.Rows.Add(csv.Cells.ToArray());
                     count++;

@@ -257,5 +257,38 @@ namespace calvaVan.Tests
             Assert.Equal(4, rows.Count);
             Assert.Equal((TVDB.DefaultGenre, "新番組"), (rows[3].Cell1, rows[3].Cell2));
         }
+
+        [Fact]
+        public void Csv_ReadSaveAndView()
+        {
+            var path = Path.Combine(_root, "a.csv");
+            File.WriteAllText(path, "名前,値\r\n\"番組\",1\r\n歌\t2\r\n一つ\r\n", Sjis);
+            var rows = CSV.Read(path);
+            Assert.Equal(new[] { "名前", "番組", "歌" }, rows.Select(r => r.Cell1));
+            Assert.Equal(new[] { "値", "1", "2" }, rows.Select(r => r.Cell2));
+            Assert.Equal("歌", Assert.Single(CSV.Read(path, 2)).Cell1);
+            Assert.Equal(new[] { "番組", "歌" }, Common.CSV.Read(path, 1).Select(r => r.Column1));
+            Assert.Equal(2, Common.CSV.Count(path, 1));
+
+            using (var form = new Form())
+            {
+                var dgv = new DataGridView { AllowUserToAddRows = false };
+                form.Controls.Add(dgv);
+                form.Show();
+                Assert.Equal(2, dgv.View(path));
+                Assert.Equal(("名前", "番組"), (dgv.Columns[0].HeaderText, dgv.Rows[0].Cells[0].Value));
+                Assert.Equal(3, dgv.View(path, true));
+                Assert.Equal(("Columns1", "値"), (dgv.Columns[1].HeaderText, dgv.Rows[0].Cells[1].Value));
+
+                var saved = Path.Combine(_root, "saved.csv");
+                dgv.Save(saved, false);
+                Assert.Equal("\"Columns0\",\"Columns1\"\r\n名前,値\r\n番組,1\r\n歌,2", File.ReadAllText(saved));
+                Assert.Equal(3, dgv.View(saved));
+                Common.CSV.Save(dgv, saved);
+                Assert.Equal(new[] { "\"Columns0\",\"Columns1\"", "\"名前\",\"値\"", "\"番組\",\"1\"", "\"歌\",\"2\"" }, File.ReadAllLines(saved, Sjis));
+                Assert.Equal(3, Common.CSV.View(dgv, saved));
+                Assert.Equal(("Columns0", "歌"), (dgv.Columns[0].HeaderText, dgv.Rows[2].Cells[0].Value));
+            }
+        }
     }
 }
