@@ -152,6 +152,7 @@ namespace calvaVan.Net
                 };
 
                 MakePager(logfile, page, chunks.Count, body);
+                body.Add("<table>" + CRLF);
 
                 if (columns != null)
                 {
@@ -246,7 +247,7 @@ namespace calvaVan.Net
 
         /// <summary>
         /// The first page shows the previous label as plain text and the last page the next label;
-        /// a single page shows both as text. Each call also opens a table element.
+        /// a single page shows both as text.
         /// </summary>
         private void MakePager(string logfile, int page, int max, List<object> body)
         {
@@ -262,12 +263,12 @@ namespace calvaVan.Net
 
             if (page == max)
             {
-                body.Add("次 &gt;</div><table>" + CRLF);
+                body.Add("次 &gt;</div>" + CRLF);
             }
             else
             {
                 body.Add(
-                    $@"<a href=""{logfile}_{page + 1}.html"">次 &gt;</a></div><table>{CRLF}");
+                    $@"<a href=""{logfile}_{page + 1}.html"">次 &gt;</a></div>{CRLF}");
             }
         }
     }

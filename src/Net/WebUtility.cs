@@ -185,8 +185,7 @@ namespace calvaVan.Net
 
         public string Domain()
         {
-            // Second is left out of the host rebuilt here.
-            return $"{Scheme}://" + string.Join(".", new List<string>() { Host, Sub, Third, Top }.Where(t => t != string.Empty)) + "/";
+            return $"{Scheme}://" + string.Join(".", new List<string>() { Host, Sub, Third, Second, Top }.Where(t => t != string.Empty)) + "/";
         }
     }
 }

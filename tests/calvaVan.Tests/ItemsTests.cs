@@ -11,7 +11,7 @@ using Xunit;
 
 namespace calvaVan.Tests
 {
-    public class ItemsTests
+    public class ItemsTests : IDisposable
     {
         private static readonly Encoding Sjis = Encoding.GetEncoding("shift_jis");
         private readonly string _root;
@@ -36,6 +36,8 @@ namespace calvaVan.Tests
             TVDB.SetPath_Replace(SystemPath.Replace);
             TVDB.Reload();
         }
+
+        public void Dispose() => Directory.Delete(Path.GetDirectoryName(_root), true);
 
         private string Make(string name, int size)
         {
@@ -83,6 +85,17 @@ namespace calvaVan.Tests
             Assert.False(items.Single(i => i.DirectoryName == "ARCHIVES").IsRoot);
 
             Assert.Equal(Path.Combine("/x", "encResult", "番組 (20200101-1900).ts_encinfo.txt"), RecordItem.GetLogFilePath(rec, "/x"));
+        }
+
+        [Fact]
+        public void DateInfo_ReadsStamp()
+        {
+            Assert.Equal(" (20200101-1900)", DateInfo.Capture("番組 (20200101-1900)").Value);
+            Assert.Equal(new DateTime(2020, 1, 1, 19, 0, 30), DateInfo.GetRecodeTime(new FileInfo(Make("番組 (20200101-190030).ts", 1))));
+            Assert.Equal(new DateTime(2020, 3, 15), DateInfo.GetRecodeTime(new FileInfo(Make("動画 20200315.mp4", 1))));
+            var plain = new FileInfo(Make("番組 2020011.ts", 1));
+            Assert.Equal(plain.LastWriteTime, DateInfo.GetRecodeTime(plain));
+            Assert.False(DateInfo.Capture("番組").Success);
         }
 
         [Fact]
@@ -289,6 +302,81 @@ namespace calvaVan.Tests
                 Assert.Equal(3, Common.CSV.View(dgv, saved));
                 Assert.Equal(("Columns0", "歌"), (dgv.Columns[0].HeaderText, dgv.Rows[2].Cells[0].Value));
             }
+        }
+
+        [Fact]
+        public async Task Html_WritesPagedList()
+        {
+            var items = All();
+            var gone = items.Single(i => i.Length == 3000).FullName;
+            File.Delete(gone);
+            var html = new Html(_root);
+            html.SetChunkSize(2);
+            Assert.Throws<ArgumentException>(() => html.SetChunkSize(0));
+            var dir = await html.MakeHtmlAsync(items, "rec", "録画一覧", null, 1, true);
+            Assert.Equal(Path.Combine(_root, "html"), dir);
+            var pages = Enumerable.Range(1, 3).Select(n => File.ReadAllText(Path.Combine(dir, $"rec_{n}.html"))).ToList();
+            foreach (var page in pages)
+            {
+                Assert.Equal(1, page.Split(new[] { "<table" }, StringSplitOptions.None).Length - 1);
+                Assert.Equal(1, page.Split(new[] { "</table>" }, StringSplitOptions.None).Length - 1);
+                Assert.Contains("<title>録画一覧</title>", page);
+            }
+            Assert.Contains("&lt; 前 | <a href=\"rec_2.html\">次 &gt;</a>", pages[0]);
+            Assert.Contains("<a href=\"rec_3.html\">3</a>", pages[0]);
+            Assert.Contains("<a href=\"rec_1.html\">&lt; 前</a> | <a href=\"rec_3.html\">次 &gt;</a>", pages[1]);
+            Assert.Contains("<a href=\"rec_2.html\">&lt; 前</a> | 次 &gt;</div>", pages[2]);
+            Assert.Contains("<td>5</td>", pages[2]);
+            Assert.DoesNotContain(pages, p => p.Contains(gone));
+            foreach (var item in items.Where(i => i.FullName != gone))
+                Assert.Contains(pages, p => p.Contains(html.MakeATag(item.FullName)));
+            Assert.Equal("<a href=\"file:///r/%23tag/a&amp;b.ts\">/r/#tag/a&amp;b.ts</a>", html.MakeATag("/r/#tag/a&b.ts", false));
+
+            html.SetChunkSize(10);
+            await html.MakeHtmlAsync(items, "rec");
+            Assert.Equal(new[] { "rec_1.html" }, Directory.GetFiles(dir).Select(Path.GetFileName));
+            Assert.Null(await html.MakeHtmlAsync(new List<RecordItem>(), "rec"));
+        }
+    }
+}
+
+namespace calvaVan.Tests
+{
+    public class NetTests
+    {
+        [Fact]
+        public void WebUtility_Strings()
+        {
+            Assert.Equal("ab", "<p>a<br>\nb</p>".StripTags());
+            Assert.Equal("<a> & \"", "&lt;a&gt; &amp; &quot;".HtmlSpecialChars_Decode());
+            Assert.Equal("番組 a+b", "%E7%95%AA%E7%B5%84+a%2Bb".UrlDecode());
+        }
+
+        [Fact]
+        public void Url_Parts()
+        {
+            var url = new Url("https://www.sub.example.co.jp/a/b.html?x=1&y=%E7%95%AA%E7%B5%84");
+            Assert.Equal(("https", "www", "sub", "example", "co", "jp"), (url.Scheme, url.Host, url.Sub, url.Third, url.Second, url.Top));
+            Assert.Equal(new[] { "sub", "example", "co", "jp" }, url.Domains);
+            Assert.Equal("a/b.html", url.Path);
+            Assert.Equal(new[] { "a", "b.html" }, url.Pathes);
+            Assert.Equal(new Dictionary<string, string> { { "x", "1" }, { "y", "番組" } }, url.Query);
+            Assert.Equal("https://www.sub.example.co.jp/", url.Domain());
+            Assert.Equal("http://a.jp/", new Url("http://a.jp/").Domain());
+            Assert.Null(new Url("ftp://a.jp/").Scheme);
+            Assert.Equal("a/b/c", Url.Combine("a", "b", null, "c"));
+        }
+
+        [Fact]
+        public void Request_FormData_Css_Texts()
+        {
+            var request = new Request("https://example.jp/", Methods.Post);
+            Assert.Equal("name=alleno", Assert.Single(request.Params).ToString());
+            Assert.Equal("q=番組", new FormData("q", "番組", DataType.Multi).ToString());
+            var css = new CSS { Selector = "body" };
+            css.Properties.Add("color", "red");
+            css.Properties.Add("margin", "0");
+            Assert.Equal("body, [color] => red, [margin] => 0", css.ToString());
         }
     }
 }
