@@ -169,9 +169,11 @@ namespace calvaVan.Tests
             Make("ドラマ (20200105-2200).ts", 700);
             var log = new StringWriter();
             var stdout = Console.Out;
-            Console.SetOut(TextWriter.Synchronized(log));
+            var sync = TextWriter.Synchronized(log);
+            Console.SetOut(sync);
             var task = RecordItem.CheckUpDate(_root, source);
-            while (!log.ToString().Contains("検査開始")) await Task.Delay(1);
+            bool Started() { lock (sync) return log.ToString().Contains("検査開始"); }
+            while (!Started()) await Task.Delay(1);
             RecordItem.CheckUpDateCancel();
             var result = await task;
             Console.SetOut(stdout);
