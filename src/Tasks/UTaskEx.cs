@@ -7,12 +7,10 @@ using System.Windows.Forms;
 namespace calvaVan.Tasks {
 	public static class UTaskEx {
 		/// <summary>
-		/// Each thread has its own copy, so ParallelCancel only reaches a source created on the
-		/// calling thread.
+		/// Shared by every thread, so the pool threads of ParallelTask see the token that
+		/// ParallelCancel cancels.
 		/// </summary>
-		[ThreadStatic]
 		private static CancellationTokenSource? _cts;
-		[ThreadStatic]
 		private static CancellationToken _ctn;
 
 		/// <summary>
