@@ -14,9 +14,9 @@ namespace calvaVan.Controls
     {
         /// <summary>
         /// The theme is static, so the last styled cell constructed sets the colours for every
-        /// progress cell.
+        /// progress cell; before any, the bright theme.
         /// </summary>
-        private static Theme _theme;
+        private static Theme _theme = Theme.Get();
 
         public int Maximum
         {
@@ -108,7 +108,9 @@ namespace calvaVan.Controls
             if ((paintParts & DataGridViewPaintParts.ContentForeground) == DataGridViewPaintParts.ContentForeground)
             {
                 UGraphics.FillGradient(graphics, disp_rect, _theme.BackColor, UColor.GetAdjustColor(_theme.BackColor, 25), System.Drawing.Drawing2D.LinearGradientMode.Vertical);
-                UGraphics.FillGradient(graphics, new Rectangle(disp_rect.Left, disp_rect.Top, (int)Math.Round(disp_rect.Width * percentage), disp_rect.Height),
+                int width = (int)Math.Round(disp_rect.Width * percentage);
+                // A gradient brush needs a width, so a value at Minimum draws no bar.
+                if (width > 0) UGraphics.FillGradient(graphics, new Rectangle(disp_rect.Left, disp_rect.Top, width, disp_rect.Height),
                 _theme.ChartColor, UColor.GetAdjustColor(_theme.ChartColor, 50), System.Drawing.Drawing2D.LinearGradientMode.Vertical); // 進捗率描画
                 using (var pen = new Pen(_theme.BackColorSub))
                 {
@@ -119,7 +121,7 @@ namespace calvaVan.Controls
             if ((paintParts & DataGridViewPaintParts.ContentForeground) == DataGridViewPaintParts.ContentForeground)
             {
                 // Value mode shows text such as "30 / 100"; percentage mode would show "30.0%".
-                string strTxt = _type == DisplayType.Value ? $"{Value} / {Maximum}" : $"{(float)Value / Maximum * 100.0f:F1}%";
+                string strTxt = _type == DisplayType.Value ? $"{dispValue} / {Maximum}" : $"{(float)dispValue / Maximum * 100.0f:F1}%";
                 using (var gBrush = new SolidBrush(_theme.ForeColor))
                 {
                     graphics.DrawString(strTxt, cellStyle.Font, gBrush, disp_rect, _stringFormat); // 進捗率テキスト描画

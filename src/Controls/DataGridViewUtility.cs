@@ -89,7 +89,7 @@ namespace calvaVan.Controls
                 dgv.Rows.Clear();
 
             // The check box column is added before the named columns, so it takes index 0 and the
-            // loop below indexes from 0 too.
+            // named columns follow it.
             if (checkBox)
                 dgv.Columns.Add(GetCeckBox());
 
@@ -100,9 +100,9 @@ namespace calvaVan.Controls
 
             for (int i = 0; i < columns.Count; i++)
             {
-                dgv.Columns.Add(columns[i], columns[i]);
-                dgv.Columns[i].SortMode = DataGridViewColumnSortMode.NotSortable;
-                dgv.Columns[i].ReadOnly = !editable;
+                int index = dgv.Columns.Add(columns[i], columns[i]);
+                dgv.Columns[index].SortMode = DataGridViewColumnSortMode.NotSortable;
+                dgv.Columns[index].ReadOnly = !editable;
             }
 
             if (editable)

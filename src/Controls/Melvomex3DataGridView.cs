@@ -208,11 +208,11 @@ namespace calvaVan.Controls
                 }
                 for (int i = 0; i < columns.Count; i++)
                 {
-                    Columns.Add(columns[i], columns[i]);
+                    int index = Columns.Add(columns[i], columns[i]);
                     // Columns are not sortable by the grid itself; header clicks sort through
                     // OnMouseDown instead.
-                    Columns[i].SortMode = DataGridViewColumnSortMode.NotSortable;
-                    Columns[i].ReadOnly = !editable;
+                    Columns[index].SortMode = DataGridViewColumnSortMode.NotSortable;
+                    Columns[index].ReadOnly = !editable;
                 }
 
                 // default
@@ -728,10 +728,12 @@ namespace calvaVan.Controls
         }
 
         /// <summary>
-        /// Only the modifier state is recorded here; arrow key work is done in OnPreviewKeyDown.
+        /// The base raises KeyDown; the modifier state is recorded here and arrow key work is done
+        /// in OnPreviewKeyDown.
         /// </summary>
         protected override void OnKeyDown(KeyEventArgs e)
         {
+            base.OnKeyDown(e);
             _isShiftKey = e.Shift;
             _isCtrlKey = e.Control;
         }

@@ -178,6 +178,110 @@ namespace calvaVan.Tests
             }
         }
 
+        static Point CellCenter(DataGridView dgv, int col, int row)
+        {
+            var r = dgv.GetCellDisplayRectangle(col, row, false);
+            return new Point(r.X + r.Width / 2, r.Y + r.Height / 2);
+        }
+
+        static MouseEventArgs Click(Point p, MouseButtons b = MouseButtons.Left) => new MouseEventArgs(b, 1, p.X, p.Y, 0);
+
+        [Fact]
+        public void J30_Grid()
+        {
+            var theme = Theme.Get(Style.Dark);
+            var edit = new Melvomex3DataGridView(new DGVProperties { Editable = true, CheckBox = true, Columns = { "名前", "数" }, Style = Style.Dark });
+            var dgv = new Melvomex3DataGridView(new DGVProperties { Columns = { "名前", "数" }, Style = Style.Dark });
+            var bars = new DataGridView { Bounds = new Rectangle(0, 400, 600, 200) };
+            edit.Bounds = new Rectangle(0, 0, 400, 180); dgv.Bounds = new Rectangle(0, 190, 600, 200);
+            var check = (CustomDataGridViewCheckBoxColumn)edit.Columns[0];
+            check.CheckBoxSize = new Size(16, 16);
+            Assert.Equal(new[] { "", "名前", "数" }, edit.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
+            Assert.All(edit.Columns.Cast<DataGridViewColumn>(), c => Assert.False(c.ReadOnly));
+            Assert.Equal(DataGridViewColumnSortMode.NotSortable, edit.Columns[2].SortMode);
+            foreach (var r in new[] { new object[] { "b", 2 }, new object[] { "a", 9 }, new object[] { "c", 1 }, new object[] { "a", 3 } })
+                dgv.Rows.Add(r);
+            edit.Rows.Add(true, "x", 1);
+            var keys = new List<Keys>();
+            dgv.KeyDown += (s, e) => keys.Add(e.KeyCode);
+            int multi = 0;
+            dgv.RowMultiSelected += (g, e) => multi++;
+            using (var form = Shown(edit, dgv, bars))
+            {
+                // the check box is drawn at CheckBoxSize in the middle of its cell
+                var cell = edit.GetCellDisplayRectangle(0, 0, false);
+                using (var bmp = new Bitmap(edit.Width, edit.Height))
+                {
+                    edit.DrawToBitmap(bmp, new Rectangle(Point.Empty, edit.Size));
+                    int x = cell.X + (cell.Width - 16) / 2, y = cell.Y + cell.Height / 2;
+                    Assert.NotEqual(bmp.GetPixel(x - 3, y), bmp.GetPixel(x, y));
+                    Assert.Equal(bmp.GetPixel(x - 3, y), bmp.GetPixel(x + 16 + 2, y));
+                }
+
+                // a click on row 1, then Shift and a click on row 3 select rows 1 to 3
+                Raise(dgv, "OnMouseDown", Click(CellCenter(dgv, 0, 1)));
+                Raise(dgv, "OnKeyDown", new KeyEventArgs(Keys.ShiftKey | Keys.Shift));
+                Raise(dgv, "OnMouseDown", Click(CellCenter(dgv, 0, 3)));
+                Pump(500, () => multi >= 2);
+                Assert.Equal(Keys.ShiftKey, Assert.Single(keys));
+                Assert.True(dgv.IsMultiSelected);
+                Assert.Equal(new[] { 1, 2, 3 }, dgv.SelectedIndexes);
+                Assert.Equal(theme.SelectionBackColor, dgv.Rows[2].DefaultCellStyle.BackColor);
+                Assert.Equal(theme.BackColorSub, dgv.Rows[0].DefaultCellStyle.BackColor);
+                Assert.Equal(theme.BackColorSub, dgv.GetCellColor(0));
+                Assert.Equal(theme.ForeColor, dgv.GetCellColor(1, Melvomex3DataGridView.RequestColor.ForeColor));
+                Raise(dgv, "OnKeyUp", new KeyEventArgs(Keys.ShiftKey));
+
+                // CustomComparer sorts by the first cell, then the next
+                dgv.Sorting(ListSortDirection.Ascending);
+                Assert.Equal(new object[] { "a", 3, "a", 9, "b", 2, "c", 1 }, dgv.Rows.Cast<DataGridViewRow>().SelectMany(r => new[] { r.Cells[0].Value, r.Cells[1].Value }));
+                // a header click flips the direction
+                Raise(dgv, "OnMouseDown", Click(new Point(CellCenter(dgv, 0, 0).X, dgv.ColumnHeadersHeight / 2)));
+                Assert.Equal(ListSortDirection.Descending, dgv.SortDirection);
+                Assert.Equal(new object[] { "c", "b", "a", "a" }, dgv.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value));
+
+                // moves stop at the first and last row
+                Assert.Equal(0, dgv.FocusMoveRow(0, true));
+                Assert.Equal(3, dgv.FocusMoveRow(3));
+                Assert.Equal(2, dgv.FocusMoveRow(3, true));
+                Assert.Equal(0, dgv.ChangeOrderRows(0, true));
+                Assert.Equal(1, dgv.ChangeOrderRows(0));
+                Assert.Equal(new object[] { "b", "c", "a", "a" }, dgv.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value));
+                Assert.Equal(3, dgv.ChangeOrderRows(3));
+                Assert.Equal(9, dgv.ChangeOrderRows(9));
+
+                var csv = Path.Combine(Dir, "grid.csv");
+                dgv.Save(csv);
+                Assert.Equal(new[] { "\"名前\",\"数\"", "\"b\",\"2\"", "\"c\",\"1\"", "\"a\",\"9\"", "\"a\",\"3\"" }, File.ReadAllLines(csv));
+
+                // DataGridViewUtility and UDgv on a plain grid
+                bars.Initialize(new DataGridViewStyle { Columns = { "進捗" }, CheckBox = true, Style = Style.Ocean, Dock = DockStyle.None });
+                Assert.False(bars.Columns[0].ReadOnly);
+                Assert.True(bars.Columns[1].ReadOnly);
+                Assert.Equal(DataGridViewColumnSortMode.NotSortable, bars.Columns[1].SortMode);
+                bars.Columns.RemoveAt(1);
+                var ocean = Theme.Get(Style.Ocean);
+                Assert.Equal(ocean.BackColor, bars.GetCellColor(1));
+                bars.Columns.Add(new DataGridViewProgressBarColumn(Style.Dark) { Maximum = 10 });
+                bars.Columns.Add(new DataGridViewProgressBarColumn());
+                bars.Rows.Add(false, 0, 50); bars.Rows.Add(false, 5, 100); bars.Rows.Add(true, 10, 0);
+                bars.RowSelected(1);
+                Assert.Equal(ocean.SelectionBackColor, bars.Rows[1].DefaultCellStyle.BackColor);
+                Assert.Equal(ocean.BackColorSub, bars.Rows[2].DefaultCellStyle.BackColor);
+                Assert.Equal(2, bars.FocusMoveRow(2));
+                Assert.Equal(1, bars.ChangeOrderRows(2, true));
+                Assert.Equal(10, bars[1, 1].Value);
+                bars.DgvSetStyle(Style.Sakura);
+                Assert.Equal(Theme.Get(Style.Sakura).BackColorSub, bars.BackgroundColor);
+                bars.Rows[0].SetRowsColor(Color.Red);
+                Assert.Equal(Color.Red, bars.Rows[0].DefaultCellStyle.SelectionBackColor);
+                // progress cells paint at Minimum, in between and at Maximum, each with its own value
+                using (var bmp = new Bitmap(bars.Width, bars.Height))
+                    bars.DrawToBitmap(bmp, new Rectangle(Point.Empty, bars.Size));
+                Pump();
+            }
+        }
+
         [Fact]
         public void J49_Tasks()
         {
