@@ -283,6 +283,93 @@ namespace calvaVan.Tests
         }
 
         [Fact]
+        public void J32_ControlHelpers()
+        {
+            var text = new TextBox { Multiline = true, Bounds = new Rectangle(0, 0, 200, 60), Text = string.Join("\r\n", Enumerable.Range(0, 50)) };
+            var tab = new TabControl { Bounds = new Rectangle(0, 100, 200, 100) };
+            tab.TabPages.Add("録画"); tab.TabPages.Add("一覧");
+            var panel = new Panel { Bounds = new Rectangle(300, 100, 100, 100) };
+            var box = new ListBox { Bounds = new Rectangle(300, 300, 100, 100) };
+            using (var form = Shown(text, tab, panel, box))
+            {
+                text.ScrollToBottom();
+                Assert.Equal(text.TextLength, text.SelectionStart);
+                UControl.SetCache(box, true, 3);
+                Assert.Equal(3, UControl.GetCache(box).SelectedIndex);
+                Assert.True(UControl.GetCache(box).IsChanged);
+                Assert.Equal(-1, UControl.GetCache(panel).SelectedIndex);
+                panel.Tag = "other";
+                Assert.Null(UControl.GetCache(panel));
+                Assert.Same(tab.TabPages[1], UControl.GetTabPage(tab, "一覧"));
+                Assert.Null(UControl.GetTabPage(tab, "なし"));
+                UControl.BringTopMost(form);
+                Pump(300);
+                Assert.False(form.TopMost);
+                Assert.Same(form, UControl.GetMainWindow());
+                form.Caption();
+                // the product of the assembly that calls it: under the console runner, calvaVan itself
+                Assert.Equal(" - 0.0.0.0", form.Text);
+                var buffered = typeof(Control).GetProperty("DoubleBuffered", BindingFlags.Instance | BindingFlags.NonPublic);
+                UControl.SetDoubleBuffer(box, true);
+                Assert.True((bool)buffered.GetValue(box));
+
+                // a press, a move and a quick release drag the panel and count as a click
+                UControl.Mouse(panel);
+                Raise(panel, "OnMouseDown", Click(panel.PointToClient(Control.MousePosition)));
+                var grab = panel.PointToClient(Control.MousePosition);
+                Raise(panel, "OnMouseMove", Click(new Point(grab.X + 15, grab.Y + 7)));
+                Raise(panel, "OnMouseUp", Click(grab));
+                Assert.Equal(new Point(315, 107), panel.Location);
+                Assert.True(UControl.IsClick());
+                Raise(panel, "OnMouseMove", Click(new Point(grab.X + 15, grab.Y + 7)));
+                Assert.Equal(new Point(315, 107), panel.Location);
+
+                // only a file list is taken from a drop
+                string[] dropped = null;
+                UControl.DragAndDrop(box, files => dropped = files);
+                var data = new DataObject(DataFormats.FileDrop, new[] { "/tmp/a.ts" });
+                var enter = new DragEventArgs(data, 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
+                Raise(box, "OnDragEnter", enter);
+                Assert.Equal(DragDropEffects.Copy, enter.Effect);
+                var textDrop = new DragEventArgs(new DataObject(DataFormats.Text, "x"), 0, 0, 0, DragDropEffects.All, DragDropEffects.Copy);
+                Raise(box, "OnDragEnter", textDrop);
+                Assert.Equal(DragDropEffects.None, textDrop.Effect);
+                Raise(box, "OnDragDrop", enter);
+                Assert.Equal(new[] { "/tmp/a.ts" }, dropped);
+
+                form.FadeIn(100);
+                Assert.Equal(0, form.Opacity);
+                Pump(2000, () => form.Opacity == 1);
+                Assert.Equal(1, form.Opacity);
+                bool faded = false;
+                form.FadeOut(100, () => faded = true);
+                Pump(2000, () => faded);
+                Assert.Equal(0, form.Opacity);
+
+                // the filter sees the messages of the loop; Mono sends no IME composition message
+                var ime = new ImeStatus();
+                var start = Message.Create(form.Handle, 0x010D, IntPtr.Zero, IntPtr.Zero);
+                ime.PreFilterMessage(ref start);
+                Assert.True(ime.Compositing);
+                form.Invalidate(); Pump();
+                Assert.False(ime.Compositing);
+                Application.RemoveMessageFilter(ime);
+            }
+
+            using (var bmp = new Bitmap(20, 100))
+            using (var g = Graphics.FromImage(bmp))
+            {
+                var mode = g.SmoothingMode;
+                g.FillGradient(new Rectangle(0, 0, 20, 100), Color.Red, Color.Blue, System.Drawing.Drawing2D.LinearGradientMode.Vertical, true);
+                Assert.True(bmp.GetPixel(10, 1).R > 240 && bmp.GetPixel(10, 98).B > 230);
+                Assert.Equal(mode, g.SmoothingMode);
+                g.SetSmoothingMode();
+                Assert.Equal(System.Drawing.Drawing2D.SmoothingMode.AntiAlias, g.SmoothingMode);
+                Assert.Equal(System.Drawing.Text.TextRenderingHint.AntiAlias, g.TextRenderingHint);
+            }
+        }
+
+        [Fact]
         public void J49_Tasks()
         {
             using (var form = Shown())
