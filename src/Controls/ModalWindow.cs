@@ -142,13 +142,16 @@ namespace calvaVan.Controls
         }
 
         /// <summary>
-        /// Home resets the zoom, numpad + and - scale it by 1.2 or 0.8; any other key still
-        /// reapplies the current size and hides the caret.
+        /// Home resets the zoom, numpad + and - scale it by 1.2 or 0.8; any other key but Escape
+        /// still reapplies the current size and hides the caret.
         /// </summary>
         private void Textbox_KeyDown(object sender, KeyEventArgs e)
         {
             switch (e.KeyCode)
             {
+                // Escape has already disposed the window and its text box in KeyDown_Dispose.
+                case Keys.Escape:
+                    return;
                 case Keys.Home:
                     {
                         _fontSize = _defaultFontSize;

@@ -369,6 +369,107 @@ namespace calvaVan.Tests
             }
         }
 
+        public class Recording
+        {
+            [Description("名前")] public string Name { get; set; } = "番組";
+            [Description("サイズ")] public long Size { get; set; } = 1234567;
+            [Description("メモ")] public string Memo { get; set; }
+            public int Hidden { get; set; }
+        }
+
+        /// <summary>Closes each message box that opens and keeps its caption and text.</summary>
+        static System.Windows.Forms.Timer BoxCloser(List<string> seen, Func<Form, bool> then = null)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (var f in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    if (f.GetType().Name.Contains("MessageBox"))
+                    {
+                        var text = f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(f)).OfType<string>();
+                        seen.Add(f.Text + ":" + string.Join("|", text));
+                        f.Close();
+                    }
+                    else if (then != null && then(f)) timer.Stop();
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        [Fact]
+        public void J33_ModalWindow()
+        {
+            var file = Path.Combine(Dir, "view.txt");
+            Common.Log.Write(file, "一行目\r\n二行目", Global.CharCode.ShiftJIS);
+            using (var main = Shown())
+            {
+                var view = new ModalWindow();
+                view.ViewText(file);
+                var box = view.Controls.OfType<TextBox>().Single();
+                Assert.Equal("一行目\r\n二行目", box.Text);
+                Assert.True(box.ReadOnly);
+                float size = box.Font.Size;
+                Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Add));
+                Assert.Equal(size * 1.2f, box.Font.Size, 1);
+                Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Home));
+                Assert.Equal(size, box.Font.Size, 1);
+                Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Escape));
+                Assert.True(view.IsDisposed);
+                view = new ModalWindow();
+                view.ViewText(new List<string> { "a", "b" });
+                Assert.Equal("a\r\nb", view.Controls.OfType<TextBox>().Single().Text);
+                view.Dispose();
+
+                // undo and redo through the history, Ctrl+S writes the file
+                var edit = new ModalWindow();
+                edit.EditText(file, Global.CharCode.ShiftJIS);
+                box = edit.Controls.OfType<TextBox>().Single();
+                box.Text = "変更";
+                Raise(box, "OnKeyUp", new KeyEventArgs(Keys.A));
+                Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Z));
+                Assert.Equal("一行目\r\n二行目", box.Text);
+                Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Y));
+                Assert.Equal("変更", box.Text);
+                var seen = new List<string>();
+                using (BoxCloser(seen))
+                    Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.S));
+                Assert.Equal("変更", Common.Log.Read(file, Global.CharCode.ShiftJIS));
+                Assert.StartsWith("確認:", Assert.Single(seen));
+                edit.Dispose();
+
+                // a rename here is refused: PathInfo.Check takes only X:\ or \\ paths
+                seen.Clear();
+                var rename = new ModalWindow();
+                var enter = new System.Windows.Forms.Timer { Interval = 300 };
+                enter.Tick += (s, e) => { enter.Stop(); Raise(rename.Controls.OfType<TextBox>().Single(), "OnKeyPress", new KeyPressEventArgs('\r')); };
+                enter.Start();
+                using (BoxCloser(seen, f => { if (f != rename || seen.Count == 0) return false; f.Close(); return true; }))
+                    rename.ReName(Dir, "view2.txt");
+                Assert.Contains("ファイル名が不正です.", Assert.Single(seen));
+                Assert.True(File.Exists(file));
+                Assert.False(File.Exists(Path.Combine(Dir, "view2.txt")));
+
+                // the [Description] properties of an object; Esc on the grid closes the window
+                var grid = new ModalWindow();
+                grid.DataGridView(new Recording(), Style.Dark);
+                var dgv = grid.Controls.OfType<Melvomex3DataGridView>().Single();
+                Assert.Equal(new object[] { "名前", "番組", "サイズ", "1,234,567 byte", "メモ", "no value" }, dgv.Rows.Cast<DataGridViewRow>().SelectMany(r => new[] { r.Cells[0].Value, r.Cells[1].Value }));
+                Raise(dgv, "OnKeyDown", new KeyEventArgs(Keys.Escape));
+                Assert.True(grid.IsDisposed);
+
+                var csv = Path.Combine(Dir, "view.csv");
+                Common.Log.Write(csv, "a,b,c\r\n1,2,3\r\n4,5,6", Global.CharCode.ShiftJIS);
+                grid = new ModalWindow();
+                grid.DataGridView(csv);
+                dgv = grid.Controls.OfType<Melvomex3DataGridView>().Single();
+                Assert.Equal(new[] { "Columns0", "Columns1", "Columns2" }, dgv.Columns.Cast<DataGridViewColumn>().Select(c => c.Name));
+                Assert.Equal(new object[] { "4", "5", "6" }, dgv.Rows.Cast<DataGridViewRow>().Last().Cells.Cast<DataGridViewCell>().Select(c => c.Value));
+                grid.Dispose();
+            }
+        }
+
         [Fact]
         public void J49_Tasks()
         {
