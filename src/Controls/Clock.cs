@@ -236,10 +236,11 @@ namespace calvaVan.Controls
                 _clockLabel.BackColor = UColor.GetAdjustColor(_theme.BackColor, 50);
                 _clockLocation.Y = _screen.Top;
             }
-            else if (_screen.Height - Top < _threshold)
+            else if (_screen.Y + _screen.Height - (Top + Height) < _threshold)
             {
                 _clockLabel.BackColor = UColor.GetAdjustColor(_theme.BackColor, 50);
-                _clockLocation.Y = _screen.Height - 5;
+                // Aligns the bottom edge of the window with the bottom edge of the working area.
+                _clockLocation.Y = _screen.Height - Height + _screen.Y;
             }
 
             base.OnMouseMove(e);

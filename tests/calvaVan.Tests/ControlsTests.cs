@@ -389,7 +389,7 @@ namespace calvaVan.Tests
                     {
                         var text = f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(f)).OfType<string>();
                         seen.Add(f.Text + ":" + string.Join("|", text));
-                        f.Close();
+                        f.Controls.OfType<Button>().First().PerformClick();
                     }
                     else if (then != null && then(f)) timer.Stop();
                 }
@@ -467,6 +467,49 @@ namespace calvaVan.Tests
                 Assert.Equal(new[] { "Columns0", "Columns1", "Columns2" }, dgv.Columns.Cast<DataGridViewColumn>().Select(c => c.Name));
                 Assert.Equal(new object[] { "4", "5", "6" }, dgv.Rows.Cast<DataGridViewRow>().Last().Cells.Cast<DataGridViewCell>().Select(c => c.Value));
                 grid.Dispose();
+            }
+        }
+
+        [Fact]
+        public void J34_Clock()
+        {
+            using (var main = Shown())
+            {
+                var clock = new Clock(Style.Dark);
+                clock.DeskTop();
+                Pump(300);
+                var label = clock.Controls.OfType<Label>().Single();
+                Assert.True(clock.Visible);
+                Assert.Equal(Theme.Get(Style.Dark).BackColor, clock.BackColor);
+                label.Text = "";
+                Pump(300);
+                Assert.Matches(@"^\d{4}/\d{2}/\d{2}\(.\) \d{2}:\d{2}:\d{2}$", label.Text);
+                var second = new Clock();
+                second.DeskTop();
+                Assert.False(second.Visible);
+
+                // dragged near the bottom edge, the clock snaps to it and stays on screen
+                var area = Screen.GetWorkingArea(clock);
+                clock.Location = new Point(area.X + 300, area.Bottom - clock.Height - 50);
+                Pump();
+                Cursor.Position = clock.PointToScreen(new Point(5, 5));
+                Pump();
+                Raise(clock, "OnMouseDown", Click(new Point(5, 5)));
+                Raise(clock, "OnMouseMove", Click(new Point(5, 5)));
+                Raise(clock, "OnMouseUp", Click(new Point(5, 5)));
+                Pump();
+                Assert.Equal(area.Bottom, clock.Bottom);
+
+                Raise(clock, "OnMouseDoubleClick", Click(new Point(5, 5)));
+                Pump();
+                // (Mono reads the state back from the window manager later, so the font stays 20 here)
+                Assert.Equal(FormWindowState.Maximized, clock.WindowState);
+                Raise(clock, "OnPreviewKeyDown", new PreviewKeyDownEventArgs(Keys.Escape));
+                Pump();
+                Assert.Equal(FormWindowState.Normal, clock.WindowState);
+                Raise(clock, "OnPreviewKeyDown", new PreviewKeyDownEventArgs(Keys.Escape));
+                Assert.True(clock.IsDisposed);
+                second.Dispose();
             }
         }
 
