@@ -514,6 +514,52 @@ namespace calvaVan.Tests
         }
 
         [Fact]
+        public void J35_SystemInfoLabel()
+        {
+            var strip = new StatusStrip();
+            var label = new SystemInfoLabel { DrivePath = Dir, Style = Style.Dark };
+            strip.Items.Add(label);
+            using (var form = Shown(strip))
+            {
+                var at = new Point(label.Bounds.X + label.Width / 2, label.Bounds.Y + label.Height / 2);
+                Action<MouseButtons> click = b =>
+                {
+                    Raise(strip, "OnMouseMove", Click(at, MouseButtons.None));
+                    Raise(strip, "OnMouseDown", Click(at, b));
+                    Raise(strip, "OnMouseUp", Click(at, b));
+                };
+                click(MouseButtons.Left);
+                Assert.Equal(SystemInfoType.Clock, label.InfoType);
+                label.Start();
+                Pump(700);
+                Assert.Matches(@"^\d{4}/\d{2}/\d{2}\(.\) \d{2}:\d{2}$", label.Text);
+                click(MouseButtons.Left);
+                Assert.Equal(SystemInfoType.ClockSecond, label.InfoType);
+                Assert.Matches(@" \d{2}:\d{2}:\d{2}$", label.Text);
+                click(MouseButtons.Left);
+                Assert.Equal(SystemInfoType.Memory, label.InfoType);
+                Assert.Equal(Common.SystemInfo.GetMemoryInfo().Substring(0, 8), label.Text.Substring(0, 8));
+                click(MouseButtons.Left);
+                Assert.Equal(SystemInfoType.DriveInfo, label.InfoType);
+                Assert.Equal(Common.SystemInfo.GetDiskInfo(Dir), label.Text);
+                click(MouseButtons.Left);
+                Assert.Equal(SystemInfoType.Clock, label.InfoType);
+
+                // a right click gives the strip the menu of modes, the current one checked
+                click(MouseButtons.Right);
+                var menu = strip.ContextMenuStrip;
+                Assert.Equal(new[] { "時計", "時計（秒）", "メモリ", "ドライブ" }, menu.Items.Cast<ToolStripItem>().Select(i => i.Text));
+                Assert.True(((ToolStripMenuItem)menu.Items[0]).Checked);
+                menu.Show(strip, at);
+                Pump();
+                Assert.True(menu.Visible);
+                menu.Items[2].PerformClick();
+                Assert.Equal(SystemInfoType.Memory, label.InfoType);
+                menu.Close();
+            }
+        }
+
+        [Fact]
         public void J49_Tasks()
         {
             using (var form = Shown())
