@@ -79,19 +79,11 @@ namespace calvaVan.Tests
             {
                 Theme.Set(form, Style.Dark);
                 Pump();
-                Assert.Equal(theme.BackColor, form.BackColor);
-                Assert.Equal(theme.BackColor, panel.BackColor);
-                Assert.Equal(theme.BackColorSub, button.BackColor);
-                Assert.Equal(FlatStyle.Flat, button.FlatStyle);
-                Assert.Equal(theme.ForeColor, text.ForeColor);
-                Assert.Equal(BorderStyle.FixedSingle, list.BorderStyle);
                 Assert.IsType<Melvomex3Renderer>(strip.Renderer);
-                Assert.Equal(theme.BackColorSub, strip.BackColor);
-                Assert.Equal(theme.SelectionBackColor, tab.BorderColor);
-                Assert.Equal(theme.ChartColor, bar.BarColor);
-                Assert.Equal(Style.Dark, dgv.Style);
-                Assert.Equal(theme.BackColorSub, dgv.BackgroundColor);
-                Assert.Equal(theme.SelectionBackColor, link.LinkColor);
+                Assert.Equal(new object[] { theme.BackColor, theme.BackColor, theme.BackColorSub, FlatStyle.Flat, theme.ForeColor, BorderStyle.FixedSingle,
+                    theme.BackColorSub, theme.SelectionBackColor, theme.ChartColor, Style.Dark, theme.BackColorSub, theme.SelectionBackColor },
+                    new object[] { form.BackColor, panel.BackColor, button.BackColor, button.FlatStyle, text.ForeColor, list.BorderStyle,
+                    strip.BackColor, tab.BorderColor, bar.BarColor, dgv.Style, dgv.BackgroundColor, link.LinkColor });
                 // a single-line box is highlighted while it has the focus
                 text.Focus(); Pump();
                 Assert.NotEqual(theme.BackColorSub, text.BackColor);
