@@ -254,20 +254,24 @@ namespace calvaVan.Tests
                 bars.Columns.RemoveAt(1);
                 var ocean = Theme.Get(Style.Ocean);
                 Assert.Equal(ocean.BackColor, bars.GetCellColor(1));
-                bars.Columns.Add(new DataGridViewProgressBarColumn(Style.Dark) { Maximum = 10 });
+                // progress cells paint at Minimum, in between and at Maximum, by default in the bright theme
                 bars.Columns.Add(new DataGridViewProgressBarColumn());
-                bars.Rows.Add(false, 0, 50); bars.Rows.Add(false, 5, 100); bars.Rows.Add(true, 10, 0);
+                bars.Rows.Add(false, 50);
+                using (var bmp = new Bitmap(bars.Width, bars.Height))
+                    bars.DrawToBitmap(bmp, new Rectangle(Point.Empty, bars.Size));
+                bars.Columns.Add(new DataGridViewProgressBarColumn(Style.Dark) { Maximum = 10 });
+                bars[2, 0].Value = 0;
+                bars.Rows.Add(false, 100, 5); bars.Rows.Add(true, 0, 10);
                 bars.RowSelected(1);
                 Assert.Equal(ocean.SelectionBackColor, bars.Rows[1].DefaultCellStyle.BackColor);
                 Assert.Equal(ocean.BackColorSub, bars.Rows[2].DefaultCellStyle.BackColor);
                 Assert.Equal(2, bars.FocusMoveRow(2));
                 Assert.Equal(1, bars.ChangeOrderRows(2, true));
-                Assert.Equal(10, bars[1, 1].Value);
+                Assert.Equal(10, bars[2, 1].Value);
                 bars.DgvSetStyle(Style.Sakura);
                 Assert.Equal(Theme.Get(Style.Sakura).BackColorSub, bars.BackgroundColor);
                 bars.Rows[0].SetRowsColor(Color.Red);
                 Assert.Equal(Color.Red, bars.Rows[0].DefaultCellStyle.SelectionBackColor);
-                // progress cells paint at Minimum, in between and at Maximum, each with its own value
                 using (var bmp = new Bitmap(bars.Width, bars.Height))
                     bars.DrawToBitmap(bmp, new Rectangle(Point.Empty, bars.Size));
                 Pump();
