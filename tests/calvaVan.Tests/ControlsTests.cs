@@ -273,8 +273,19 @@ namespace calvaVan.Tests
                 bars.Rows[0].SetRowsColor(Color.Red);
                 Assert.Equal(Color.Red, bars.Rows[0].DefaultCellStyle.SelectionBackColor);
                 using (var bmp = new Bitmap(bars.Width, bars.Height))
+                {
                     bars.DrawToBitmap(bmp, new Rectangle(Point.Empty, bars.Size));
-                Pump();
+                    Func<int, double, Color> at = (row, f) =>
+                    {
+                        var r = bars.GetCellDisplayRectangle(2, row, false);
+                        return bmp.GetPixel(r.X + 6 + (int)((r.Width - 12) * f), r.Y + r.Height / 2);
+                    };
+                    // rows 0, 2 and 1 now hold 0, 5 and 10 of 10
+                    Assert.Equal(at(1, 0.1), at(2, 0.1));
+                    Assert.NotEqual(at(0, 0.1), at(2, 0.1));
+                    Assert.Equal(at(0, 0.9), at(2, 0.9));
+                    Assert.NotEqual(at(1, 0.9), at(2, 0.9));
+                }
             }
         }
 
