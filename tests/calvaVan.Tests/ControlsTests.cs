@@ -153,8 +153,6 @@ namespace calvaVan.Tests
                 tab.SelectedIndex = 1;
                 button.Focus();
                 Pump(400);
-                // screenshot here: import -window root -display :105 /tmp/issue5-shot.png
-                if (Environment.GetEnvironmentVariable("ISSUE5_SHOT") != null) Pump(5000);
                 Assert.Equal(Rgb(bar.BarColor), Pixel(bar, 10, 15));
                 Assert.Equal(Rgb(bar.BackColor), Pixel(bar, 290, 15));
                 // the percentage bar is drawn at the right of the item, half its width
