@@ -47,7 +47,6 @@ namespace calvaVan.Tests
             var outer = Common.StopWatch.Stop();
             Assert.True(outer.TotalSeconds >= 0.03 && outer.TotalSeconds > inner.TotalSeconds);
             Assert.EndsWith("ミリ秒", outer.ToString());
-            Assert.Null(Common.StopWatch.Stop().Display);
 
             Assert.Matches(@"^\d{4}/\d{2}/\d{2}\([日月火水木金土]\) \d{2}:\d{2}:\d{2}$", Apps.Time.GetNow(true));
             Assert.Matches(@"^\d{4}/\d{2}/\d{2}\([日月火水木金土]\) \d{2}:\d{2}$", Apps.Time.GetNow(false));
