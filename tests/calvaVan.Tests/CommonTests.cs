@@ -432,7 +432,7 @@ namespace calvaVan.Tests
             var text = File.ReadAllText(path, Encoding.GetEncoding("shift_jis"));
             Assert.Contains("CallerMemberName: " + nameof(Debug_DumpAndConsoleProgress), text);
             Assert.Contains(nameof(Debug_DumpAndConsoleProgress), text.Substring(text.IndexOf("Exception:")));
-            WaitFor(() => File.ReadAllText(ShellLog).Contains(path));
+            WaitFor(() => File.Exists(ShellLog) && File.ReadAllText(ShellLog).Contains(path));
             Assert.Contains($"explorer.exe /select, {path}", File.ReadAllLines(ShellLog));
 
             var output = new StringWriter();
