@@ -46,7 +46,7 @@ namespace calvaVan.Apps
         /// </summary>
         private static readonly Regex _regexKeyValue = new Regex(@"(?<KEY>\S+)=(?<VALUE>[^\r\n]+?)(\s+)?$", RegexOptions.Multiline);
         private static bool _enableEnvPath = false;
-        private readonly Regex _regexFFMPEGFailed = new Regex(@"invalid\x20data\x20found|conversion\x20failed|output\x20file\x20is\x20empty|moov\x20atom\x20not\x20found|failed\x20setup\x20for\x20format\x20cuda", RegexOptions.IgnoreCase);
+        private static readonly Regex _regexFFMPEGFailed = new Regex(@"invalid\x20data\x20found|conversion\x20failed|output\x20file\x20is\x20empty|moov\x20atom\x20not\x20found|failed\x20setup\x20for\x20format\x20cuda", RegexOptions.IgnoreCase);
         private static readonly string[] _errors = "not allocated,moov atom not found".Split(',');
         /// <summary>
         /// Matches one line of "ffmpeg -codecs" output: a leading space, the capability flag column
@@ -183,6 +183,14 @@ namespace calvaVan.Apps
         }
 
         /// <summary>
+        /// 種類(codec_type)の合う最初のストリーム, 無ければnull
+        /// </summary>
+        private static string GetStream(string path, StreamType type)
+        {
+            return GetStreams(path).FirstOrDefault(s => s.Contains($"codec_type={type.ToString().ToLower()}"));
+        }
+
+        /// <summary>
         /// Stream の件数を取得
         /// </summary>
         /// <param name="path"></param>
@@ -201,18 +209,14 @@ namespace calvaVan.Apps
         public static Dictionary<string, string> GetProperties(string path, StreamType type = StreamType.Video)
         {
             var list = new Dictionary<string, string>();
-            var sections = GetStreams(path);
-            // Fewer than two streams gives an empty result even when a video stream exists, so a
-            // file without audio yields no properties.
-            if (sections.Count < 2)
+            // The stream block whose codec_type is the asked type; a file without one gives no
+            // properties.
+            var stream = GetStream(path, type);
+            if (stream == null)
             {
                 return list;
             }
 
-            // Video is taken as the first stream and audio as the second. Other stream orders
-            // return the other stream's properties.
-            var stream = type == StreamType.Audio ? sections[1] : sections[0];
-            
             var matches = _regexKeyValue.Matches(stream).Cast<Match>().ToList();
             if (matches.Count > 0)
             {
@@ -246,19 +250,10 @@ namespace calvaVan.Apps
             // Unlike GetProperties, keys keep their case and values are raw, including "N/A". The
             // first occurrence of a duplicate key wins.
             List<StreamProperty> ret = new List<StreamProperty>();
-            var sections = GetStreams(path);
-            if (sections.Count < 2)
+            var stream = GetStream(path, type);
+            if (stream == null)
             {
                 return ret;
-            }
-            string stream;
-            if (type == StreamType.Audio)
-            {
-                stream = sections[1];
-            }
-            else
-            {
-                stream = sections[0];
             }
             var matches = _regexKeyValue.Matches(stream).Cast<Match>().ToList();
             if (matches.Count > 0)
@@ -334,9 +329,9 @@ namespace calvaVan.Apps
             // reported.
             var result = Command.Run(_ffprobe, $"-v error -i \"{path}\"", ProcessPriorityClass.Normal, "CheckFile");
 
-            // Empty output, or output without the "moov atom not found" message, counts as a valid
-            // file.
-            return string.IsNullOrEmpty(result) || !result.Contains(_errors[1]);
+            // Empty output, or output without the "moov atom not found" message or another
+            // failure message, counts as a valid file.
+            return string.IsNullOrEmpty(result) || !result.Contains(_errors[1]) && !_regexFFMPEGFailed.IsMatch(result);
         }
 
         /// <summary>
@@ -399,9 +394,8 @@ namespace calvaVan.Apps
                         parameter = param.Combine(" ");
                         Console.WriteLine("parameter:\n\t" + parameter + "\nsaveFileName:\n\t" + f.FullName);
                         #endregion
-                        // Success is judged only by non-empty output from Command.Run. A clip that
-                        // fails is still added to the concat list.
-                        if (Command.Run(_ffmpeg, parameter, ProcessPriorityClass.Normal, "Concat") != string.Empty)
+                        // A clip that fails is still added to the concat list.
+                        if (Succeeded(Command.Run(_ffmpeg, parameter, ProcessPriorityClass.Normal, "Concat"), fileName))
                         {
                             Console.WriteLine("\n\n{0} を再エンコードしました.\n", f.Name);
                         }
@@ -453,9 +447,9 @@ namespace calvaVan.Apps
                 Console.WriteLine("実行コマンド => \n");
                 Console.WriteLine(_ffmpeg + " " + parameter);
 
-                // The call succeeds only if ffmpeg produced output and the joined file exists.
-                sucessed = Command.Run(_ffmpeg, parameter, ProcessPriorityClass.Normal, "Concat") != string.Empty;
-                if (File.Exists(fileName))
+                // The call succeeds only if ffmpeg reported no failure and the joined file exists.
+                sucessed = Succeeded(Command.Run(_ffmpeg, parameter, ProcessPriorityClass.Normal, "Concat"), fileName);
+                if (sucessed)
                 {
                     if (!Directory.Exists(directory))
                     {
@@ -506,6 +500,14 @@ namespace calvaVan.Apps
             }
 
             return sucessed;
+        }
+
+        /// <summary>
+        /// ffmpegが出力し, 失敗のメッセージが無く, 出力ファイルが有れば成功
+        /// </summary>
+        private static bool Succeeded(string result, string output)
+        {
+            return result != string.Empty && !_regexFFMPEGFailed.IsMatch(result) && File.Exists(output);
         }
 
         private static void ProgressInvoker_DataReceived(object sender, DataReceivedEventArgs e)
@@ -603,7 +605,7 @@ namespace calvaVan.Apps
 
                 // StopWatch keeps one timer per thread, so Start and Stop both run on this thread.
                 StopWatch.Start();
-                var sucessed = Command.Run(_ffmpeg, options, ProcessPriorityClass.Normal, "Encode") != string.Empty;
+                var sucessed = Succeeded(Command.Run(_ffmpeg, options, ProcessPriorityClass.Normal, "Encode"), encodedFile);
                 StopWatch.Stop();
                 if (console)
                 {

@@ -177,11 +177,11 @@ namespace calvaVan.Collections {
 		}
 
 		/// <summary>
-		/// Each "$Name" is replaced by the property value as text, in GetProperties order. A null
-		/// value becomes an empty string.
+		/// Each "$Name" is replaced by the property value as text, longer names first, so "$Name"
+		/// does not cut into "$NameOnly". A null value becomes an empty string.
 		/// </summary>
 		public static string ReplaceProperty<T>(this T obj, string text) {
-			var ps = typeof(T).GetProperties().ToList();
+			var ps = typeof(T).GetProperties().OrderByDescending(p => p.Name.Length).ToList();
 			var buffer = text;
 			ps.ForEach(p => {
 				buffer = buffer.Replace("$" + p.Name, $"{p.GetValue(obj)}");

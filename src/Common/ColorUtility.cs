@@ -91,14 +91,13 @@ namespace calvaVan.Common
                 switch (color.Key)
                 {
                     case "R":
-                        // The byte cast wraps around: 250 + 25 gives 19, not 255.
-                        r = (Byte)(color.Value + addNum);
+                        r = (Byte)Math.Min(255, color.Value + addNum);
                         break;
                     case "G":
-                        g = (Byte)(color.Value + addNum);
+                        g = (Byte)Math.Min(255, color.Value + addNum);
                         break;
                     case "B":
-                        b = (Byte)(color.Value + addNum);
+                        b = (Byte)Math.Min(255, color.Value + addNum);
                         break;
                 }
             }

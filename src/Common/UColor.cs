@@ -83,13 +83,13 @@ namespace calvaVan.Common
                 switch (t.Key)
                 {
                     case "R":
-                        r = (byte)(t.Value + addNum);
+                        r = (byte)Math.Min(255, t.Value + addNum);
                         break;
                     case "G":
-                        g = (byte)(t.Value + addNum);
+                        g = (byte)Math.Min(255, t.Value + addNum);
                         break;
                     case "B":
-                        b = (byte)(t.Value + addNum);
+                        b = (byte)Math.Min(255, t.Value + addNum);
                         break;
                 }
             }

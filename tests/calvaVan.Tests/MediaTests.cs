@@ -62,6 +62,9 @@ namespace calvaVan.Tests
             File.WriteAllBytes(cut, bytes.Take(bytes.Length / 2).ToArray());
             Assert.False(FFMPEG.CheckFile(cut));
             Assert.False(FFMPEG.CheckFile(Path.Combine(Dir, "missing.mp4")));
+            var junk = Path.Combine(Dir, "junk.ts");
+            File.WriteAllText(junk, "not a video");
+            Assert.False(FFMPEG.CheckFile(junk));
         }
 
         [Fact]
@@ -77,12 +80,16 @@ namespace calvaVan.Tests
             Assert.Equal("N/A", ex.First(p => p.Name == "nb_read_frames").Value);
             Assert.Equal("", FFMPEG.GetProperty(Clip, "no_such_key", StreamType.Video));
 
-            // Stream blocks: one stream only gives no properties.
+            // Stream blocks: the one of the asked codec_type, in any order; none gives no properties.
             var silent = Path.Combine(Dir, "silent.mp4");
             MakeClip(silent, audio: "");
             Assert.Equal(1, FFMPEG.GetStreamsCount(silent));
-            Assert.Empty(FFMPEG.GetProperties(silent));
-            Assert.Empty(FFMPEG.GetPropertiesEx(silent));
+            Assert.Equal("h264", FFMPEG.GetProperties(silent)["codec_name"]);
+            Assert.Empty(FFMPEG.GetPropertiesEx(silent, StreamType.Audio));
+            var swapped = Path.Combine(Dir, "swapped.mp4");
+            Run("/usr/bin/ffmpeg", $"-v error -y -i \"{Clip}\" -map 0:a -map 0:v -c copy \"{swapped}\"");
+            Assert.Equal("h264", FFMPEG.GetPropertiesEx(swapped).First(p => p.Name == "codec_name").Value);
+            Assert.Equal("aac", FFMPEG.GetProperty(swapped, "codec_name", StreamType.Audio));
         }
 
         [Fact]
@@ -137,6 +144,11 @@ namespace calvaVan.Tests
             Assert.True(FFMPEG.Encode(src, ProcessingUnit.Cpu, false));
             Assert.True(FFMPEG.CheckFile(Path.Combine(dir, "src_1.mp4")));
             Assert.False(FFMPEG.Encode(""));
+            var junk = Path.Combine(dir, "junk.ts");
+            File.WriteAllText(junk, "not a video");
+            Assert.False(FFMPEG.Encode(junk, ProcessingUnit.Cpu, false));
+            Assert.False(File.Exists(Path.Combine(dir, "junk.mp4")));
+            Assert.False(FFMPEG.Encode(Path.Combine(dir, "none.ts"), ProcessingUnit.Cpu, false));
         }
 
         [Fact]
@@ -172,7 +184,9 @@ namespace calvaVan.Tests
             Assert.Equal("file " + Regex.Escape(clips[0].FullName) + Environment.NewLine + "file " + Regex.Escape(clips[1].FullName) + Environment.NewLine, list);
             Assert.Contains("-c:v h264_nvenc", console.ToString());
             Assert.Contains("Input #0, concat", console.ToString());
-            Assert.Equal(File.Exists(Path.Combine(dir, "joined.mp4")), result);
+            // No NVIDIA GPU here: ffmpeg fails, and nothing is moved to the target name.
+            Assert.False(result);
+            Assert.False(File.Exists(Path.Combine(dir, "joined.mp4")));
         }
 
         [Fact]
@@ -183,13 +197,14 @@ namespace calvaVan.Tests
             foreach (Quality q in Enum.GetValues(typeof(Quality)))
             {
                 var ff = encoder.GetParameter("in.ts", "out.mp4", EncoderType.FFMPEG, q, true);
-                Assert.Equal(Path.Combine(SystemPath.Binary, "ffmpeg.exe"), ff.ApplicationPath);
-                Assert.StartsWith("-i \"in.ts\" -vf pullup -r 24000/1001 -crf 22 -acodec copy -bsf:a aac_adtstoasc -s ", ff.Parameters);
+                Assert.Equal(Path.Combine(BinDir, "ffmpeg.exe"), ff.ApplicationPath);
+                Assert.StartsWith("-i \"in.ts\" -c:v libx264 -preset slow -vf pullup -r 24000/1001 -crf 22 -acodec copy -bsf:a aac_adtstoasc -s ", ff.Parameters);
                 Assert.EndsWith(" -aspect 16:9 -threads 2 -err_detect ignore_err -fflags +discardcorrupt -nostdin -y \"out.mp4\"", ff.Parameters);
                 sizes += Regex.Match(ff.Parameters, @"-s (\S+)").Groups[1].Value + " ";
-                Assert.Contains("-acodec aac ", encoder.GetParameter("in.ts", "out.mp4", EncoderType.FFMPEGGPU, q).Parameters);
-                var hb = encoder.GetParameter("in.ts", "out.mp4", EncoderType.HANDBLAKE, q);
-                Assert.Matches("^--input \"in.ts\" --encoder x264 .* --aencoder aac --audio 1 --mixdown auto --width \\d+ --height \\d+ --pixel-aspect 16:9 --crop 0:0:0:0 .* --turbo --output \"out.mp4\"$", hb.Parameters);
+                // The GPU line differs only in the codec.
+                Assert.Equal(ff.Parameters.Replace("-c:v libx264 -preset slow", "-c:v h264_nvenc"), encoder.GetParameter("in.ts", "out.mp4", EncoderType.FFMPEGGPU, q, true).Parameters);
+                var hb = encoder.GetParameter("in.ts", "out.mp4", EncoderType.HANDBLAKE, q, true);
+                Assert.Matches("^--input \"in.ts\" --encoder x264 .* --aencoder copy --audio 1 --mixdown auto --width \\d+ --height \\d+ --pixel-aspect 16:9 --crop 0:0:0:0 .* --turbo --output \"out.mp4\"$", hb.Parameters);
                 Assert.Equal("-SD -1SEG -BUFF 512 -WAIT2 -OUT \"in.ts\" \"out.mp4\"", encoder.GetParameter("in.ts", "out.mp4", EncoderType.TSSPLITTER, q).Parameters);
             }
             Assert.Equal("1280x720 1920x1080 640x360 ", sizes);
@@ -198,7 +213,11 @@ namespace calvaVan.Tests
             encoder.SetAutoSize(true);
             try
             {
-                Assert.Contains("-s 320x240 ", encoder.GetParameter(Clip, "out.mp4", EncoderType.FFMPEG).Parameters);
+                var encoded = Path.Combine(Dir, "encoded.mp4");
+                var line = encoder.GetParameter(Clip, encoded, EncoderType.FFMPEG);
+                Assert.Contains("-s 320x240 ", line.Parameters);
+                Run(line.ApplicationPath, line.Parameters);
+                Assert.Equal("h264", FFMPEG.GetProperty(encoded, "codec_name", StreamType.Video));
             }
             finally
             {

@@ -77,6 +77,7 @@ namespace calvaVan.Tests
             var episodes = new List<Episode> { new Episode { Title = "b", No = 10 }, new Episode { Title = "a", No = 9 } };
             Assert.Equal(new[] { "9:a", "10:b" }, Collection.ReplaceProperties(episodes, "$No:$Title", "No"));
             Assert.Single(Collection.GetRelationItem(episodes, episodes[0], "Title"));
+            Assert.Equal("a.mp4", new Common.PathInfo("a.mp4").ReplaceProperty("$NameOnly$Extention"));
 
             // Indexes wrap at both ends.
             Assert.Equal(0, Collection.GetIndex(names, 2, 1));
@@ -104,6 +105,8 @@ namespace calvaVan.Tests
             Assert.Equal(Color.FromArgb(125, 125, 125), Color.FromArgb(100, 100, 100).GetAdjustColor(25));
             Assert.Equal(Color.FromArgb(175, 175, 175), ColorUtility.GetAdjustColor(Color.FromArgb(200, 200, 200)));
             Assert.Equal(Color.FromArgb(125, 175, 50), UColor.GetVividColor(Color.FromArgb(100, 150, 50)));
+            Assert.Equal(Color.FromArgb(255, 145, 40), UColor.GetVividColor(Color.FromArgb(250, 120, 40)));
+            Assert.Equal(Color.FromArgb(255, 25, 0), ColorUtility.GetVividColor(Color.Red));
             Assert.Equal(Color.FromArgb(55, 55, 55), ColorUtility.GetInvertColor(Color.FromArgb(200, 200, 200)));
             Assert.Equal(Color.FromArgb(255, 255, 255), UColor.GetBinaryColor(Color.FromArgb(128, 128, 128)));
             Assert.Equal(Color.FromArgb(100, 100, 100), UColor.GetGrayColor(Color.FromArgb(50, 100, 150)));

@@ -138,13 +138,13 @@ namespace calvaVan.Apps.Encode
                     ret.DisplayError = ff.DisplayError;
                     break;
                 case EncoderType.FFMPEGGPU:
-                    FFMpegGPU fg = new FFMpegGPU();
+                    FFMpegGPU fg = new FFMpegGPU(audioCopy);
                     ret.Parameters = fg.GetParameter(tmpfile, encFile, quality);
                     ret.ApplicationPath = fg.ApplicationPath;
                     ret.DisplayError = fg.DisplayError;
                     break;
                 case EncoderType.HANDBLAKE:
-                    HandBlake hb = new HandBlake(false);
+                    HandBlake hb = new HandBlake(audioCopy);
                     ret.Parameters = hb.GetParameter(tmpfile, encFile, quality);
                     ret.ApplicationPath = hb.ApplicationPath;
                     ret.DisplayError = hb.DisplayError;

@@ -9,7 +9,7 @@ namespace calvaVan.Apps.Encode
 
         public override string ApplicationPath
         {
-            get => Path.Combine(Global.SystemPath.Binary, "ffmpeg.exe");
+            get => Path.Combine(Global.SystemPath.Binary, "ffmpeg", "ffmpeg.exe");
         }
         public override bool DisplayError
         {
@@ -39,8 +39,9 @@ namespace calvaVan.Apps.Encode
         public string GetParameter(string tmpfile, string encFile, Quality quality = Quality.Normal)
         {
             var rectangle = GenerateParameter(tmpfile, quality);
-            // The quoted input, the video, audio, size and optional options, then the quoted output path.
-            return "-i \"" + tmpfile + "\" " + rectangle + " \"" + encFile + "\"";
+            // The quoted input, the codec and its additional options, the video, audio, size and
+            // optional options, then the quoted output path.
+            return "-i \"" + tmpfile + "\" " + ("-c:v " + _selectedCodec + " " + _additional).Trim() + " " + rectangle + " \"" + encFile + "\"";
         }
     }
 }

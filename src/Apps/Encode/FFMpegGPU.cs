@@ -3,11 +3,11 @@ namespace calvaVan.Apps.Encode
     public class FFMpegGPU: FFMpegCpu
     {
         /// <summary>
-        /// The base constructor runs first with audioCopy false, so all format strings and AAC
-        /// audio come from FFMpegCpu.
+        /// The base constructor runs first, so all format strings and the audio come from
+        /// FFMpegCpu.
         /// </summary>
-        public FFMpegGPU() :
-            base()
+        public FFMpegGPU(bool audioCopy = false) :
+            base(audioCopy)
         {
             _selectedCodec = "h264_nvenc";
             _additional = null;
