@@ -94,9 +94,9 @@ namespace calvaVan.Picture
             {
                 return false;
             }
-            // Only the first byte of the value is read, which holds the orientation on a
-            // little-endian entry.
-            var value = item.Value.FirstOrDefault();
+            // The value (1-8) fills one byte of the SHORT, the first in Intel and the second in
+            // Motorola byte order, so the larger byte is read.
+            var value = item.Value.Max();
             // Values below 3 need no rotation here, so they report false without touching the
             // image.
             if (value < 3)

@@ -43,8 +43,9 @@ namespace calvaVan.Pictures
                 return false;
             }
 
-            // Only the first byte of the value is read.
-            var orientationData = item.Value.FirstOrDefault();
+            // The value (1-8) fills one byte of the SHORT, the first in Intel and the second in
+            // Motorola byte order, so the larger byte is read.
+            var orientationData = item.Value.Max();
             if (orientationData < 3)
             {
                 return false;

@@ -56,11 +56,14 @@ namespace calvaVan.Tests
             "-f lavfi -i color=red:s=20x10:d=0.2:r=5 -f lavfi -i color=blue:s=20x10:d=0.2:r=5 " +
             "-filter_complex [0][1]concat=n=2:v=1,split[a][b];[a]palettegen[p];[b][p]paletteuse");
 
-        // A 16x8 JPEG, left half red, with an APP1 Exif block holding only the orientation tag.
-        static string Jpeg(int orientation)
+        // A 16x8 JPEG, left half red, with an APP1 Exif block holding only the orientation tag,
+        // in Intel byte order or (mm) in Motorola byte order.
+        static string Jpeg(int orientation, bool mm = false)
         {
-            var path = Save(Bands(16, 8, Red, Blue), $"exif{orientation}.jpg", ImageFormat.Jpeg);
-            var exif = new byte[] { 0xFF, 0xE1, 0, 34, 0x45, 0x78, 0x69, 0x66, 0, 0, 0x49, 0x49, 42, 0, 8, 0, 0, 0,
+            var path = Save(Bands(16, 8, Red, Blue), $"exif{orientation}{mm}.jpg", ImageFormat.Jpeg);
+            var exif = mm ? new byte[] { 0xFF, 0xE1, 0, 34, 0x45, 0x78, 0x69, 0x66, 0, 0, 0x4D, 0x4D, 0, 42, 0, 0, 0, 8,
+                0, 1, 1, 0x12, 0, 3, 0, 0, 0, 1, 0, (byte)orientation, 0, 0, 0, 0, 0, 0 }
+                : new byte[] { 0xFF, 0xE1, 0, 34, 0x45, 0x78, 0x69, 0x66, 0, 0, 0x49, 0x49, 42, 0, 8, 0, 0, 0,
                 1, 0, 0x12, 1, 3, 0, 1, 0, 0, 0, (byte)orientation, 0, 0, 0, 0, 0, 0, 0 };
             var bytes = File.ReadAllBytes(path);
             File.WriteAllBytes(path, bytes.Take(2).Concat(exif).Concat(bytes.Skip(2)).ToArray());
@@ -272,8 +275,13 @@ namespace calvaVan.Tests
             using (var b = (Bitmap)Image.FromFile(Jpeg(1))) Assert.False(b.SetOrientationByExif());
             using (var b = (Bitmap)Image.FromFile(Jpeg(3)))
                 Assert.True(b.SetOrientationByExif() && IsBlue(b.GetPixel(2, 4)) && IsRed(b.GetPixel(13, 4)));
-            using (var b = (Bitmap)Image.FromFile(Jpeg(6)))
-                Assert.True(b.SetOrientationByExif() && b.Size == new Size(8, 16) && IsRed(b.GetPixel(4, 2)));
+            foreach (var mm in new[] { false, true })
+            {
+                using (var b = (Bitmap)Image.FromFile(Jpeg(6, mm)))
+                    Assert.True(b.SetOrientationByExif() && b.Size == new Size(8, 16) && IsRed(b.GetPixel(4, 2)), $"mm {mm}");
+                using (var b = (Bitmap)Image.FromFile(Jpeg(6, mm)))
+                    Assert.True(Old.ImageFilter.SetOrientationFromExif(b, true) && b.Size == new Size(8, 16), $"old mm {mm}");
+            }
             using (var b = (Bitmap)Image.FromFile(Jpeg(8)))
                 Assert.True(b.SetOrientationByExif() && IsRed(b.GetPixel(4, 13)));
             using (var b = (Bitmap)Image.FromFile(Jpeg(3)))
