@@ -161,15 +161,16 @@ namespace calvaVan.Pictures
                         return null;
                     }
 
-                    using (var bm = new Bitmap(fs))
+                    // Loaded from the path, as libgdiplus gives EXIF properties only then.
+                    using (var bm = new Bitmap(path))
                     {
                         if (!IsAnimateImage(bm))
                         {
                             // This runs before the copy, so whatever it changes on bm carries into
                             // the returned bitmap.
                             ImageProcessor.SetOrientationByExif(bm);
-                            // The copy does not depend on fs, so it stays usable after the stream
-                            // closes.
+                            // The copy does not depend on the file, so it stays usable after bm
+                            // frees it.
                             return new Bitmap(bm);
                         }
                     }

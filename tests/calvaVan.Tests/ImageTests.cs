@@ -105,6 +105,7 @@ namespace calvaVan.Tests
             Assert.True(IsBlue(Images.Read(png).GetPixel(3, 1)));
             Assert.Null(Images.Read(Path.Combine(Dir, "none.png")));
             using (var bmp = Images.Read(png, out var anime)) Assert.False(anime || bmp == null);
+            using (var bmp = Images.Read(Jpeg(6, true), out _)) Assert.True(bmp.Size == new Size(8, 16) && IsRed(bmp.GetPixel(4, 2)));
             using (var bmp = Images.Read(gif, out var anime)) Assert.True(anime && bmp.GetFrameCount(FrameDimension.Time) == 2);
             File.WriteAllText(Path.Combine(Dir, "bad.png"), "not an image");
             Assert.Null(Images.Read(Path.Combine(Dir, "bad.png"), out _));
