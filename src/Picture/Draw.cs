@@ -135,10 +135,15 @@ namespace calvaVan.Picture {
 					}
 				}
 				this.Effect = effect;
-				// The filter and flip change bmp itself, which is why callers pass copies.
+				// The filter changes bmp itself, which is why callers pass copies.
 				ImageFilter.Decolor(bmp, this.Effect);
 
 				if (flip == true) {
+					// libgdiplus ignores flips on a bitmap a Graphics was made on (as on a copy),
+					// so a clone of it is flipped.
+					using (var old = bmp) {
+						bmp = (Bitmap)old.Clone();
+					}
 					bmp.RotateFlip(RotateFlipType.RotateNoneFlipX);
 				}
 

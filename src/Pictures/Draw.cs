@@ -112,7 +112,7 @@ namespace calvaVan.Pictures
             }
             else
             {
-                // The filter and flip below change the bitmap in place, and it is disposed after
+                // The filter below changes the bitmap in place, and it is disposed after
                 // drawing. A bitmap passed in must not be reused by the caller. When none is
                 // given, a copy of _currentBmp is used.
                 if (bmp == null) bmp = new Bitmap(_currentBmp);
@@ -128,7 +128,9 @@ namespace calvaVan.Pictures
                     // Even ImageFilters.None goes through Decolor, so an inversion switched on by
                     // ImageProcessor.Invert still applies.
                     bmp.Decolor(Effect);
-                    if (flip) bmp.RotateFlip(RotateFlipType.RotateNoneFlipX);
+                    // libgdiplus ignores flips on a bitmap a Graphics was made on (as on the copy
+                    // above), so a clone of it is flipped.
+                    if (flip) using (var old = bmp) (bmp = (Bitmap)old.Clone()).RotateFlip(RotateFlipType.RotateNoneFlipX);
                     _g.DrawImage(bmp, points, srcRect, GraphicsUnit.Pixel);
 
                     _pbx.Refresh(); bmp.Dispose();

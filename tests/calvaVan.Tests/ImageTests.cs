@@ -302,10 +302,10 @@ namespace calvaVan.Tests
             {
                 d.DrawImage();
                 Assert.True(IsRed(Px(pbx.Image, 50, 50)) && IsBlue(Px(pbx.Image, 150, 50)));
-                // libgdiplus ignores the flip (README), so it is not drawn here.
-                d.DrawImage(null, ImageFilters.Gray);
-                Assert.Equal(Color.FromArgb(76, 76, 76).ToArgb(), Px(pbx.Image, 50, 50).ToArgb());
-                Assert.Equal(Color.FromArgb(29, 29, 29).ToArgb(), Px(pbx.Image, 150, 50).ToArgb());
+                // Flipped: blue on the left.
+                d.DrawImage(null, ImageFilters.Gray, true);
+                Assert.Equal(Color.FromArgb(29, 29, 29).ToArgb(), Px(pbx.Image, 50, 50).ToArgb());
+                Assert.Equal(Color.FromArgb(76, 76, 76).ToArgb(), Px(pbx.Image, 150, 50).ToArgb());
                 d.Move(20, 0, new PointF(0, 0));
                 Assert.True(Px(pbx.Image, 10, 50).ToArgb() == Color.White.ToArgb() && Px(pbx.Image, 40, 50).R == 76);
                 Assert.Equal(300f, d.Scale(1, new PointF(0, 0)), 3);
@@ -328,6 +328,8 @@ namespace calvaVan.Tests
             {
                 d.DrawImage();
                 Assert.True(IsRed(Px(pbx.Image, 60, 50)) && Px(pbx.Image, 10, 50).ToArgb() == Color.White.ToArgb());
+                d.DrawImage(null, Old.ImageFilter.Mode.None, true);
+                Assert.True(IsBlue(Px(pbx.Image, 60, 50)) && IsRed(Px(pbx.Image, 140, 50)));
                 d.SetdrawBackGround(true);
                 d.Move(0, 0, new PointF(0, 0));
                 Assert.True(Px(pbx.Image, 10, 50).R > 200 && Px(pbx.Image, 10, 50).G < 150 && IsRed(Px(pbx.Image, 60, 50)));
