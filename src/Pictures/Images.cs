@@ -664,8 +664,8 @@ namespace calvaVan.Pictures
         /// <returns></returns>
         public static Bitmap GetInitializeImage(string text, Size size)
         {
-            // Each space becomes a line break, so every word gets its own line around the centre
-            // point. A null text throws here.
+            // Each space becomes a line break, so every word gets its own line, each centred in
+            // the image. A null text throws here.
             text = text.Replace(" ", "\n");
             var initBmp = new Bitmap(size.Width, size.Height);
             using (var format = GetStringFormat())
@@ -677,7 +677,7 @@ namespace calvaVan.Pictures
                     var ft = new Font("メイリオ", 14.0f, FontStyle.Bold);
 
                     var sizef = grap.MeasureString(text, ft, initBmp.Width, format);
-                    grap.DrawString(text, ft, Brushes.Gray, initBmp.Width / 2, initBmp.Height / 2, format);
+                    grap.DrawString(text, ft, Brushes.Gray, new RectangleF(0, 0, initBmp.Width, initBmp.Height), format);
                 }
             }
 

@@ -384,14 +384,18 @@ namespace calvaVan.Tests
         [Fact]
         public void J48_InitializeImage_DrawsText()
         {
-            var bmp = Images.GetInitializeImage("画像 なし", new Size(160, 90));
+            var bmp = Images.GetInitializeImage("画像 なし ありません", new Size(160, 90));
             bmp.Save(Path.Combine(Dir, "initialize.png"), ImageFormat.Png);
             Assert.Equal(Color.AliceBlue.ToArgb(), bmp.GetPixel(0, 0).ToArgb());
-            // GetStringFormat centres the two lines (one a word) on the image.
+            // GetStringFormat centres the three lines (one a word) on the image, each line on its own.
             var ink = Enumerable.Range(0, 160 * 90).Where(i => bmp.GetPixel(i % 160, i / 160).ToArgb() != Color.AliceBlue.ToArgb()).ToList();
             Assert.True(ink.Count > 100, $"{ink.Count} pixels of text");
-            Assert.InRange((ink.Min(i => i % 160) + ink.Max(i => i % 160)) / 2, 75, 85);
             Assert.InRange((ink.First() / 160 + ink.Last() / 160) / 2, 40, 50);
+            // Rows of ink split by blank rows make the lines.
+            var rows = ink.GroupBy(i => i / 160).ToList();
+            var lines = rows.GroupBy(r => r.Key - rows.IndexOf(r), r => r.Select(i => i % 160)).Select(l => l.SelectMany(x => x).ToList());
+            var centres = lines.Select(l => (l.Min() + l.Max()) / 2).ToList();
+            Assert.True(centres.Count == 3 && centres.All(x => x >= 75 && x <= 85), string.Join(", ", centres));
         }
     }
 }
