@@ -474,7 +474,8 @@ namespace calvaVan.Pictures
                     var bytes = System.Convert.FromBase64String(base64);
                     using (var ms = new MemoryStream(bytes))
                     {
-                        return new Bitmap(ms);
+                        // Image.FromStream throws on bad data, which Mono's new Bitmap(stream) does not.
+                        return (Bitmap)Image.FromStream(ms);
                     }
                 }
                 catch (Exception e)

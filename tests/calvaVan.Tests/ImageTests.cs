@@ -117,6 +117,7 @@ namespace calvaVan.Tests
             var b64 = Images.ToBase64(Images.Read(png));
             Assert.True(IsBlue(Images.FromBase64(b64).GetPixel(2, 0)));
             Assert.Null(Images.FromBase64("!!"));
+            Assert.Null(Images.FromBase64(Convert.ToBase64String(new byte[] { 1, 2, 3 })));
             Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, Images.ImageToByteArray(png).Take(4));
             Assert.Equal(ImageFormat.Jpeg, Images.GetImageFormat(".jpeg"));
             Assert.Equal(ImageFormat.Png, Images.GetImageFormat(".webp"));
