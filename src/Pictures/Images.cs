@@ -161,15 +161,16 @@ namespace calvaVan.Pictures
                         return null;
                     }
 
-                    using (var bm = new Bitmap(fs))
+                    // Loaded from the path, as libgdiplus gives EXIF properties only then.
+                    using (var bm = new Bitmap(path))
                     {
                         if (!IsAnimateImage(bm))
                         {
                             // This runs before the copy, so whatever it changes on bm carries into
                             // the returned bitmap.
                             ImageProcessor.SetOrientationByExif(bm);
-                            // The copy does not depend on fs, so it stays usable after the stream
-                            // closes.
+                            // The copy does not depend on the file, so it stays usable after bm
+                            // frees it.
                             return new Bitmap(bm);
                         }
                     }
@@ -473,7 +474,8 @@ namespace calvaVan.Pictures
                     var bytes = System.Convert.FromBase64String(base64);
                     using (var ms = new MemoryStream(bytes))
                     {
-                        return new Bitmap(ms);
+                        // Image.FromStream throws on bad data, which Mono's new Bitmap(stream) does not.
+                        return (Bitmap)Image.FromStream(ms);
                     }
                 }
                 catch (Exception e)
@@ -663,8 +665,8 @@ namespace calvaVan.Pictures
         /// <returns></returns>
         public static Bitmap GetInitializeImage(string text, Size size)
         {
-            // Each space becomes a line break, so every word gets its own line around the centre
-            // point. A null text throws here.
+            // Each space becomes a line break, so every word gets its own line, each centred in
+            // the image. A null text throws here.
             text = text.Replace(" ", "\n");
             var initBmp = new Bitmap(size.Width, size.Height);
             using (var format = GetStringFormat())
@@ -676,7 +678,7 @@ namespace calvaVan.Pictures
                     var ft = new Font("メイリオ", 14.0f, FontStyle.Bold);
 
                     var sizef = grap.MeasureString(text, ft, initBmp.Width, format);
-                    grap.DrawString(text, ft, Brushes.Gray, initBmp.Width / 2, initBmp.Height / 2, format);
+                    grap.DrawString(text, ft, Brushes.Gray, new RectangleF(0, 0, initBmp.Width, initBmp.Height), format);
                 }
             }
 

@@ -56,11 +56,14 @@ namespace calvaVan.Tests
             "-f lavfi -i color=red:s=20x10:d=0.2:r=5 -f lavfi -i color=blue:s=20x10:d=0.2:r=5 " +
             "-filter_complex [0][1]concat=n=2:v=1,split[a][b];[a]palettegen[p];[b][p]paletteuse");
 
-        // A 16x8 JPEG, left half red, with an APP1 Exif block holding only the orientation tag.
-        static string Jpeg(int orientation)
+        // A 16x8 JPEG, left half red, with an APP1 Exif block holding only the orientation tag,
+        // in Intel byte order or (mm) in Motorola byte order.
+        static string Jpeg(int orientation, bool mm = false)
         {
-            var path = Save(Bands(16, 8, Red, Blue), $"exif{orientation}.jpg", ImageFormat.Jpeg);
-            var exif = new byte[] { 0xFF, 0xE1, 0, 34, 0x45, 0x78, 0x69, 0x66, 0, 0, 0x49, 0x49, 42, 0, 8, 0, 0, 0,
+            var path = Save(Bands(16, 8, Red, Blue), $"exif{orientation}{mm}.jpg", ImageFormat.Jpeg);
+            var exif = mm ? new byte[] { 0xFF, 0xE1, 0, 34, 0x45, 0x78, 0x69, 0x66, 0, 0, 0x4D, 0x4D, 0, 42, 0, 0, 0, 8,
+                0, 1, 1, 0x12, 0, 3, 0, 0, 0, 1, 0, (byte)orientation, 0, 0, 0, 0, 0, 0 }
+                : new byte[] { 0xFF, 0xE1, 0, 34, 0x45, 0x78, 0x69, 0x66, 0, 0, 0x49, 0x49, 42, 0, 8, 0, 0, 0,
                 1, 0, 0x12, 1, 3, 0, 1, 0, 0, 0, (byte)orientation, 0, 0, 0, 0, 0, 0, 0 };
             var bytes = File.ReadAllBytes(path);
             File.WriteAllBytes(path, bytes.Take(2).Concat(exif).Concat(bytes.Skip(2)).ToArray());
@@ -102,6 +105,7 @@ namespace calvaVan.Tests
             Assert.True(IsBlue(Images.Read(png).GetPixel(3, 1)));
             Assert.Null(Images.Read(Path.Combine(Dir, "none.png")));
             using (var bmp = Images.Read(png, out var anime)) Assert.False(anime || bmp == null);
+            using (var bmp = Images.Read(Jpeg(6, true), out _)) Assert.True(bmp.Size == new Size(8, 16) && IsRed(bmp.GetPixel(4, 2)));
             using (var bmp = Images.Read(gif, out var anime)) Assert.True(anime && bmp.GetFrameCount(FrameDimension.Time) == 2);
             File.WriteAllText(Path.Combine(Dir, "bad.png"), "not an image");
             Assert.Null(Images.Read(Path.Combine(Dir, "bad.png"), out _));
@@ -113,6 +117,7 @@ namespace calvaVan.Tests
             var b64 = Images.ToBase64(Images.Read(png));
             Assert.True(IsBlue(Images.FromBase64(b64).GetPixel(2, 0)));
             Assert.Null(Images.FromBase64("!!"));
+            Assert.Null(Images.FromBase64(Convert.ToBase64String(new byte[] { 1, 2, 3 })));
             Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, Images.ImageToByteArray(png).Take(4));
             Assert.Equal(ImageFormat.Jpeg, Images.GetImageFormat(".jpeg"));
             Assert.Equal(ImageFormat.Png, Images.GetImageFormat(".webp"));
@@ -272,8 +277,13 @@ namespace calvaVan.Tests
             using (var b = (Bitmap)Image.FromFile(Jpeg(1))) Assert.False(b.SetOrientationByExif());
             using (var b = (Bitmap)Image.FromFile(Jpeg(3)))
                 Assert.True(b.SetOrientationByExif() && IsBlue(b.GetPixel(2, 4)) && IsRed(b.GetPixel(13, 4)));
-            using (var b = (Bitmap)Image.FromFile(Jpeg(6)))
-                Assert.True(b.SetOrientationByExif() && b.Size == new Size(8, 16) && IsRed(b.GetPixel(4, 2)));
+            foreach (var mm in new[] { false, true })
+            {
+                using (var b = (Bitmap)Image.FromFile(Jpeg(6, mm)))
+                    Assert.True(b.SetOrientationByExif() && b.Size == new Size(8, 16) && IsRed(b.GetPixel(4, 2)), $"mm {mm}");
+                using (var b = (Bitmap)Image.FromFile(Jpeg(6, mm)))
+                    Assert.True(Old.ImageFilter.SetOrientationFromExif(b, true) && b.Size == new Size(8, 16), $"old mm {mm}");
+            }
             using (var b = (Bitmap)Image.FromFile(Jpeg(8)))
                 Assert.True(b.SetOrientationByExif() && IsRed(b.GetPixel(4, 13)));
             using (var b = (Bitmap)Image.FromFile(Jpeg(3)))
@@ -293,10 +303,10 @@ namespace calvaVan.Tests
             {
                 d.DrawImage();
                 Assert.True(IsRed(Px(pbx.Image, 50, 50)) && IsBlue(Px(pbx.Image, 150, 50)));
-                // libgdiplus ignores the flip (README), so it is not drawn here.
-                d.DrawImage(null, ImageFilters.Gray);
-                Assert.Equal(Color.FromArgb(76, 76, 76).ToArgb(), Px(pbx.Image, 50, 50).ToArgb());
-                Assert.Equal(Color.FromArgb(29, 29, 29).ToArgb(), Px(pbx.Image, 150, 50).ToArgb());
+                // Flipped: blue on the left.
+                d.DrawImage(null, ImageFilters.Gray, true);
+                Assert.Equal(Color.FromArgb(29, 29, 29).ToArgb(), Px(pbx.Image, 50, 50).ToArgb());
+                Assert.Equal(Color.FromArgb(76, 76, 76).ToArgb(), Px(pbx.Image, 150, 50).ToArgb());
                 d.Move(20, 0, new PointF(0, 0));
                 Assert.True(Px(pbx.Image, 10, 50).ToArgb() == Color.White.ToArgb() && Px(pbx.Image, 40, 50).R == 76);
                 Assert.Equal(300f, d.Scale(1, new PointF(0, 0)), 3);
@@ -319,6 +329,8 @@ namespace calvaVan.Tests
             {
                 d.DrawImage();
                 Assert.True(IsRed(Px(pbx.Image, 60, 50)) && Px(pbx.Image, 10, 50).ToArgb() == Color.White.ToArgb());
+                d.DrawImage(null, Old.ImageFilter.Mode.None, true);
+                Assert.True(IsBlue(Px(pbx.Image, 60, 50)) && IsRed(Px(pbx.Image, 140, 50)));
                 d.SetdrawBackGround(true);
                 d.Move(0, 0, new PointF(0, 0));
                 Assert.True(Px(pbx.Image, 10, 50).R > 200 && Px(pbx.Image, 10, 50).G < 150 && IsRed(Px(pbx.Image, 60, 50)));
@@ -373,14 +385,18 @@ namespace calvaVan.Tests
         [Fact]
         public void J48_InitializeImage_DrawsText()
         {
-            var bmp = Images.GetInitializeImage("画像 なし", new Size(160, 90));
+            var bmp = Images.GetInitializeImage("画像 なし ありません", new Size(160, 90));
             bmp.Save(Path.Combine(Dir, "initialize.png"), ImageFormat.Png);
             Assert.Equal(Color.AliceBlue.ToArgb(), bmp.GetPixel(0, 0).ToArgb());
-            // GetStringFormat centres the two lines (one a word) on the image.
+            // GetStringFormat centres the three lines (one a word) on the image, each line on its own.
             var ink = Enumerable.Range(0, 160 * 90).Where(i => bmp.GetPixel(i % 160, i / 160).ToArgb() != Color.AliceBlue.ToArgb()).ToList();
             Assert.True(ink.Count > 100, $"{ink.Count} pixels of text");
-            Assert.InRange((ink.Min(i => i % 160) + ink.Max(i => i % 160)) / 2, 75, 85);
             Assert.InRange((ink.First() / 160 + ink.Last() / 160) / 2, 40, 50);
+            // Rows of ink split by blank rows make the lines.
+            var rows = ink.GroupBy(i => i / 160).ToList();
+            var lines = rows.GroupBy(r => r.Key - rows.IndexOf(r), r => r.Select(i => i % 160)).Select(l => l.SelectMany(x => x).ToList());
+            var centres = lines.Select(l => (l.Min() + l.Max()) / 2).ToList();
+            Assert.True(centres.Count == 3 && centres.All(x => x >= 75 && x <= 85), string.Join(", ", centres));
         }
     }
 }
