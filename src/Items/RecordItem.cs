@@ -159,7 +159,6 @@ namespace calvaVan.Items {
                 Tag = TVDB.TryGetTag(fi.FullName);
                 HashTag = "#" + Tag;
                 ProgramName = TVDB.GetProgramName(fi.FullName, 50);
-                SubProgramName = TVDB.GetSubProgramName(fi.Name);
 
                 HasSeries = TVDB.HasSeries(fi.FullName);
                 if( !HasSeries ) {
@@ -171,6 +170,7 @@ namespace calvaVan.Items {
                 else {
                     Name = fi.Name;
                 }
+                SubProgramName = TVDB.GetSubProgramName(Name);
 
                 WithOutExtension = Name.Replace(fi.Extension, "");
                 Attributes = fi.Attributes;

@@ -65,6 +65,7 @@ namespace calvaVan.Tests
             Assert.Equal("#アニメ", rec.HashTag);
             Assert.Equal("番組", rec.ProgramName);
             Assert.Equal("番組.ts", rec.Name);
+            Assert.Null(rec.SubProgramName);
             Assert.Equal(1000, rec.Length);
             Assert.False(string.IsNullOrEmpty(rec.Size));
             Assert.True(rec.IsRoot);
