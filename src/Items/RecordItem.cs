@@ -456,7 +456,7 @@ namespace calvaVan.Items {
                     type = DifferenceType.Moved;
                 }
                 Console.WriteLine("\t=> 増減確認");
-                if( isChanged ) {
+                if( isChanged || newList.Count != localFiles.Count ) {
                     count += FileChanged(newList, localFiles, out bool isGain);
                     type = isGain ? DifferenceType.Increase : DifferenceType.Decrease;
                 }

@@ -160,6 +160,12 @@ namespace calvaVan.Tests
             var now = moved.Items.Single(i => i.Length == 1000);
             Assert.Equal((old.Id, true, false), (now.Id, now.BookMark, now.IsRoot));
             Assert.Contains("ARCHIVES", now.FullName);
+
+            File.Delete(Path.Combine(_root, "番組 (20200102-2100).mp4"));
+            Make("新番組 (20200106-2200).ts", 800);
+            var both = await RecordItem.CheckUpDate(_root, moved.Items);
+            Assert.Equal((true, DifferenceType.Increase, 0, 6), (both.IsChanged, both.Type, both.Count, both.Items.Count));
+            Assert.Contains(both.Items, i => i.FileName.StartsWith("新番組"));
         }
 
         [Fact]
