@@ -405,12 +405,14 @@ namespace calvaVan.Items {
                                               _ctnSub.ThrowIfCancellationRequested();
                                               return !IsDenyDirectory(f.DirectoryName) && _allowExtentions.Contains(f.Extension);
                                           });
-                // A cancelled scan comes back empty, so it must stop here before source is cleared.
+                // A cancelled scan comes back empty, so it must stop here before it counts as all deleted.
                 _ctnSub.ThrowIfCancellationRequested();
-                // With no matching files on disk, the caller's list is emptied in place, yet the
-                // result reports no change.
+                // With no matching files on disk, every entry is reported removed and the empty
+                // newList is handed back. source is left as it is.
                 if( diskCount == 0 ) {
-                    source.Clear();
+                    isChanged = true;
+                    type = DifferenceType.Decrease;
+                    count = source.Count;
                     return item;
                 }
 

@@ -166,6 +166,11 @@ namespace calvaVan.Tests
             var both = await RecordItem.CheckUpDate(_root, moved.Items);
             Assert.Equal((true, DifferenceType.Increase, 0, 6), (both.IsChanged, both.Type, both.Count, both.Items.Count));
             Assert.Contains(both.Items, i => i.FileName.StartsWith("新番組"));
+
+            Directory.Delete(_root, true);
+            Directory.CreateDirectory(_root);
+            var none = await RecordItem.CheckUpDate(_root, both.Items);
+            Assert.Equal((true, DifferenceType.Decrease, 6, 0, 6), (none.IsChanged, none.Type, none.Count, none.Items.Count, both.Items.Count));
         }
 
         [Fact]
