@@ -637,6 +637,7 @@ namespace calvaVan.Items {
                         var fi = localFiles.FirstOrDefault(f => f == item);
                         if( fi == default ) {
                             Console.WriteLine("みつかりません => " + item.FullName);
+                            source.Remove(item);
                             continue;
                         }
                         Console.WriteLine(fi);
@@ -644,6 +645,7 @@ namespace calvaVan.Items {
                         Collection.Replace(source, item, new RecordItem(fi.FullName, item));
                     }
                 }
+                source.AddRange(localFiles.Except(source, new CompareFullName()));
             }
             return true;
         }

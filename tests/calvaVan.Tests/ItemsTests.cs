@@ -210,6 +210,11 @@ namespace calvaVan.Tests
             Assert.True(RecordItem.Test(_root, ref source));
             var now = source.Single(i => i.Length == 1000);
             Assert.Equal((old.Id, Path.Combine(_root, "ARCHIVES", old.FileName)), (now.Id, now.FullName));
+            File.Delete(Path.Combine(_root, "番組 (20200102-2100).mp4"));
+            Make("新番組 (20200106-2200).ts", 800);
+            Assert.True(RecordItem.Test(_root, ref source));
+            Assert.Equal((6, 6), (source.Count, source.Count(i => File.Exists(i.FullName))));
+            Assert.Contains(source, i => i.FileName.StartsWith("新番組"));
         }
 
         [Fact]
