@@ -582,7 +582,7 @@ namespace calvaVan.Items {
         public static bool CheckUpDateCancel() {
             _canceled = true;
             UTask.Dispose(ref _taskSub, ref _ctsSub, _canceled);
-            return _canceled;
+            return true;
         }
 
         /// <summary>

@@ -186,7 +186,7 @@ namespace calvaVan.Tests
             var task = RecordItem.CheckUpDate(_root, source);
             bool Started() { lock (sync) return log.ToString().Contains("検査開始"); }
             while (!Started()) await Task.Delay(1);
-            RecordItem.CheckUpDateCancel();
+            Assert.True(RecordItem.CheckUpDateCancel());
             var result = await task;
             Console.SetOut(stdout);
             Assert.Equal(3006, source.Count);
