@@ -211,8 +211,8 @@ namespace calvaVan.Items
         }
 
         /// <summary>
-        /// The parsed genres are only written to the console; the caller's list gains just the
-        /// "すべて" entry, added in finally even when reading fails.
+        /// The caller's list gains "すべて" and then the genres of the set TVDB file, distinct and
+        /// in natural order ("#" before each when addSharp); "すべて" is added even when reading fails.
         /// </summary>
         public static List<string> GetGenreListByLinq(List<string> list, bool addSharp = false)
         {
@@ -221,7 +221,7 @@ namespace calvaVan.Items
                 list = new List<string>();
             }
 
-            if (!File.Exists(SystemPath.TVDB))
+            if (!File.Exists(_tVDBPath))
             {
                 return list;
             }
@@ -229,10 +229,8 @@ namespace calvaVan.Items
             List<string> rlist = new List<string>() { "すべて" };
             try
             {
-                List<CsvItem> genre = GetCsvDB(SystemPath.TVDB, 1, true);
-#pragma warning disable S3267 // Loops should be simplified with "LINQ" expressions
-                genre.ForEach(c => Console.WriteLine(c.Cell1 + ", " + c.Cell2));
-#pragma warning restore S3267 // Loops should be simplified with "LINQ" expressions
+                List<CsvItem> genre = GetCsvDB(_tVDBPath, 1, addSharp);
+                rlist.AddRange(genre.Select(c => c.Cell1).Distinct().OrderByNatural(c => c));
             }
             catch (Exception e)
             {

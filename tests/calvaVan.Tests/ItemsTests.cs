@@ -233,6 +233,7 @@ namespace calvaVan.Tests
             Assert.Equal("アニメ", TVDB.TryGetTag("番組 (20200101-1900).ts"));
             TVDB.SetPath_TVDB(other);
             Assert.Single(TVDB.Reload());
+            Assert.Equal(new[] { "すべて", "時代劇" }, TVDB.GetGenreListByLinq(null));
             Assert.Equal("時代劇", TVDB.TryGetTag("剣客 (20200101-1900).ts"));
             Assert.Equal(TVDB.DefaultGenre, TVDB.TryGetTag("番組 (20200101-1900).ts"));
         }
@@ -279,8 +280,8 @@ namespace calvaVan.Tests
         public void TVDB_GenresAndAddProgram()
         {
             Assert.Equal(new[] { "アニメ", "ドラマ" }, TVDB.GetGenreList());
-            Assert.Equal(new[] { "すべて" }, TVDB.GetGenreListByLinq(null));
-            Assert.Equal(new[] { "録画", "すべて" }, TVDB.GetGenreListByLinq(new List<string> { "録画" }));
+            Assert.Equal(new[] { "すべて", "アニメ", "ドラマ" }, TVDB.GetGenreListByLinq(null));
+            Assert.Equal(new[] { "録画", "すべて", "#アニメ", "#ドラマ" }, TVDB.GetGenreListByLinq(new List<string> { "録画" }, true));
 
             TVDB.AddProgramByLinq(Path.Combine(_root, "新番組 (20200105-1900).ts"), SystemPath.TVDB);
             TVDB.AddProgramByLinq(Path.Combine(_root, "番組 (20200105-1900).ts"), SystemPath.TVDB);
