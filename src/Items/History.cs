@@ -99,9 +99,8 @@ namespace calvaVan.Items
 
             if (DuplicateDeny)
             {
-                // Only compares when two or more entries exist, so the second add is never
-                // rejected as a duplicate. Values are compared by their ToString text.
-                if (_historyItems.Count > 1 && _historyItems[_currentIndex].Value.ToString() == data.ToString())
+                // Compares with the current entry, by their ToString text.
+                if (_currentIndex > -1 && _historyItems[_currentIndex].Value.ToString() == data.ToString())
                 {
                     Console.WriteLine("duplicate.");
                     return;

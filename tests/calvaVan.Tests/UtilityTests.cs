@@ -142,6 +142,8 @@ namespace calvaVan.Tests
         public void History_Undo_Redo()
         {
             var history = new History<string>("a");
+            history.Add("a");
+            Assert.Equal(1, history.Count);
             history.Add("b");
             history.Add("c");
             Assert.True(history.Back());
