@@ -119,13 +119,15 @@ namespace calvaVan.Items
             _currentIndex++;
             _historyItems.Add(new HistoryItem<T>(_currentIndex, data));
 
-            // Past Max, LimitMode blocks further adds, and the caller must check CanAdd; otherwise
-            // the oldest entry is dropped and the cursor moves back with it.
+            // Past Max, LimitMode drops the new entry and blocks further adds, and the caller must
+            // check CanAdd; otherwise the oldest entry is dropped and the cursor moves back with it.
             if (_historyItems.Count > Max)
             {
                 if (LimitMode)
                 {
                     _canAdd = false;
+                    _currentIndex--;
+                    _historyItems.RemoveAt(Max);
                 }
                 else
                 {

@@ -167,9 +167,9 @@ namespace calvaVan.Tests
             history.Max = 2;
             history.Add("e");
             Assert.Equal(new[] { "d", "e" }, history.GetItems());
-            var limited = new History<int> { Max = 1, LimitMode = true };
-            limited.Add(1);
-            limited.Add(2);
+            var limited = new History<int> { Max = 3, LimitMode = true };
+            for (int i = 1; i <= 4; i++) limited.Add(i);
+            Assert.Equal(new[] { 1, 2, 3 }, limited.GetItems());
             Assert.False(limited.CanAdd);
             Assert.Throws<Exception>(() => new History<string>().Add(null));
 
