@@ -49,13 +49,7 @@ namespace calvaVan.Net
     {
         public string Url { get; set; }
         public Methods Method { get; set; }
-        /// <summary>
-        /// Every new Request starts with this form entry already in Params.
-        /// </summary>
-        public List<FormData> Params { get; set; } = new List<FormData>()
-        {
-            new FormData("name", "alleno", DataType.ScoLar)
-        };
+        public List<FormData> Params { get; set; } = new List<FormData>();
 
         public Request(string url, Methods method)
         {

@@ -391,7 +391,7 @@ namespace calvaVan.Tests
         public void Request_FormData_Css_Texts()
         {
             var request = new Request("https://example.jp/", Methods.Post);
-            Assert.Equal("name=alleno", Assert.Single(request.Params).ToString());
+            Assert.Empty(request.Params);
             Assert.Equal("q=番組", new FormData("q", "番組", DataType.Multi).ToString());
             var css = new CSS { Selector = "body" };
             css.Properties.Add("color", "red");
