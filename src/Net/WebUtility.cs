@@ -113,7 +113,7 @@ namespace calvaVan.Net
         {
             Original = url;
 
-            Match match = Regex.Match(url, @"^(?<SCHEME>https?):\/\/((?<HOST>www)\.)?(?<DOMAIN>[\w\.-]+)\/(?<PATH>[^?]*)(\?(?<QUERY>[\w\.\-\/&=%;:]+))?$", RegexOptions.IgnoreCase);
+            Match match = Regex.Match(url, @"^(?<SCHEME>https?):\/\/((?<HOST>www)\.)?(?<DOMAIN>[\w\.-]+)(:\d+)?\/(?<PATH>[^?]*)(\?(?<QUERY>[\w\.\-\/&=%;:+]+))?$", RegexOptions.IgnoreCase);
             if (match.Success == false)
             {
                 return;

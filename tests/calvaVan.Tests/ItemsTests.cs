@@ -383,6 +383,8 @@ namespace calvaVan.Tests
             Assert.Equal(new Dictionary<string, string> { { "x", "1" }, { "y", "番組" } }, url.Query);
             Assert.Equal("https://www.sub.example.co.jp/", url.Domain());
             Assert.Equal("http://a.jp/", new Url("http://a.jp/").Domain());
+            Assert.Equal("a/b", new Url("http://a.jp:8000/a/b?x=1").Path);
+            Assert.Equal("a b", new Url("http://a.jp/?q=a+b").Query["q"]);
             Assert.Null(new Url("ftp://a.jp/").Scheme);
             Assert.Equal("a/b/c", Url.Combine("a", "b", null, "c"));
         }
