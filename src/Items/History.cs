@@ -99,9 +99,8 @@ namespace calvaVan.Items
 
             if (DuplicateDeny)
             {
-                // Only compares when two or more entries exist, so the second add is never
-                // rejected as a duplicate. Values are compared by their ToString text.
-                if (_historyItems.Count > 1 && _historyItems[_currentIndex].Value.ToString() == data.ToString())
+                // Compares with the current entry, by their ToString text.
+                if (_currentIndex > -1 && _historyItems[_currentIndex].Value.ToString() == data.ToString())
                 {
                     Console.WriteLine("duplicate.");
                     return;
@@ -120,13 +119,15 @@ namespace calvaVan.Items
             _currentIndex++;
             _historyItems.Add(new HistoryItem<T>(_currentIndex, data));
 
-            // Past Max, LimitMode blocks further adds, and the caller must check CanAdd; otherwise
-            // the oldest entry is dropped and the cursor moves back with it.
+            // Past Max, LimitMode drops the new entry and blocks further adds, and the caller must
+            // check CanAdd; otherwise the oldest entry is dropped and the cursor moves back with it.
             if (_historyItems.Count > Max)
             {
                 if (LimitMode)
                 {
                     _canAdd = false;
+                    _currentIndex--;
+                    _historyItems.RemoveAt(Max);
                 }
                 else
                 {

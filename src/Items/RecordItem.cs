@@ -159,7 +159,6 @@ namespace calvaVan.Items {
                 Tag = TVDB.TryGetTag(fi.FullName);
                 HashTag = "#" + Tag;
                 ProgramName = TVDB.GetProgramName(fi.FullName, 50);
-                SubProgramName = TVDB.GetSubProgramName(fi.Name);
 
                 HasSeries = TVDB.HasSeries(fi.FullName);
                 if( !HasSeries ) {
@@ -171,6 +170,7 @@ namespace calvaVan.Items {
                 else {
                     Name = fi.Name;
                 }
+                SubProgramName = TVDB.GetSubProgramName(Name);
 
                 WithOutExtension = Name.Replace(fi.Extension, "");
                 Attributes = fi.Attributes;
@@ -405,12 +405,14 @@ namespace calvaVan.Items {
                                               _ctnSub.ThrowIfCancellationRequested();
                                               return !IsDenyDirectory(f.DirectoryName) && _allowExtentions.Contains(f.Extension);
                                           });
-                // A cancelled scan comes back empty, so it must stop here before source is cleared.
+                // A cancelled scan comes back empty, so it must stop here before it counts as all deleted.
                 _ctnSub.ThrowIfCancellationRequested();
-                // With no matching files on disk, the caller's list is emptied in place, yet the
-                // result reports no change.
+                // With no matching files on disk, every entry is reported removed and the empty
+                // newList is handed back. source is left as it is.
                 if( diskCount == 0 ) {
-                    source.Clear();
+                    isChanged = true;
+                    type = DifferenceType.Decrease;
+                    count = source.Count;
                     return item;
                 }
 
@@ -456,7 +458,7 @@ namespace calvaVan.Items {
                     type = DifferenceType.Moved;
                 }
                 Console.WriteLine("\t=> 増減確認");
-                if( isChanged ) {
+                if( isChanged || newList.Count != localFiles.Count ) {
                     count += FileChanged(newList, localFiles, out bool isGain);
                     type = isGain ? DifferenceType.Increase : DifferenceType.Decrease;
                 }
@@ -580,7 +582,7 @@ namespace calvaVan.Items {
         public static bool CheckUpDateCancel() {
             _canceled = true;
             UTask.Dispose(ref _taskSub, ref _ctsSub, _canceled);
-            return _canceled;
+            return true;
         }
 
         /// <summary>
@@ -635,6 +637,7 @@ namespace calvaVan.Items {
                         var fi = localFiles.FirstOrDefault(f => f == item);
                         if( fi == default ) {
                             Console.WriteLine("みつかりません => " + item.FullName);
+                            source.Remove(item);
                             continue;
                         }
                         Console.WriteLine(fi);
@@ -642,6 +645,7 @@ namespace calvaVan.Items {
                         Collection.Replace(source, item, new RecordItem(fi.FullName, item));
                     }
                 }
+                source.AddRange(localFiles.Except(source, new CompareFullName()));
             }
             return true;
         }

@@ -49,13 +49,7 @@ namespace calvaVan.Net
     {
         public string Url { get; set; }
         public Methods Method { get; set; }
-        /// <summary>
-        /// Every new Request starts with this form entry already in Params.
-        /// </summary>
-        public List<FormData> Params { get; set; } = new List<FormData>()
-        {
-            new FormData("name", "alleno", DataType.ScoLar)
-        };
+        public List<FormData> Params { get; set; } = new List<FormData>();
 
         public Request(string url, Methods method)
         {
@@ -119,7 +113,7 @@ namespace calvaVan.Net
         {
             Original = url;
 
-            Match match = Regex.Match(url, @"^(?<SCHEME>https?):\/\/((?<HOST>www)\.)?(?<DOMAIN>[\w\.-]+)\/(?<PATH>[^?]*)(\?(?<QUERY>[\w\.\-\/&=%;:]+))?$", RegexOptions.IgnoreCase);
+            Match match = Regex.Match(url, @"^(?<SCHEME>https?):\/\/((?<HOST>www)\.)?(?<DOMAIN>[\w\.-]+)(:\d+)?\/(?<PATH>[^?]*)(\?(?<QUERY>[\w\.\-\/&=%;:+]+))?$", RegexOptions.IgnoreCase);
             if (match.Success == false)
             {
                 return;

@@ -65,6 +65,7 @@ namespace calvaVan.Tests
             Assert.Equal("#アニメ", rec.HashTag);
             Assert.Equal("番組", rec.ProgramName);
             Assert.Equal("番組.ts", rec.Name);
+            Assert.Null(rec.SubProgramName);
             Assert.Equal(1000, rec.Length);
             Assert.False(string.IsNullOrEmpty(rec.Size));
             Assert.True(rec.IsRoot);
@@ -159,6 +160,17 @@ namespace calvaVan.Tests
             var now = moved.Items.Single(i => i.Length == 1000);
             Assert.Equal((old.Id, true, false), (now.Id, now.BookMark, now.IsRoot));
             Assert.Contains("ARCHIVES", now.FullName);
+
+            File.Delete(Path.Combine(_root, "番組 (20200102-2100).mp4"));
+            Make("新番組 (20200106-2200).ts", 800);
+            var both = await RecordItem.CheckUpDate(_root, moved.Items);
+            Assert.Equal((true, DifferenceType.Increase, 0, 6), (both.IsChanged, both.Type, both.Count, both.Items.Count));
+            Assert.Contains(both.Items, i => i.FileName.StartsWith("新番組"));
+
+            Directory.Delete(_root, true);
+            Directory.CreateDirectory(_root);
+            var none = await RecordItem.CheckUpDate(_root, both.Items);
+            Assert.Equal((true, DifferenceType.Decrease, 6, 0, 6), (none.IsChanged, none.Type, none.Count, none.Items.Count, both.Items.Count));
         }
 
         [Fact]
@@ -174,7 +186,7 @@ namespace calvaVan.Tests
             var task = RecordItem.CheckUpDate(_root, source);
             bool Started() { lock (sync) return log.ToString().Contains("検査開始"); }
             while (!Started()) await Task.Delay(1);
-            RecordItem.CheckUpDateCancel();
+            Assert.True(RecordItem.CheckUpDateCancel());
             var result = await task;
             Console.SetOut(stdout);
             Assert.Equal(3006, source.Count);
@@ -198,6 +210,11 @@ namespace calvaVan.Tests
             Assert.True(RecordItem.Test(_root, ref source));
             var now = source.Single(i => i.Length == 1000);
             Assert.Equal((old.Id, Path.Combine(_root, "ARCHIVES", old.FileName)), (now.Id, now.FullName));
+            File.Delete(Path.Combine(_root, "番組 (20200102-2100).mp4"));
+            Make("新番組 (20200106-2200).ts", 800);
+            Assert.True(RecordItem.Test(_root, ref source));
+            Assert.Equal((6, 6), (source.Count, source.Count(i => File.Exists(i.FullName))));
+            Assert.Contains(source, i => i.FileName.StartsWith("新番組"));
         }
 
         [Fact]
@@ -216,6 +233,7 @@ namespace calvaVan.Tests
             Assert.Equal("アニメ", TVDB.TryGetTag("番組 (20200101-1900).ts"));
             TVDB.SetPath_TVDB(other);
             Assert.Single(TVDB.Reload());
+            Assert.Equal(new[] { "すべて", "時代劇" }, TVDB.GetGenreListByLinq(null));
             Assert.Equal("時代劇", TVDB.TryGetTag("剣客 (20200101-1900).ts"));
             Assert.Equal(TVDB.DefaultGenre, TVDB.TryGetTag("番組 (20200101-1900).ts"));
         }
@@ -262,8 +280,8 @@ namespace calvaVan.Tests
         public void TVDB_GenresAndAddProgram()
         {
             Assert.Equal(new[] { "アニメ", "ドラマ" }, TVDB.GetGenreList());
-            Assert.Equal(new[] { "すべて" }, TVDB.GetGenreListByLinq(null));
-            Assert.Equal(new[] { "録画", "すべて" }, TVDB.GetGenreListByLinq(new List<string> { "録画" }));
+            Assert.Equal(new[] { "すべて", "アニメ", "ドラマ" }, TVDB.GetGenreListByLinq(null));
+            Assert.Equal(new[] { "録画", "すべて", "#アニメ", "#ドラマ" }, TVDB.GetGenreListByLinq(new List<string> { "録画" }, true));
 
             TVDB.AddProgramByLinq(Path.Combine(_root, "新番組 (20200105-1900).ts"), SystemPath.TVDB);
             TVDB.AddProgramByLinq(Path.Combine(_root, "番組 (20200105-1900).ts"), SystemPath.TVDB);
@@ -365,6 +383,8 @@ namespace calvaVan.Tests
             Assert.Equal(new Dictionary<string, string> { { "x", "1" }, { "y", "番組" } }, url.Query);
             Assert.Equal("https://www.sub.example.co.jp/", url.Domain());
             Assert.Equal("http://a.jp/", new Url("http://a.jp/").Domain());
+            Assert.Equal("a/b", new Url("http://a.jp:8000/a/b?x=1").Path);
+            Assert.Equal("a b", new Url("http://a.jp/?q=a+b").Query["q"]);
             Assert.Null(new Url("ftp://a.jp/").Scheme);
             Assert.Equal("a/b/c", Url.Combine("a", "b", null, "c"));
         }
@@ -373,7 +393,7 @@ namespace calvaVan.Tests
         public void Request_FormData_Css_Texts()
         {
             var request = new Request("https://example.jp/", Methods.Post);
-            Assert.Equal("name=alleno", Assert.Single(request.Params).ToString());
+            Assert.Empty(request.Params);
             Assert.Equal("q=番組", new FormData("q", "番組", DataType.Multi).ToString());
             var css = new CSS { Selector = "body" };
             css.Properties.Add("color", "red");

@@ -145,6 +145,8 @@ namespace calvaVan.Tests
         public void History_Undo_Redo()
         {
             var history = new History<string>("a");
+            history.Add("a");
+            Assert.Equal(1, history.Count);
             history.Add("b");
             history.Add("c");
             Assert.True(history.Back());
@@ -168,9 +170,9 @@ namespace calvaVan.Tests
             history.Max = 2;
             history.Add("e");
             Assert.Equal(new[] { "d", "e" }, history.GetItems());
-            var limited = new History<int> { Max = 1, LimitMode = true };
-            limited.Add(1);
-            limited.Add(2);
+            var limited = new History<int> { Max = 3, LimitMode = true };
+            for (int i = 1; i <= 4; i++) limited.Add(i);
+            Assert.Equal(new[] { 1, 2, 3 }, limited.GetItems());
             Assert.False(limited.CanAdd);
             Assert.Throws<Exception>(() => new History<string>().Add(null));
 
