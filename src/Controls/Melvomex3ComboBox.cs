@@ -58,14 +58,15 @@ namespace calvaVan.Controls
         /// </summary>
         protected override void OnMouseWheel(MouseEventArgs e)
         {
-            ((HandledMouseEventArgs)e).Handled = true;
+            if (e is HandledMouseEventArgs h) h.Handled = true;
             int index = this.SelectedIndex;
             index += (e.Delta < 0 ? 1 : -1);
             if (index >= 0 && index < Items.Count)
             {
                 this.SelectedIndex = index;
             }
-            base.OnMouseWheel(e);
+            // Mono passes a plain MouseEventArgs, and its ComboBox would move the selection once more
+            if (e is HandledMouseEventArgs) base.OnMouseWheel(e);
         }
 
         #region 描画系メソッド

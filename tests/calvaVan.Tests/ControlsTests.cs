@@ -134,7 +134,9 @@ namespace calvaVan.Tests
             using (var form = Shown(button, combo, styles, date, scroll, tab, bar))
             {
                 Theme.Set(form, Style.Dark);
-                combo.Initialize(new[] { "a", "b" }, "b");
+                combo.Initialize(new[] { "a", "b", "c" }, "a");
+                // a wheel notch down moves one item (Mono passes a plain MouseEventArgs)
+                Raise(combo, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 5, 5, -120));
                 Assert.Equal("b", combo.SelectedItem);
                 styles.Initialize(Style.Dark);
                 Assert.Equal("ダーク", styles.SelectedItem);
