@@ -762,7 +762,7 @@ namespace calvaVan.Controls
                         _selectionStartIndex = sIndex;
 
                         // 範囲で返す
-                        RowSelected(GetRange(sIndex, SelectedRowIndex));
+                        RowSelected(_selectedIndexes = GetRange(sIndex, SelectedRowIndex));
 
                         // focus reservation
                         ScrollingAdjust(sIndex);

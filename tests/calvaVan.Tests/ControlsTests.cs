@@ -211,10 +211,12 @@ namespace calvaVan.Tests
                 }
 
                 // a click on row 1, then Shift and a click on row 3 select rows 1 to 3
+                // (each click colours its rows on a pool thread: the first is let finish, as between a user's clicks)
                 Raise(dgv, "OnMouseDown", Click(CellCenter(dgv, 0, 1)));
+                Pump(3000, () => multi >= 1);
                 Raise(dgv, "OnKeyDown", new KeyEventArgs(Keys.ShiftKey | Keys.Shift));
                 Raise(dgv, "OnMouseDown", Click(CellCenter(dgv, 0, 3)));
-                Pump(500, () => multi >= 2);
+                Pump(3000, () => multi >= 2);
                 Assert.Equal(Keys.ShiftKey, Assert.Single(keys));
                 Assert.True(dgv.IsMultiSelected);
                 Assert.Equal(new[] { 1, 2, 3 }, dgv.SelectedIndexes);
@@ -222,6 +224,11 @@ namespace calvaVan.Tests
                 Assert.Equal(theme.BackColorSub, dgv.Rows[0].DefaultCellStyle.BackColor);
                 Assert.Equal(theme.BackColorSub, dgv.GetCellColor(0));
                 Assert.Equal(theme.ForeColor, dgv.GetCellColor(1, Melvomex3DataGridView.RequestColor.ForeColor));
+                // Shift+Up from the clicked row 3 keeps rows 2 and 3
+                Raise(dgv, "OnPreviewKeyDown", new PreviewKeyDownEventArgs(Keys.Up | Keys.Shift));
+                Pump(3000, () => multi >= 3);
+                Assert.Equal(new[] { 2, 3 }, dgv.SelectedIndexes);
+                Assert.Equal(dgv.GetCellColor(1), dgv.Rows[1].DefaultCellStyle.BackColor);
                 Raise(dgv, "OnKeyUp", new KeyEventArgs(Keys.ShiftKey));
 
                 // CustomComparer sorts by the first cell, then the next
