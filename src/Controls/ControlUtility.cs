@@ -49,10 +49,10 @@ namespace calvaVan.Controls {
         }
 
         /// <summary>
-        /// A new cache is returned without being attached; a Tag holding another type gives null.
+        /// A new cache is returned without being attached, also for a Tag holding another type.
         /// </summary>
         public static ControlCache GetCache(this Control ctrl) {
-            return ctrl.Tag == null ? new ControlCache() : ctrl.Tag as ControlCache;
+            return ctrl.Tag as ControlCache ?? new ControlCache();
         }
 
         /// <summary>
@@ -72,9 +72,10 @@ namespace calvaVan.Controls {
         /// <param name="form">実行対象のフォーム</param>
         public static void BringTopMost(this Form form) {
             // Toggling TopMost on and then off raises the form above other windows without leaving
-            // it pinned on top.
+            // it pinned on top; BringToFront keeps it in front where the window manager drops it back.
             form.TopMost = true;
             form.TopMost = false;
+            form.BringToFront();
             form.Focus();
         }
         /// <summary>

@@ -72,7 +72,7 @@ namespace calvaVan.Controls
         /// <summary>
         /// A new cache is not attached to the control until SetCache assigns it to Tag.
         /// </summary>
-        public static ControlCache GetCache(this Control ctrl) => ctrl.Tag == null ? new ControlCache() : ctrl.Tag as ControlCache;
+        public static ControlCache GetCache(this Control ctrl) => ctrl.Tag as ControlCache ?? new ControlCache();
         public static ControlCache SetCache(this Control ctrl, bool isChanged, int selectedIndex)
         {
             var cache = GetCache(ctrl);
@@ -93,13 +93,15 @@ namespace calvaVan.Controls
         #region Form [Bring Window Top Front]
         /// <summary>
         /// Setting TopMost to true raises the form above other windows. Restoring the old value
-        /// afterwards keeps its z-order behaviour unchanged.
+        /// afterwards keeps its z-order behaviour unchanged; BringToFront keeps it in front where
+        /// the window manager drops it back then.
         /// </summary>
         public static void BringTopMost(this Form form)
         {
             var res = form.TopMost;
             form.TopMost = true;
             form.TopMost = res;
+            form.BringToFront();
         }
         /// <summary>
         /// Returns null if the foreground window is not a form of this process or if anything

@@ -312,14 +312,23 @@ namespace calvaVan.Tests
                 Assert.Equal(3, UControl.GetCache(box).SelectedIndex);
                 Assert.True(UControl.GetCache(box).IsChanged);
                 Assert.Equal(-1, UControl.GetCache(panel).SelectedIndex);
+                // another object in Tag gives way to a new cache
                 panel.Tag = "other";
-                Assert.Null(UControl.GetCache(panel));
+                Assert.Equal(-1, ControlUtility.GetCache(panel).SelectedIndex);
+                Assert.Equal(5, UControl.SetCache(panel, false, 5).SelectedIndex);
                 Assert.Same(tab.TabPages[1], UControl.GetTabPage(tab, "一覧"));
                 Assert.Null(UControl.GetTabPage(tab, "なし"));
-                UControl.BringTopMost(form);
-                Pump(300);
+                // raised above another form, a form stays in front
+                using (var other = Shown())
+                {
+                    UControl.BringTopMost(form);
+                    Pump(2000, () => UControl.GetMainWindow() == form);
+                    Assert.Same(form, UControl.GetMainWindow());
+                    ControlUtility.BringTopMost(other);
+                    Pump(2000, () => UControl.GetMainWindow() == other);
+                    Assert.Same(other, UControl.GetMainWindow());
+                }
                 Assert.False(form.TopMost);
-                Assert.Same(form, UControl.GetMainWindow());
                 form.Caption();
                 // the product of the assembly that calls it: under the console runner, calvaVan itself
                 Assert.Equal(" - 0.0.0.0", form.Text);
