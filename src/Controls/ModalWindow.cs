@@ -193,9 +193,11 @@ namespace calvaVan.Controls
                     {
                         case Keys.Z:
                             stateChanged = _history.Back();
+                            e.SuppressKeyPress = true;
                             break;
                         case Keys.Y:
                             stateChanged = _history.Next();
+                            e.SuppressKeyPress = true;
                             break;
                         case Keys.S:
                             Log.Write(filePath, _textbox.Text, charCode);

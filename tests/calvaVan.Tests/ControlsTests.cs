@@ -445,20 +445,21 @@ namespace calvaVan.Tests
                 Assert.Equal("a\r\nb", view.Controls.OfType<TextBox>().Single().Text);
                 view.Dispose();
 
-                // undo and redo through the history, Ctrl+S writes the file
+                // keys typed, undone and redone as a user does; Ctrl+S writes the file
+                // (SendKeys queues a key's release before its character: {END} lets the history take each)
                 var edit = new ModalWindow();
                 edit.EditText(file, Global.CharCode.ShiftJIS);
                 box = edit.Controls.OfType<TextBox>().Single();
-                box.Text = "変更";
-                Raise(box, "OnKeyUp", new KeyEventArgs(Keys.A));
-                Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Z));
-                Assert.Equal("一行目\r\n二行目", box.Text);
-                Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Y));
-                Assert.Equal("変更", box.Text);
+                Pump(2000, () => box.Focused);
+                foreach (var k in new[] { "a", "{END}", "b", "{END}" }) SendKeys.SendWait(k);
+                SendKeys.SendWait("^z");
+                Assert.Equal("一行目\r\n二行目a", box.Text);
+                SendKeys.SendWait("^y");
+                Assert.Equal("一行目\r\n二行目ab", box.Text);
                 var seen = new List<string>();
                 using (BoxCloser(seen))
                     Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.S));
-                Assert.Equal("変更", Common.Log.Read(file, Global.CharCode.ShiftJIS));
+                Assert.Equal("一行目\r\n二行目ab", Common.Log.Read(file, Global.CharCode.ShiftJIS));
                 Assert.StartsWith("確認:", Assert.Single(seen));
                 edit.Dispose();
 
