@@ -73,9 +73,10 @@ namespace calvaVan.Common
 
         public static bool Check(string path)
         {
-            // Accepts a drive-letter path such as "C:\x" or a path starting with two backslashes.
+            // Accepts a drive-letter path such as "C:\x" or a path starting with two backslashes, and
+            // where the separator is '/' (Mono on Linux) a path from the root such as "/tmp/x".
             // Null gives false.
-            return path != null && Regex.IsMatch(path, @"^[A-Z]:\\.*?$|^\\\\.*$", RegexOptions.IgnoreCase);
+            return path != null && (Regex.IsMatch(path, @"^[A-Z]:\\.*?$|^\\\\.*$", RegexOptions.IgnoreCase) || Path.DirectorySeparatorChar == '/' && path.StartsWith("/"));
         }
 
         /// <summary>

@@ -296,7 +296,7 @@ namespace calvaVan.Tests
             Assert.True(PathInfo.IsDirectory("/tmp/v1.0"));
             Assert.Equal(@"D:\b\x.txt", PathInfo.ReplaceDirectory(@"C:\a\x.txt", @"C:\a\", @"D:\b"));
             Assert.True(PathInfo.Check(@"C:\x"));
-            Assert.False(PathInfo.Check("/tmp"));
+            Assert.False(PathInfo.Check("tmp"));
         }
 
         public class Options

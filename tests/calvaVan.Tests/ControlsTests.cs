@@ -463,17 +463,18 @@ namespace calvaVan.Tests
                 Assert.StartsWith("確認:", Assert.Single(seen));
                 edit.Dispose();
 
-                // a rename here is refused: PathInfo.Check takes only X:\ or \\ paths
+                // a rename of a path of this machine is asked for and done
                 seen.Clear();
+                File.Delete(Path.Combine(Dir, "view2.txt"));
                 var rename = new ModalWindow();
                 var enter = new System.Windows.Forms.Timer { Interval = 300 };
-                enter.Tick += (s, e) => { enter.Stop(); Raise(rename.Controls.OfType<TextBox>().Single(), "OnKeyPress", new KeyPressEventArgs('\r')); };
+                enter.Tick += (s, e) => { enter.Stop(); box = rename.Controls.OfType<TextBox>().Single(); box.Text = "view2.txt"; Raise(box, "OnKeyPress", new KeyPressEventArgs('\r')); };
                 enter.Start();
                 using (BoxCloser(seen, f => { if (f != rename || seen.Count == 0) return false; f.Close(); return true; }))
-                    rename.ReName(Dir, "view2.txt");
-                Assert.Contains("ファイル名が不正です.", Assert.Single(seen));
-                Assert.True(File.Exists(file));
-                Assert.False(File.Exists(Path.Combine(Dir, "view2.txt")));
+                    rename.ReName(Dir, "view.txt");
+                Assert.Contains("ファイル名を変更しますか？", Assert.Single(seen));
+                Assert.False(File.Exists(file));
+                Assert.True(File.Exists(Path.Combine(Dir, "view2.txt")));
 
                 // the [Description] properties of an object; Esc on the grid closes the window
                 var grid = new ModalWindow();
