@@ -116,11 +116,12 @@ namespace calvaVan.Controls
             ResumeLayout(false);
         }
 
-        private void AdjustFontSize()
+        private void AdjustFontSize(FormWindowState state)
         {
             // Normal size uses 20 points and maximized uses 110; the label is then re-centered
-            // because AutoSize changes its size with the font.
-            int fontSize = WindowState == FormWindowState.Normal ? 20 : 110;
+            // because AutoSize changes its size with the font. The state is the one just set, as
+            // Mono reads WindowState back from the window manager only later.
+            int fontSize = state == FormWindowState.Normal ? 20 : 110;
             _clockLabel.Font = new Font(_clockLabel.Font.FontFamily, fontSize);
             _clockLabel.Location = Rect.GetCenter_Container(ClientSize, _clockLabel.Size);
         }
@@ -147,7 +148,7 @@ namespace calvaVan.Controls
                 if (WindowState == FormWindowState.Maximized)
                 {
                     WindowState = FormWindowState.Normal;
-                    AdjustFontSize();
+                    AdjustFontSize(FormWindowState.Normal);
                 }
                 else
                 {
@@ -287,12 +288,13 @@ namespace calvaVan.Controls
             if (WindowState == FormWindowState.Normal)
             {
                 WindowState = FormWindowState.Maximized;
+                AdjustFontSize(FormWindowState.Maximized);
             }
             else
             {
                 WindowState = FormWindowState.Normal;
+                AdjustFontSize(FormWindowState.Normal);
             }
-            AdjustFontSize();
             base.OnMouseDoubleClick(e);
         }
     }

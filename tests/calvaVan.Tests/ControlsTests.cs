@@ -525,13 +525,15 @@ namespace calvaVan.Tests
                 Pump();
                 Assert.Equal(area.Bottom, clock.Bottom);
 
+                // a double-click maximises it with a large font, Escape gives the small one back
                 Raise(clock, "OnMouseDoubleClick", Click(new Point(5, 5)));
                 Pump();
-                // (Mono reads the state back from the window manager later, so the font stays 20 here)
                 Assert.Equal(FormWindowState.Maximized, clock.WindowState);
+                Assert.Equal(110, label.Font.Size);
                 Raise(clock, "OnPreviewKeyDown", new PreviewKeyDownEventArgs(Keys.Escape));
                 Pump();
                 Assert.Equal(FormWindowState.Normal, clock.WindowState);
+                Assert.Equal(20, label.Font.Size);
                 Raise(clock, "OnPreviewKeyDown", new PreviewKeyDownEventArgs(Keys.Escape));
                 Assert.True(clock.IsDisposed);
                 second.Dispose();
