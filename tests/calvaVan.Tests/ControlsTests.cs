@@ -450,7 +450,7 @@ namespace calvaVan.Tests
                 var edit = new ModalWindow();
                 edit.EditText(file, Global.CharCode.ShiftJIS);
                 box = edit.Controls.OfType<TextBox>().Single();
-                Pump(2000, () => box.Focused);
+                Pump(2000, () => Form.ActiveForm == edit && box.Focused);
                 foreach (var k in new[] { "a", "{END}", "b", "{END}" }) SendKeys.SendWait(k);
                 SendKeys.SendWait("^z");
                 Assert.Equal("一行目\r\n二行目a", box.Text);
