@@ -134,7 +134,9 @@ namespace calvaVan.Tests
             using (var form = Shown(button, combo, styles, date, scroll, tab, bar))
             {
                 Theme.Set(form, Style.Dark);
-                combo.Initialize(new[] { "a", "b" }, "b");
+                combo.Initialize(new[] { "a", "b", "c" }, "a");
+                // a wheel notch down moves one item (Mono passes a plain MouseEventArgs)
+                Raise(combo, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 5, 5, -120));
                 Assert.Equal("b", combo.SelectedItem);
                 styles.Initialize(Style.Dark);
                 Assert.Equal("ダーク", styles.SelectedItem);
@@ -209,10 +211,12 @@ namespace calvaVan.Tests
                 }
 
                 // a click on row 1, then Shift and a click on row 3 select rows 1 to 3
+                // (each click colours its rows on a pool thread: the first is let finish, as between a user's clicks)
                 Raise(dgv, "OnMouseDown", Click(CellCenter(dgv, 0, 1)));
+                Pump(3000, () => multi >= 1);
                 Raise(dgv, "OnKeyDown", new KeyEventArgs(Keys.ShiftKey | Keys.Shift));
                 Raise(dgv, "OnMouseDown", Click(CellCenter(dgv, 0, 3)));
-                Pump(500, () => multi >= 2);
+                Pump(3000, () => multi >= 2);
                 Assert.Equal(Keys.ShiftKey, Assert.Single(keys));
                 Assert.True(dgv.IsMultiSelected);
                 Assert.Equal(new[] { 1, 2, 3 }, dgv.SelectedIndexes);
@@ -220,6 +224,11 @@ namespace calvaVan.Tests
                 Assert.Equal(theme.BackColorSub, dgv.Rows[0].DefaultCellStyle.BackColor);
                 Assert.Equal(theme.BackColorSub, dgv.GetCellColor(0));
                 Assert.Equal(theme.ForeColor, dgv.GetCellColor(1, Melvomex3DataGridView.RequestColor.ForeColor));
+                // Shift+Up from the clicked row 3 keeps rows 2 and 3
+                Raise(dgv, "OnPreviewKeyDown", new PreviewKeyDownEventArgs(Keys.Up | Keys.Shift));
+                Pump(3000, () => multi >= 3);
+                Assert.Equal(new[] { 2, 3 }, dgv.SelectedIndexes);
+                Assert.Equal(dgv.GetCellColor(1), dgv.Rows[1].DefaultCellStyle.BackColor);
                 Raise(dgv, "OnKeyUp", new KeyEventArgs(Keys.ShiftKey));
 
                 // CustomComparer sorts by the first cell, then the next
@@ -303,14 +312,23 @@ namespace calvaVan.Tests
                 Assert.Equal(3, UControl.GetCache(box).SelectedIndex);
                 Assert.True(UControl.GetCache(box).IsChanged);
                 Assert.Equal(-1, UControl.GetCache(panel).SelectedIndex);
+                // another object in Tag gives way to a new cache
                 panel.Tag = "other";
-                Assert.Null(UControl.GetCache(panel));
+                Assert.Equal(-1, ControlUtility.GetCache(panel).SelectedIndex);
+                Assert.Equal(5, UControl.SetCache(panel, false, 5).SelectedIndex);
                 Assert.Same(tab.TabPages[1], UControl.GetTabPage(tab, "一覧"));
                 Assert.Null(UControl.GetTabPage(tab, "なし"));
-                UControl.BringTopMost(form);
-                Pump(300);
+                // raised above another form, a form stays in front
+                using (var other = Shown())
+                {
+                    UControl.BringTopMost(form);
+                    Pump(2000, () => UControl.GetMainWindow() == form);
+                    Assert.Same(form, UControl.GetMainWindow());
+                    ControlUtility.BringTopMost(other);
+                    Pump(2000, () => UControl.GetMainWindow() == other);
+                    Assert.Same(other, UControl.GetMainWindow());
+                }
                 Assert.False(form.TopMost);
-                Assert.Same(form, UControl.GetMainWindow());
                 form.Caption();
                 // the product of the assembly that calls it: under the console runner, calvaVan itself
                 Assert.Equal(" - 0.0.0.0", form.Text);
@@ -427,34 +445,36 @@ namespace calvaVan.Tests
                 Assert.Equal("a\r\nb", view.Controls.OfType<TextBox>().Single().Text);
                 view.Dispose();
 
-                // undo and redo through the history, Ctrl+S writes the file
+                // keys typed, undone and redone as a user does; Ctrl+S writes the file
+                // (SendKeys queues a key's release before its character: {END} lets the history take each)
                 var edit = new ModalWindow();
                 edit.EditText(file, Global.CharCode.ShiftJIS);
                 box = edit.Controls.OfType<TextBox>().Single();
-                box.Text = "変更";
-                Raise(box, "OnKeyUp", new KeyEventArgs(Keys.A));
-                Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Z));
-                Assert.Equal("一行目\r\n二行目", box.Text);
-                Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Y));
-                Assert.Equal("変更", box.Text);
+                Pump(2000, () => Form.ActiveForm == edit && box.Focused);
+                foreach (var k in new[] { "a", "{END}", "b", "{END}" }) SendKeys.SendWait(k);
+                SendKeys.SendWait("^z");
+                Assert.Equal("一行目\r\n二行目a", box.Text);
+                SendKeys.SendWait("^y");
+                Assert.Equal("一行目\r\n二行目ab", box.Text);
                 var seen = new List<string>();
                 using (BoxCloser(seen))
                     Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.S));
-                Assert.Equal("変更", Common.Log.Read(file, Global.CharCode.ShiftJIS));
+                Assert.Equal("一行目\r\n二行目ab", Common.Log.Read(file, Global.CharCode.ShiftJIS));
                 Assert.StartsWith("確認:", Assert.Single(seen));
                 edit.Dispose();
 
-                // a rename here is refused: PathInfo.Check takes only X:\ or \\ paths
+                // a rename of a path of this machine is asked for and done
                 seen.Clear();
+                File.Delete(Path.Combine(Dir, "view2.txt"));
                 var rename = new ModalWindow();
                 var enter = new System.Windows.Forms.Timer { Interval = 300 };
-                enter.Tick += (s, e) => { enter.Stop(); Raise(rename.Controls.OfType<TextBox>().Single(), "OnKeyPress", new KeyPressEventArgs('\r')); };
+                enter.Tick += (s, e) => { enter.Stop(); box = rename.Controls.OfType<TextBox>().Single(); box.Text = "view2.txt"; Raise(box, "OnKeyPress", new KeyPressEventArgs('\r')); };
                 enter.Start();
                 using (BoxCloser(seen, f => { if (f != rename || seen.Count == 0) return false; f.Close(); return true; }))
-                    rename.ReName(Dir, "view2.txt");
-                Assert.Contains("ファイル名が不正です.", Assert.Single(seen));
-                Assert.True(File.Exists(file));
-                Assert.False(File.Exists(Path.Combine(Dir, "view2.txt")));
+                    rename.ReName(Dir, "view.txt");
+                Assert.Contains("ファイル名を変更しますか？", Assert.Single(seen));
+                Assert.False(File.Exists(file));
+                Assert.True(File.Exists(Path.Combine(Dir, "view2.txt")));
 
                 // the [Description] properties of an object; Esc on the grid closes the window
                 var grid = new ModalWindow();
@@ -505,13 +525,15 @@ namespace calvaVan.Tests
                 Pump();
                 Assert.Equal(area.Bottom, clock.Bottom);
 
+                // a double-click maximises it with a large font, Escape gives the small one back
                 Raise(clock, "OnMouseDoubleClick", Click(new Point(5, 5)));
                 Pump();
-                // (Mono reads the state back from the window manager later, so the font stays 20 here)
                 Assert.Equal(FormWindowState.Maximized, clock.WindowState);
+                Assert.Equal(110, label.Font.Size);
                 Raise(clock, "OnPreviewKeyDown", new PreviewKeyDownEventArgs(Keys.Escape));
                 Pump();
                 Assert.Equal(FormWindowState.Normal, clock.WindowState);
+                Assert.Equal(20, label.Font.Size);
                 Raise(clock, "OnPreviewKeyDown", new PreviewKeyDownEventArgs(Keys.Escape));
                 Assert.True(clock.IsDisposed);
                 second.Dispose();
