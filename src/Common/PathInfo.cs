@@ -92,7 +92,7 @@ namespace calvaVan.Common
             }
             // For "C:\a\b\c\f.txt" the parts are C:, a, b and c. With rootSkip 1 this assembles
             // "a", " > ... > ", "b", " > ", "c", " > ", "f.txt".
-            var directories = Path.GetDirectoryName(filepath).Split('\\').ToArray();
+            var directories = Path.GetDirectoryName(filepath).Split('\\', '/').ToArray();
             var temps = directories.Reverse().Take(2).ToArray();
             var temp = directories.Skip(rootSkip).Take(1).FirstOrDefault();
 
@@ -125,7 +125,7 @@ namespace calvaVan.Common
         {
             // Keeps only the last folder of SystemPath.Current, e.g. "C:\apps\Tool" gives "Tool".
             // The result is "@", the product name, "_Tool" and the suffix.
-            string current = string.Join("_", SystemPath.Current.Split('\\').Reverse().Take(1));
+            string current = string.Join("_", SystemPath.Current.Split('\\', '/').Reverse().Take(1));
             current = current + (additionalStrings ?? string.Empty);
             return UString.Combine(new List<object>() { "@", Application.ProductName, "_", current }, "");
         }

@@ -297,6 +297,9 @@ namespace calvaVan.Tests
             Assert.Equal(@"D:\b\x.txt", PathInfo.ReplaceDirectory(@"C:\a\x.txt", @"C:\a\", @"D:\b"));
             Assert.True(PathInfo.Check(@"C:\x"));
             Assert.False(PathInfo.Check("/tmp"));
+            Assert.Equal("a > ... > b > c > f.txt", PathInfo.GeneratePathStrings(@"C:\a\b\c\f.txt"));
+            Assert.Equal("a > ... > b > c > f.txt", PathInfo.GeneratePathStrings("/a/b/c/f.txt"));
+            Assert.EndsWith("_net48x", PathInfo.GetUID("x"));
         }
 
         public class Options
