@@ -54,7 +54,7 @@ namespace calvaVan.Common
 		public static string GetMemoryInfo()
 		{
 			// プロセスが使用しているメモリ
-			var workingSetBytes = Environment.WorkingSet;
+			var workingSetBytes = System.Diagnostics.Process.GetCurrentProcess().WorkingSet64;
 
 			// Visual Basic のクラスを使用して物理メモリを取得
 			var my_comp = new ComputerInfo();

@@ -331,7 +331,7 @@ namespace calvaVan.Tests
         [Fact]
         public void SystemInfo_MemoryDiskAndSourceCount()
         {
-            Assert.Matches(@"^\S+ \(\d+\.\d\d%\) / \S+$", SystemInfo.GetMemoryInfo());
+            Assert.Matches(@"^[1-9]\S* \(\d+\.\d\d%\) / \S+$", SystemInfo.GetMemoryInfo());
             Assert.Matches(@"^Total: \S+ / Usage: \S+ \(\d+\.\d\d%\) / Available: \S+ \(\d+\.\d\d%\)$", SystemInfo.GetDiskInfo("/tmp"));
             Assert.Equal("未対応のパス形式です", SystemInfo.GetDiskInfo(@"\\server\share"));
 

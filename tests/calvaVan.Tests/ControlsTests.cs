@@ -543,7 +543,7 @@ namespace calvaVan.Tests
                 Assert.Matches(@" \d{2}:\d{2}:\d{2}$", label.Text);
                 click(MouseButtons.Left);
                 Assert.Equal(SystemInfoType.Memory, label.InfoType);
-                Assert.Equal(Common.SystemInfo.GetMemoryInfo().Substring(0, 8), label.Text.Substring(0, 8));
+                Assert.EndsWith(Common.SystemInfo.GetMemoryInfo().Split('/')[1], label.Text);
                 click(MouseButtons.Left);
                 Assert.Equal(SystemInfoType.DriveInfo, label.InfoType);
                 Assert.Equal(Common.SystemInfo.GetDiskInfo(Dir), label.Text);
