@@ -92,9 +92,10 @@ namespace calvaVan.Common
 
         public static void SetPosition_Center()
         {
-            // MainWindowHandle is zero when the process has no main window. GetWindowRect then
-            // fails and nothing is moved.
+            // MainWindowHandle is zero under Mono; the active window stands in for it then. With
+            // neither, GetWindowRect fails and nothing is moved.
             IntPtr hwnd = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
+            if (hwnd == IntPtr.Zero) hwnd = GetActiveWindow();
             if (!GetWindowRect(hwnd, out RECT rect))
             {
                 return;
@@ -113,6 +114,7 @@ namespace calvaVan.Common
         public static void DisableCloseButton()
         {
             var hwnd = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
+            if (hwnd == IntPtr.Zero) hwnd = GetActiveWindow();
             if (hwnd != IntPtr.Zero)
             {
                 // With bRevert 0 this returns the window's own copy of the menu. Removing SC_CLOSE

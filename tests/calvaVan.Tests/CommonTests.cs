@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -356,16 +357,32 @@ namespace calvaVan.Tests
             Assert.Contains("max: 3, " + Path.Combine(dir, "a.cs"), output.ToString());
         }
 
+        [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
+        [DllImport("libX11.so.6")] static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
+        [DllImport("libX11.so.6")] static extern int XQueryTree(IntPtr display, IntPtr w, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+        [DllImport("libX11.so.6")] static extern int XGetWindowProperty(IntPtr display, IntPtr w, IntPtr property, IntPtr offset, IntPtr length, bool delete, IntPtr type,
+            out IntPtr actualType, out int format, out IntPtr count, out IntPtr after, out IntPtr data);
+
         [Fact]
         public void WindowsApi_WindowHelpersAndWallPaper()
         {
-            using (var form = new Form())
+            using (var form = new Form { StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(10, 10, 300, 200) })
             {
                 form.Show();
-                Application.DoEvents();
+                for (var t = 0; t < 50; t++) { Application.DoEvents(); Thread.Sleep(20); }
                 WindowsApi.SetPosition_Center();
                 WindowsApi.DisableCloseButton();
+                for (var t = 0; t < 50; t++) { Application.DoEvents(); Thread.Sleep(20); }
+                // the window manager places the frame where the stand-in measured the client window: off by the title bar
+                Assert.InRange(Math.Max(Math.Abs(form.Left + form.Width / 2 - 640), Math.Abs(form.Top + form.Height / 2 - 512)), 0, 20);
+                // the Motif hints of the form's top-level window: flags 1 (functions given), functions without close (32)
+                var display = XOpenDisplay(IntPtr.Zero);
+                XQueryTree(display, form.Handle, out _, out var top, out _, out _);
+                var hints = XInternAtom(display, "_MOTIF_WM_HINTS", false);
+                XGetWindowProperty(display, top, hints, IntPtr.Zero, (IntPtr)5, false, hints, out _, out _, out _, out _, out var data);
+                Assert.Equal((1, 0x1e), (Marshal.ReadInt64(data), Marshal.ReadInt64(data, 8)));
             }
+            Registry.CurrentUser.DeleteSubKeyTree(@"Control Panel\Desktop", false);
             using (Registry.CurrentUser.CreateSubKey(@"Control Panel\Desktop")) { }
             WindowsApi.SetWallPaper("/tmp/wall.png", new Rectangle(3, 4, 10, 10));
             using (var key = Registry.CurrentUser.OpenSubKey(@"Control Panel\Desktop"))
