@@ -33,15 +33,8 @@ namespace calvaVan.Common
         {
             try
             {
-                // If another instance holds the file open with FileShare.None, this delete throws
-                // and Open returns false.
-                if (File.Exists(_lockFile))
-                {
-                    File.Delete(_lockFile);
-                }
-
-                // The stream stays exclusive until Close. That exclusivity is what makes a second
-                // Open fail.
+                // The stream stays exclusive until Close, and Lock holds it against other processes.
+                // That is what makes a second Open fail; a file left by a crashed instance still opens.
                 _lockStream = new FileStream(_lockFile, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
                 //同一プロセスで二つ以上実行されないよう対策.
                 _lockStream.Lock(0, 0);

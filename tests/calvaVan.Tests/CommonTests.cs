@@ -404,8 +404,23 @@ namespace calvaVan.Tests
             Assert.True(server.Open());
             server.SetChannel(new Remote());
             Assert.Equal("echo 日本", new IpcControl(name).GetChannel<Remote>(nameof(Remote)).Echo("日本"));
+            // a second instance, in this process and in another one (a helper that prints its Open()), is refused
+            File.WriteAllText(Path.Combine(Application.StartupPath, "ipc.cs"), "class P { static void Main(string[] a) { System.Console.Write(new calvaVan.Common.IpcControl(a[0]).Open()); } }");
+            Func<string, string, string> run = (exe, args) =>
+            {
+                var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(exe, args) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Application.StartupPath });
+                var text = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return text;
+            };
+            run("mcs", "-r:calvaVan.dll ipc.cs");
+            Assert.EndsWith("False", run("mono", "ipc.exe " + name));
+            Assert.False(new IpcControl(name).Open());
             server.Close();
             Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), name + ".lock")));
+            // the helper exits without Close: its lock file stays, and opens again
+            Assert.Equal("True", run("mono", "ipc.exe " + name));
+            Assert.True(new IpcControl(name).Open());
             Assert.Throws<Exception>(() => new IpcControl(name).SetChannel(new Remote()));
         }
 
