@@ -18,8 +18,13 @@ namespace calvaVan.Common
 
         public bool IsError => _isError;
 
+        // Raised by OnChanged in place of FileSystemWatcher's Changed, without the ignored names.
+        public new event FileSystemEventHandler Changed;
+
         public Watcher(string path) : base(path)
         {
+            base.Changed += (s, e) => OnChanged(e);
+            Error += (s, e) => OnError(e);
         }
 
         protected new void OnChanged(FileSystemEventArgs e)
@@ -28,7 +33,7 @@ namespace calvaVan.Common
             {
                 return;
             }
-            base.OnChanged(e);
+            Changed?.Invoke(this, e);
         }
 
         protected new void OnRenamed(RenamedEventArgs e)

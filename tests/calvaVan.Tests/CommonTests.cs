@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -454,6 +455,20 @@ namespace calvaVan.Tests
                 WaitFor(() => events.Contains("Created c.txt"));
                 Thread.Sleep(1000);
                 Assert.Single(events, "Created c.txt");
+            }
+            // Watcher: its Changed leaves out names with a tilde, and an error (raised as FileSystemWatcher does) sets IsError
+            using (var watcher = new Watcher(dir) { IgnoreTempFile = true })
+            {
+                var changed = new ConcurrentQueue<string>();
+                watcher.Changed += (s, e) => changed.Enqueue(e.Name);
+                watcher.Start();
+                Thread.Sleep(500);
+                Touch(dir, "x~.txt");
+                Touch(dir, "y.txt");
+                WaitFor(() => changed.Contains("y.txt"));
+                Assert.Equal(new[] { "y.txt" }, changed.Distinct());
+                typeof(FileSystemWatcher).GetMethod("OnError", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(watcher, new object[] { new ErrorEventArgs(new IOException()) });
+                Assert.True(watcher.IsError);
             }
         }
 
