@@ -6,6 +6,9 @@
  */
 #include <stdint.h>
 #include <stdlib.h>
+#include <string.h>
+#include <strings.h>
+#include <iconv.h>
 #include <X11/Xlib.h>
 #include <X11/Xatom.h>
 
@@ -155,5 +158,33 @@ void *CreateSolidBrush(int color)
 	return brush;
 }
 
-/* Reads no icon resources: no file holds any here, so it extracts none and counts none. */
-unsigned int ExtractIconEx(const char *file, int index, void **large, void **small, unsigned int count) { return 0; }
+/* libgdiplus, where an icon handle is an image that Icon.FromHandle takes. It starts once (System.Drawing
+   starts it too, maybe later): the input, GdiplusStartupInput, is version 1 and the rest zero. */
+int GdiplusStartup(uintptr_t *token, const void *input, void *output);
+int GdipCreateBitmapFromFile(const uint16_t *file, void **bitmap);
+int GdipDisposeImage(void *image);
+
+/* An .ico file holds one icon: index -1 counts it, index 0 gives its image as large and small icon.
+   No other file holds any here (no imageres.dll). Mono hands the path over as UTF-8; libgdiplus takes UTF-16. */
+unsigned int ExtractIconEx(const char *file, int index, void **large, void **small, unsigned int count)
+{
+	size_t in = strlen(file), out = (in + 1) * 2;
+	char *src = (char *)file, *path = calloc(1, out + 2), *dst = path;
+	iconv_t cd = iconv_open("UTF-16LE", "UTF-8");
+	void *image = NULL;
+	uintptr_t token, input[3] = { 1 };
+	GdiplusStartup(&token, input, NULL);
+	if (in >= 4 && !strcasecmp(file + in - 4, ".ico") && iconv(cd, &src, &in, &dst, &out) != (size_t)-1)
+		GdipCreateBitmapFromFile((uint16_t *)path, &image);
+	iconv_close(cd);
+	free(path);
+	if (!image) return 0;
+	if (index == 0)
+	{
+		if (large) *large = image;
+		if (small) *small = image;
+		return 1;
+	}
+	GdipDisposeImage(image);
+	return index == -1;
+}

@@ -426,6 +426,25 @@ namespace calvaVan.Tests
         }
 
         [Fact]
+        public void Icons_FromAnIcoFile()
+        {
+            var dir = NewDir();
+            var ico = Path.Combine(dir, "赤.ico");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffmpeg", $"-v error -f lavfi -i color=c=red:s=32x32 -frames:v 1 -pix_fmt bgra {ico}") { UseShellExecute = false }).WaitForExit();
+            Icons.Initialize(ico);
+            var icons = Icons.GetIcon(0);
+            Assert.Equal((1, 32, 32), (icons.TotalCount, icons.Large.Width, icons.Small.Height));
+            Assert.Null(Icons.GetIcon(1).Large);
+            Assert.Single(Icons.GetAllIcons());
+            Icons.Save(Path.Combine(dir, "out"));
+            using (Bitmap png = new Bitmap(Path.Combine(dir, "out", "000.png")), red = new Bitmap(ico))
+            {
+                Assert.Equal((255, 0), (png.GetPixel(16, 16).A, png.GetPixel(16, 16).G));
+                Assert.Equal(red.GetPixel(16, 16), png.GetPixel(16, 16));
+            }
+        }
+
+        [Fact]
         public void FileWatcher_RaisesEachEventOnce()
         {
             var dir = NewDir();
