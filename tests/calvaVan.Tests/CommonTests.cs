@@ -5,6 +5,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -297,6 +299,9 @@ namespace calvaVan.Tests
             Assert.Equal(@"D:\b\x.txt", PathInfo.ReplaceDirectory(@"C:\a\x.txt", @"C:\a\", @"D:\b"));
             Assert.True(PathInfo.Check(@"C:\x"));
             Assert.False(PathInfo.Check("tmp"));
+            Assert.Equal("a > ... > b > c > f.txt", PathInfo.GeneratePathStrings(@"C:\a\b\c\f.txt"));
+            Assert.Equal("a > ... > b > c > f.txt", PathInfo.GeneratePathStrings("/a/b/c/f.txt"));
+            Assert.EndsWith("_net48x", PathInfo.GetUID("x"));
         }
 
         public class Options
@@ -328,7 +333,7 @@ namespace calvaVan.Tests
         [Fact]
         public void SystemInfo_MemoryDiskAndSourceCount()
         {
-            Assert.Matches(@"^\S+ \(\d+\.\d\d%\) / \S+$", SystemInfo.GetMemoryInfo());
+            Assert.Matches(@"^[1-9]\S* \(\d+\.\d\d%\) / \S+$", SystemInfo.GetMemoryInfo());
             Assert.Matches(@"^Total: \S+ / Usage: \S+ \(\d+\.\d\d%\) / Available: \S+ \(\d+\.\d\d%\)$", SystemInfo.GetDiskInfo("/tmp"));
             Assert.Equal("未対応のパス形式です", SystemInfo.GetDiskInfo(@"\\server\share"));
 
@@ -353,16 +358,32 @@ namespace calvaVan.Tests
             Assert.Contains("max: 3, " + Path.Combine(dir, "a.cs"), output.ToString());
         }
 
+        [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
+        [DllImport("libX11.so.6")] static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
+        [DllImport("libX11.so.6")] static extern int XQueryTree(IntPtr display, IntPtr w, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+        [DllImport("libX11.so.6")] static extern int XGetWindowProperty(IntPtr display, IntPtr w, IntPtr property, IntPtr offset, IntPtr length, bool delete, IntPtr type,
+            out IntPtr actualType, out int format, out IntPtr count, out IntPtr after, out IntPtr data);
+
         [Fact]
         public void WindowsApi_WindowHelpersAndWallPaper()
         {
-            using (var form = new Form())
+            using (var form = new Form { StartPosition = FormStartPosition.Manual, Bounds = new Rectangle(10, 10, 300, 200) })
             {
                 form.Show();
-                Application.DoEvents();
+                for (var t = 0; t < 50; t++) { Application.DoEvents(); Thread.Sleep(20); }
                 WindowsApi.SetPosition_Center();
                 WindowsApi.DisableCloseButton();
+                for (var t = 0; t < 50; t++) { Application.DoEvents(); Thread.Sleep(20); }
+                // the window manager places the frame where the stand-in measured the client window: off by the title bar
+                Assert.InRange(Math.Max(Math.Abs(form.Left + form.Width / 2 - 640), Math.Abs(form.Top + form.Height / 2 - 512)), 0, 20);
+                // the Motif hints of the form's top-level window: flags 1 (functions given), functions without close (32)
+                var display = XOpenDisplay(IntPtr.Zero);
+                XQueryTree(display, form.Handle, out _, out var top, out _, out _);
+                var hints = XInternAtom(display, "_MOTIF_WM_HINTS", false);
+                XGetWindowProperty(display, top, hints, IntPtr.Zero, (IntPtr)5, false, hints, out _, out _, out _, out _, out var data);
+                Assert.Equal((1, 0x1e), (Marshal.ReadInt64(data), Marshal.ReadInt64(data, 8)));
             }
+            Registry.CurrentUser.DeleteSubKeyTree(@"Control Panel\Desktop", false);
             using (Registry.CurrentUser.CreateSubKey(@"Control Panel\Desktop")) { }
             WindowsApi.SetWallPaper("/tmp/wall.png", new Rectangle(3, 4, 10, 10));
             using (var key = Registry.CurrentUser.OpenSubKey(@"Control Panel\Desktop"))
@@ -384,9 +405,43 @@ namespace calvaVan.Tests
             Assert.True(server.Open());
             server.SetChannel(new Remote());
             Assert.Equal("echo 日本", new IpcControl(name).GetChannel<Remote>(nameof(Remote)).Echo("日本"));
+            // a second instance, in this process and in another one (a helper that prints its Open()), is refused
+            File.WriteAllText(Path.Combine(Application.StartupPath, "ipc.cs"), "class P { static void Main(string[] a) { System.Console.Write(new calvaVan.Common.IpcControl(a[0]).Open()); } }");
+            Func<string, string, string> run = (exe, args) =>
+            {
+                var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(exe, args) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Application.StartupPath });
+                var text = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return text;
+            };
+            run("mcs", "-r:calvaVan.dll ipc.cs");
+            Assert.EndsWith("False", run("mono", "ipc.exe " + name));
+            Assert.False(new IpcControl(name).Open());
             server.Close();
             Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), name + ".lock")));
+            // the helper exits without Close: its lock file stays, and opens again
+            Assert.Equal("True", run("mono", "ipc.exe " + name));
+            Assert.True(new IpcControl(name).Open());
             Assert.Throws<Exception>(() => new IpcControl(name).SetChannel(new Remote()));
+        }
+
+        [Fact]
+        public void Icons_FromAnIcoFile()
+        {
+            var dir = NewDir();
+            var ico = Path.Combine(dir, "赤.ico");
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffmpeg", $"-v error -f lavfi -i color=c=red:s=32x32 -frames:v 1 -pix_fmt bgra {ico}") { UseShellExecute = false }).WaitForExit();
+            Icons.Initialize(ico);
+            var icons = Icons.GetIcon(0);
+            Assert.Equal((1, 32, 32), (icons.TotalCount, icons.Large.Width, icons.Small.Height));
+            Assert.Null(Icons.GetIcon(1).Large);
+            Assert.Single(Icons.GetAllIcons());
+            Icons.Save(Path.Combine(dir, "out"));
+            using (Bitmap png = new Bitmap(Path.Combine(dir, "out", "000.png")), red = new Bitmap(ico))
+            {
+                Assert.Equal((255, 0), (png.GetPixel(16, 16).A, png.GetPixel(16, 16).G));
+                Assert.Equal(red.GetPixel(16, 16), png.GetPixel(16, 16));
+            }
         }
 
         [Fact]
@@ -419,6 +474,20 @@ namespace calvaVan.Tests
                 WaitFor(() => events.Contains("Created c.txt"));
                 Thread.Sleep(1000);
                 Assert.Single(events, "Created c.txt");
+            }
+            // Watcher: its Changed leaves out names with a tilde, and an error (raised as FileSystemWatcher does) sets IsError
+            using (var watcher = new Watcher(dir) { IgnoreTempFile = true })
+            {
+                var changed = new ConcurrentQueue<string>();
+                watcher.Changed += (s, e) => changed.Enqueue(e.Name);
+                watcher.Start();
+                Thread.Sleep(500);
+                Touch(dir, "x~.txt");
+                Touch(dir, "y.txt");
+                WaitFor(() => changed.Contains("y.txt"));
+                Assert.Equal(new[] { "y.txt" }, changed.Distinct());
+                typeof(FileSystemWatcher).GetMethod("OnError", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(watcher, new object[] { new ErrorEventArgs(new IOException()) });
+                Assert.True(watcher.IsError);
             }
         }
 
