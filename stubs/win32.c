@@ -1,6 +1,6 @@
 /*
  * Stand-in for the Win32 entry points that calvaVan calls through DllImport (user32.dll, gdi32.dll,
- * shell32.dll). Mono finds no such libraries on Linux; calvaVan.dll.config maps them to this one.
+ * shell32.dll, mpr.dll). Mono finds no such libraries on Linux; calvaVan.dll.config maps them to this one.
  * Only the called entry points, each doing the plain thing that lets the code go on, on the X
  * display of $DISPLAY where a window is involved. Built by stubs/stubs.targets with gcc.
  */
@@ -9,6 +9,7 @@
 #include <string.h>
 #include <strings.h>
 #include <iconv.h>
+#include <sys/stat.h>
 #include <X11/Xlib.h>
 #include <X11/Xatom.h>
 
@@ -188,3 +189,29 @@ unsigned int ExtractIconEx(const char *file, int index, void **large, void **sma
 	GdipDisposeImage(image);
 	return index == -1;
 }
+
+/* mpr.dll: a network connection and its sign-in are a host service; this one signs nobody in. A share
+   (lpRemoteName, with \ read as /) connects where it names a folder here, else ERROR_BAD_NET_NAME (67).
+   The strings come as UTF-16 (CharSet.Unicode). */
+typedef struct { int32_t scope, type, display_type, usage; uint16_t *local, *remote, *comment, *provider; } NETRESOURCE;
+
+unsigned int WNetAddConnection2(NETRESOURCE *resource, const uint16_t *password, const uint16_t *user, unsigned int flags)
+{
+	size_t in = 0, out;
+	char *src = (char *)resource->remote, *path, *dst, *c;
+	iconv_t cd = iconv_open("UTF-8", "UTF-16LE");
+	struct stat st;
+	int found;
+	while (src && resource->remote[in]) in++;
+	out = in * 3 + 1;
+	dst = path = calloc(1, out + 1);
+	in *= 2;
+	found = src && iconv(cd, &src, &in, &dst, &out) != (size_t)-1;
+	iconv_close(cd);
+	for (c = path; *c; c++) if (*c == '\\') *c = '/';
+	found = found && !stat(path, &st) && S_ISDIR(st.st_mode);
+	free(path);
+	return found ? 0 : 67;
+}
+
+unsigned int WNetCancelConnection2(const uint16_t *name, unsigned int flags, int force) { return 0; }

@@ -6,8 +6,11 @@ namespace calvaVan.Common
 {
     public class UNC
     {
-        private static readonly string _shareName = @"\\192.168.11.200\Public";
-        private static readonly string _sourceFilePath = @"\\192.168.11.200\Public\新しいテキスト ドキュメント.txt";
+        /// <summary>
+        /// 共有フォルダ「\\サーバー名\フォルダーの名前」. コピー元はこの中の同じファイル名.
+        /// </summary>
+        public static string ShareName { get; set; } = @"\\192.168.11.200\Public";
+        private static string _sourceFilePath => ShareName + @"\新しいテキスト ドキュメント.txt";
         private static readonly string _destFilePath = @"./新しいテキスト ドキュメント.txt";
 
 
@@ -55,7 +58,7 @@ namespace calvaVan.Common
             {
                 // Drops any existing connection to the share first. The copy then runs with the
                 // credentials the session already has.
-                var retval1 = WNetCancelConnection2(_shareName, 0, true);
+                var retval1 = WNetCancelConnection2(ShareName, 0, true);
                 Console.WriteLine(retval1);
 
                 if (File.Exists(_destFilePath))
@@ -78,7 +81,7 @@ namespace calvaVan.Common
                     dwDisplayType = 0,              //現在使用していない値
                     dwUsage = 0,                    //現在使用していない値
                     lpLocalName = "",
-                    lpRemoteName = _shareName,       //「\\サーバー名\フォルダーの名前」共有フォルダのパスを 
+                    lpRemoteName = ShareName,       //「\\サーバー名\フォルダーの名前」共有フォルダのパスを 
                     lpProvider = ""
                 };
 
@@ -91,7 +94,7 @@ namespace calvaVan.Common
 
                     // Cancelling first lets the new credentials apply instead of conflicting with
                     // an existing session to the same server.
-                    var retval1 = WNetCancelConnection2(_shareName, 0, true);
+                    var retval1 = WNetCancelConnection2(ShareName, 0, true);
                     Console.WriteLine(retval1);
 
                     // ネットワークドライブの接続
@@ -110,7 +113,7 @@ namespace calvaVan.Common
                 File.Copy(_sourceFilePath, _destFilePath);
 
                 //共有フォルダの　『解除』
-                var retval3 = WNetCancelConnection2(_shareName, 0, true);
+                var retval3 = WNetCancelConnection2(ShareName, 0, true);
                 Console.WriteLine(@"切断しました.");
                 Console.WriteLine(retval3);
             }

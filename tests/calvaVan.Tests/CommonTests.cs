@@ -426,6 +426,37 @@ namespace calvaVan.Tests
         }
 
         [Fact]
+        public void UNC_Connection_CopiesFromTheShareOrSignsIn()
+        {
+            const string name = "新しいテキスト ドキュメント.txt";
+            var share = NewDir();
+            Touch(share, name, "共有");
+            File.WriteAllText(name, "old");
+            var (console, input, output) = (Console.Out, Console.In, new StringWriter());
+            Console.SetOut(output);
+            Console.SetIn(new StringReader("user\npass\n"));
+            try
+            {
+                UNC.ShareName = "\\" + share.Replace('/', '\\');
+                UNC.Connection();
+                Assert.Equal("共有", File.ReadAllText(name));
+                Assert.Equal(new[] { "0", "終了" }, output.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
+                // without the file, it signs in with the name and password it reads, and the copy's exception reaches the caller
+                File.Delete(Path.Combine(share, name));
+                output.GetStringBuilder().Clear();
+                Assert.Throws<FileNotFoundException>(() => UNC.Connection());
+                Assert.Equal(new[] { "0", "認証情報で接続します.", "ユーザー名", "パスワード", "0", "0", "認証が成功しました.", "接続しました." },
+                    output.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
+                Assert.Equal(-1, Console.In.Peek());
+            }
+            finally
+            {
+                Console.SetOut(console);
+                Console.SetIn(input);
+            }
+        }
+
+        [Fact]
         public void Icons_FromAnIcoFile()
         {
             var dir = NewDir();
