@@ -138,6 +138,33 @@ namespace calvaVan.Tests
             Assert.Equal(ImageFormat.Jpeg, Image.FromFile(jpg).RawFormat);
         }
 
+        // The completed jobs of the CUPS queue that .ci/run makes the default printer.
+        static string[] CompletedJobs()
+        {
+            using (var p = Process.Start(new ProcessStartInfo("lpstat", "-W completed -o calvaVan") { UseShellExecute = false, RedirectStandardOutput = true }))
+                return p.StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        [Fact]
+        public void J43_Print_SendsAPostScriptPageToTheQueue()
+        {
+            var before = CompletedJobs();
+            using (var bmp = Bands(20, 10, Red, Blue))
+            using (var timer = new System.Windows.Forms.Timer { Interval = 300 })
+            {
+                // the print dialog is the last open form: its accept button answers OK
+                timer.Tick += (s, e) => Application.OpenForms.Cast<Form>().LastOrDefault()?.AcceptButton?.PerformClick();
+                timer.Start();
+                Images.Print(bmp);
+            }
+            string[] jobs = null;
+            Pump(() => (jobs = CompletedJobs().Except(before).ToArray()).Length > 0);
+            var id = int.Parse(Assert.Single(jobs).Split(' ')[0].Substring("calvaVan-".Length));
+            var page = File.ReadAllText($"/var/spool/cups/d{id:D5}-001");
+            Assert.StartsWith("%!PS-Adobe-3.0", page);
+            Assert.Contains("%%Pages: 1", page);
+        }
+
         [Fact]
         public void J43_ReadWebp_DecodesLibwebpInColourOrderAndStride()
         {
