@@ -258,7 +258,9 @@ namespace calvaVan.Common
                     string extension = Path.GetExtension(filePath);
                     // The suffix is the number of files whose name starts with the base name. For
                     // example, with log.txt and log_1.txt present, log.txt is moved to log_2.txt.
+                    // A number whose file already exists is passed over, so no old log is lost.
                     int count = fileInfo.Directory.GetFiles(fileName + "*").Count();
+                    while (File.Exists(Path.Combine(fileInfo.DirectoryName, fileName + "_" + count + extension))) count++;
                     string newFilePath = Path.Combine(fileInfo.DirectoryName, fileName + "_" + count + extension);
                     try
                     {
@@ -311,8 +313,7 @@ namespace calvaVan.Common
                 }
                 using (StringWriter sw = new StringWriter())
                 {
-                    var types = new Type[] { typeof(T) };
-                    XmlSerializer xs = new XmlSerializer(typeof(T), types);
+                    XmlSerializer xs = new XmlSerializer(typeof(T));
                     xs.Serialize(sw, obj);
                     return sw.ToString();
                 }
@@ -363,8 +364,7 @@ namespace calvaVan.Common
             {
                 using (StringReader sr = new StringReader(xml))
                 {
-                    var types = new Type[] { typeof(T) };
-                    XmlSerializer xs = new XmlSerializer(typeof(T), types);
+                    XmlSerializer xs = new XmlSerializer(typeof(T));
                     return (T)xs.Deserialize(sr);
                 }
             }
@@ -543,10 +543,11 @@ namespace calvaVan.Common
             string tmpRollback = "";
             foreach (KeyValuePair<string, string> rb in rollback)
             {
-                // In File mode a mkdir is grouped by parent directory. One is emitted only when
-                // the directory differs from the previous entry, so the entries are relied on to
-                // arrive grouped by directory.
-                string key = searchType == SearchType.File ? Path.GetDirectoryName(rb.Key) : rb.Key;
+                // A mkdir is grouped by parent directory, in Directory mode too: the original
+                // folder itself must not exist, or move would put the folder inside it. One is
+                // emitted only when the directory differs from the previous entry, so the entries
+                // are relied on to arrive grouped by directory.
+                string key = Path.GetDirectoryName(rb.Key);
                 if (key != tmpRollback)
                 {
                     tmpRollback = key;

@@ -182,6 +182,9 @@ namespace calvaVan.Tests
             Assert.Equal("x" + Const.CRLF, File.ReadAllText(Path.Combine(dir, "t/touch.txt")));
             Assert.Equal(Encoding.ASCII.GetBytes("12"), Log.GetBytes(Path.Combine(dir, "log_1.txt"), 2));
             Assert.Equal(Encoding.ASCII.GetBytes("new"), IO.GetBytes(log));
+            File.WriteAllText(Path.Combine(dir, "log_3.txt"), "old");
+            Assert.True(Log.Write(log, "next", true, 2));
+            Assert.Equal(new[] { "next", "old", "new" }, new[] { "log.txt", "log_3.txt", "log_4.txt" }.Select(n => Log.Read(Path.Combine(dir, n))));
         }
 
         [Fact]
@@ -282,7 +285,9 @@ namespace calvaVan.Tests
                 var bat = new DirectoryInfo(dir).GetFiles("rollback_*.bat").Where(f => f.LastWriteTime >= start).OrderBy(f => f.LastWriteTime).Last();
                 var text = File.ReadAllText(bat.FullName, Encoding.GetEncoding("shift_jis"));
                 Assert.Contains($"echo 前回の処理\t: {mode.Value}", text);
-                Assert.Contains("if not exist \"C:\\a\\b\\c\" mkdir \"C:\\a\\b\\c\"", text);
+                var parent = Path.GetDirectoryName(@"C:\a\b\c");
+                Assert.Contains($"if not exist \"{parent}\" mkdir \"{parent}\"", text);
+                Assert.DoesNotContain("mkdir \"C:\\a\\b\\c\"", text);
                 Assert.Contains("\tmove \"D:\\x\\c\" \"C:\\a\\b\\c\" > nul" + Const.CRLF, text);
             }
         }
