@@ -384,10 +384,10 @@ namespace calvaVan.Common
                 try
                 {
                     var distFile = new FileInfo(IOpath.Combine(distination, f.Name));
-                    // A missing destination file reports a creation time far in the past, so a
+                    // A missing destination file reports a write time far in the past, so a
                     // file absent from the destination is always copied; an existing one is copied
-                    // only when the source was created later.
-                    if (f.CreationTime <= distFile.CreationTime)
+                    // only when the source was written later (a copy keeps the source's write time).
+                    if (f.LastWriteTime <= distFile.LastWriteTime)
                     {
                         continue;
                     }
@@ -410,12 +410,12 @@ namespace calvaVan.Common
 
             // Subfolders run in parallel and their return values are ignored, so the count covers
             // only files directly in this folder, and a -999 from a subfolder is not seen here.
+            // An exception in a subfolder reaches the caller as an AggregateException.
             Parallel.ForEach(
                 ds,
-                async sd =>
+                sd =>
                 {
                     Update(sd.FullName, IOpath.Combine(distination, sd.Name));
-                    await Task.Delay(10);
                 }
             );
 
@@ -452,7 +452,8 @@ namespace calvaVan.Common
                     DirectoryCopy(d, source, destination);
                 }
             }
-            catch (Exception)
+            // Only a cancellation ends the walk quietly; any other error reaches the caller.
+            catch (OperationCanceledException)
             {
             }
         }
@@ -671,14 +672,13 @@ namespace calvaVan.Common
             dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("Shell.Application"));
             var folder = shell.NameSpace(fInfo.DirectoryName);
             var item = folder.ParseName(fInfo.Name);
-            // Parse throws when a column is empty, e.g. for a file with no duration or size, and
-            // the exception is not caught here.
+            // An empty column, e.g. for a file with no duration or size, gives zero for that value.
             return new FileDetail(
-                TimeSpan.Parse(folder.GetDetailsOf(item, 27)),
+                TimeSpan.TryParse((string)folder.GetDetailsOf(item, 27), out TimeSpan time) ? time : TimeSpan.Zero,
 
-                int.Parse(folder.GetDetailsOf(item, 316)),
+                int.TryParse((string)folder.GetDetailsOf(item, 316), out int width) ? width : 0,
 
-                int.Parse(folder.GetDetailsOf(item, 314))
+                int.TryParse((string)folder.GetDetailsOf(item, 314), out int height) ? height : 0
             );
         }
 

@@ -106,6 +106,7 @@ namespace calvaVan.Tests
             IO.DirectoryCopy(root, root, folders);
             Assert.True(Directory.Exists(Path.Combine(folders, "sub/deep")));
             Assert.Empty(IO.GetAllFileInfo(folders));
+            Assert.Throws<IOException>(() => IO.DirectoryCopy(root, root, Path.Combine(root, "a.txt")));
 
             var file = Path.Combine(root, "sub/deep/d.txt");
             Assert.True(IO.DeleteDirectoryAndFiles(file, FileType.File, false, zeroDelete: true));
