@@ -68,7 +68,7 @@ namespace calvaVan.Tasks {
 					cancel?.Invoke();
 				}
 
-			}, cancellationToken: _ctn);
+			});
 			await task;
 
 			_cts?.Dispose();

@@ -631,6 +631,14 @@ namespace calvaVan.Tests
             UTaskEx.ParallelCancel();
             Assert.True(ended.Wait(5000));
             Assert.InRange(count, 1, 1000);
+            // cancelled before the pool starts it: no exception, the cancel action runs
+            for (int n = 0; n < 20; n++)
+            {
+                ended.Reset();
+                new[] { 1 }.ParallelTask(i => { }, () => ended.Set());
+                UTaskEx.ParallelCancel();
+                Assert.True(ended.Wait(5000));
+            }
         }
     }
 }
