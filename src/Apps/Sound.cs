@@ -32,19 +32,17 @@ namespace calvaVan.Apps
             // throws KeyNotFoundException.
             if (Directory.Exists(_mediaDirectory))
             {
-                // Enum values sorted by name are paired by position with .wav files sorted by
-                // name, so the mapping depends on which files exist. Fewer files than enum values
-                // makes the indexing throw inside the static constructor.
+                // Each value takes the .wav file of its own name, upper-cased with spaces and
+                // hyphens as underscores ("Windows Pop-up Blocked.wav" is WINDOWS_POP_UP_BLOCKED).
+                // A value without its file maps to null, which Play skips.
                 var soundTypeNames = typeof(Sounds).GetEnumValues().Cast<Sounds>().OrderBy(e => e.ToString());
                 List<FileInfo> soundFiles = IO.GetAllFileInfo(_mediaDirectory, false, null)
                                                 .Where(f => f.Extension == _mediaExtention)
                                                 .OrderBy(f => f.Name)
                                                 .ToList();
-                int i = 0;
                 foreach (var s in soundTypeNames)
                 {
-                    _soundsPath.Add(s, soundFiles[i].FullName);
-                    i++;
+                    _soundsPath.Add(s, soundFiles.FirstOrDefault(f => Path.GetFileNameWithoutExtension(f.Name).ToUpperInvariant().Replace(' ', '_').Replace('-', '_') == s.ToString())?.FullName);
                 }
             }
         }

@@ -231,20 +231,28 @@ namespace calvaVan.Tests
             // Stand-in for Windows' media folder: C:\Windows\Media is one folder name in the working directory, which
             // Directory and File.Exists use; with MONO_IOMAP=all, FileStream maps it to C:/Windows/Media.
             var media = @"C:\Windows\Media";
+            Run("/bin/rm", $"-rf \"{media}\" C:/Windows/Media");
             Directory.CreateDirectory(media);
             Directory.CreateDirectory("C:/Windows/Media");
             var wav = Path.Combine(Dir, "tone.wav");
             Run("/usr/bin/ffmpeg", $"-v error -y -f lavfi -i sine=d=0.1 \"{wav}\"");
-            foreach (var name in Enum.GetNames(typeof(Sounds)))
+            // Windows' own spelling for two members, and no file for ALARM10.
+            var names = Enum.GetNames(typeof(Sounds)).Except(new[] { "TADA", "WINDOWS_POP_UP_BLOCKED", "ALARM10" });
+            foreach (var name in names.Concat(new[] { "tada", "Windows Pop-up Blocked" }))
             {
                 Run("/bin/cp", $"\"{wav}\" \"{Path.Combine(media, name + ".wav")}\"");
                 File.Copy(wav, Path.Combine("C:/Windows/Media", name + ".wav"), true);
             }
 
-            Sound.Play(Sounds.TADA);
-            var player = (SoundPlayer)typeof(Sound).GetField("_player", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            Assert.Equal("TADA.wav", Path.GetFileName(player.SoundLocation));
+            Func<Sounds, string> played = s =>
+            {
+                Sound.Play(s);
+                return Path.GetFileName(((SoundPlayer)typeof(Sound).GetField("_player", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))?.SoundLocation);
+            };
+            Assert.Equal("tada.wav", played(Sounds.TADA));
+            Assert.Equal("Windows Pop-up Blocked.wav", played(Sounds.WINDOWS_POP_UP_BLOCKED));
             Sound.Stop();
+            Assert.Null(played(Sounds.ALARM10));
             Sound.Play();
         }
     }
