@@ -482,21 +482,21 @@ namespace calvaVan.Apps
                 {
                     sucessed = false;
                 }
-                // Reached only when nothing threw earlier. After an exception the list file stays
-                // in the temp directory.
-                File.Delete(list_name);
                 #endregion
             }
             catch (Exception e)
             {
-                // The method then returns the success flag as it stood when the exception was
-                // thrown. ReadLine blocks until a console line is entered.
+                // The method then returns false, as the joined file may not have been saved.
+                // ReadLine blocks until a console line is entered.
+                sucessed = false;
                 Console.WriteLine(e);
                 Console.ReadLine();
             }
             finally
             {
                 Command.ProgressInvoker.DataReceived -= ProgressInvoker_DataReceived;
+                // The list file is removed after an exception too.
+                File.Delete(list_name);
             }
 
             return sucessed;
