@@ -457,12 +457,13 @@ namespace calvaVan.Apps
                     }
                     // An existing target is kept. The new name takes as suffix the number of files
                     // starting with the same name, e.g. with "out.mp4" and "out_1.mp4" present it
-                    // becomes "out_2.mp4".
+                    // becomes "out_2.mp4"; while that name is taken the suffix counts on.
                     if (File.Exists(saveFile))
                     {
                         var fi = new PathInfo(saveFile);
                         int id = Directory.GetFiles(fi.Directory, fi.NameOnly + "*").Length;
                         saveFile = Path.Combine(fi.Directory, $"{fi.NameOnly}_{id}{fi.Extention}");
+                        while (File.Exists(saveFile)) saveFile = Path.Combine(fi.Directory, $"{fi.NameOnly}_{++id}{fi.Extention}");
                     }
                     File.Move(fileName, saveFile);
                     // Only re-encoded temp clips are deleted; the source clips are never removed
@@ -544,11 +545,13 @@ namespace calvaVan.Apps
 
                 fileName = Path.GetFileNameWithoutExtension(fi.Name);
                 // Counts .mp4 files in the same folder whose name contains the base name and uses
-                // the count as a suffix, e.g. with only "a.mp4" present the output is "a_1.mp4".
-                // The extension check is case-sensitive.
+                // the count as a suffix, e.g. with only "a.mp4" present the output is "a_1.mp4";
+                // while that name is taken the suffix counts on. The extension check is
+                // case-sensitive.
                 var files = dir.GetFiles("*.*", SearchOption.TopDirectoryOnly).Where(f => f.Extension == Extention.Mp4).Count(f => Regex.IsMatch(f.Name, Regex.Escape(fileName)));
                 string id = (files > 0) ? $"_{files}" : "";
                 string saveFile = Path.Combine(dir.FullName, fileName + id + Extention.Mp4);
+                while (File.Exists(saveFile)) saveFile = Path.Combine(dir.FullName, $"{fileName}_{++files}{Extention.Mp4}");
 
                 var temp = Path.GetTempPath();
                 // Encodes into the temp directory first and moves the result only on success.

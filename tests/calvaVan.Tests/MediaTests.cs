@@ -143,6 +143,9 @@ namespace calvaVan.Tests
             Assert.Equal("h264", FFMPEG.GetProperties(Path.Combine(dir, "src.mp4"))["codec_name"]);
             Assert.True(FFMPEG.Encode(src, ProcessingUnit.Cpu, false));
             Assert.True(FFMPEG.CheckFile(Path.Combine(dir, "src_1.mp4")));
+            File.Delete(Path.Combine(dir, "src.mp4"));
+            Assert.True(FFMPEG.Encode(src, ProcessingUnit.Cpu, false));
+            Assert.True(FFMPEG.CheckFile(Path.Combine(dir, "src_2.mp4")));
             Assert.False(FFMPEG.Encode(""));
             var junk = Path.Combine(dir, "junk.ts");
             File.WriteAllText(junk, "not a video");
