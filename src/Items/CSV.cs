@@ -48,14 +48,15 @@ namespace calvaVan.Items
             var str = string.Join(",", header);
             // The header line always gets quotes, whatever isQuarto says.
             csv.Add(str += Const.CRLF);
-            // Cells with a null Value are left out rather than written empty, so later fields in
-            // that row shift left.
+            // A cell with a null or empty Value is written empty, so later fields keep their
+            // columns. The new row (AllowUserToAddRows) is not written.
             var rows = from DataGridViewRow r in dgv.Rows
-                       let cols = from DataGridViewCell c in (r.Cells.Cast<DataGridViewCell>()).Where(c => c.Value != null)
+                       where !r.IsNewRow
+                       let cols = from DataGridViewCell c in (r.Cells.Cast<DataGridViewCell>())
                                   select isQuarto == true
                                          ? string.Format("\"{0}\"", c.Value)
                                          : string.Format("{0}", c.Value)
-                       select cols.Combine(",");
+                       select string.Join(",", cols);
             var rowstr = rows.Combine(Const.CRLF);
             csv.Add(rowstr);
             Log.Write(path, csv.Combine(""), CharCode.UTF8);

@@ -321,6 +321,10 @@ namespace calvaVan.Tests
                 Assert.Equal(new[] { "\"Columns0\",\"Columns1\"", "\"名前\",\"値\"", "\"番組\",\"1\"", "\"歌\",\"2\"" }, File.ReadAllLines(saved, Sjis));
                 Assert.Equal(3, Common.CSV.View(dgv, saved));
                 Assert.Equal(("Columns0", "歌"), (dgv.Columns[0].HeaderText, dgv.Rows[2].Cells[0].Value));
+                dgv.Rows[0].Cells[0].Value = null;
+                dgv.Save(saved, false);
+                Assert.Equal(3, dgv.View(saved));
+                Assert.Equal(("", "値"), (dgv.Rows[0].Cells[0].Value, dgv.Rows[0].Cells[1].Value));
             }
         }
 
