@@ -113,7 +113,7 @@ namespace calvaVan.Net
         {
             Original = url;
 
-            Match match = Regex.Match(url, @"^(?<SCHEME>https?):\/\/((?<HOST>www)\.)?(?<DOMAIN>[\w\.-]+)(:\d+)?\/(?<PATH>[^?]*)(\?(?<QUERY>[\w\.\-\/&=%;:+]+))?$", RegexOptions.IgnoreCase);
+            Match match = Regex.Match(url, @"^(?<SCHEME>https?):\/\/((?<HOST>www)\.)?(?<DOMAIN>[\w\.-]+)(:\d+)?(\/(?<PATH>[^?]*))?(\?(?<QUERY>[\w\.\-\/&=%;:+]+))?$", RegexOptions.IgnoreCase);
             if (match.Success == false)
             {
                 return;
@@ -161,9 +161,8 @@ namespace calvaVan.Net
 
                 foreach (Match m in queryMatches)
                 {
-                    // Add throws on a duplicate key, so a repeated query parameter raises an
-                    // exception.
-                    Query.Add(m.Result("${KEY}").HtmlSpecialChars_Decode(), HttpUtility.UrlDecode(m.Result("${VALUE}")));
+                    // A repeated query parameter keeps its last value.
+                    Query[m.Result("${KEY}").HtmlSpecialChars_Decode()] = HttpUtility.UrlDecode(m.Result("${VALUE}"));
                 }
             }
         }

@@ -389,6 +389,8 @@ namespace calvaVan.Tests
             Assert.Equal("http://a.jp/", new Url("http://a.jp/").Domain());
             Assert.Equal("a/b", new Url("http://a.jp:8000/a/b?x=1").Path);
             Assert.Equal("a b", new Url("http://a.jp/?q=a+b").Query["q"]);
+            Assert.Equal("2", new Url("http://a.jp/?x=1&x=2").Query["x"]);
+            Assert.Equal(("jp", "a"), (new Url("http://a.jp").Top, new Url("http://a.jp:8000").Third));
             Assert.Null(new Url("ftp://a.jp/").Scheme);
             Assert.Equal("a/b/c", Url.Combine("a", "b", null, "c"));
         }
