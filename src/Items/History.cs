@@ -138,14 +138,14 @@ namespace calvaVan.Items
         }
 
         /// <summary>
-        /// The cursor moves to the entry before the removed index, which is -1 after removing index
-        /// 0.
+        /// The cursor moves to the entry before the removed index, or to the new first entry after
+        /// removing index 0; it is -1 only when no entry is left.
         /// </summary>
         public void Remove(int index = -1)
         {
             index = index < 0 ? _currentIndex : index;
             _historyItems.RemoveAt(index);
-            _currentIndex = index - 1;
+            _currentIndex = Math.Min(Math.Max(index - 1, 0), _historyItems.Count - 1);
         }
 
         public bool Back()

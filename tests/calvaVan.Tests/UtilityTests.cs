@@ -175,6 +175,12 @@ namespace calvaVan.Tests
             Assert.Equal(new[] { 1, 2, 3 }, limited.GetItems());
             Assert.False(limited.CanAdd);
             Assert.Throws<Exception>(() => new History<string>().Add(null));
+            // Removing the first entry leaves the cursor on the next one.
+            var removed = new History<string>("x");
+            removed.Add("y");
+            removed.Remove(0);
+            removed.Add("z");
+            Assert.Equal(new[] { "y", "z" }, removed.GetItems());
 
             history.Reset();
             Assert.Equal("d", history.ToString());
