@@ -657,9 +657,8 @@ namespace calvaVan.Items {
 
         public override string ToString() => $"{Id}) {IsRoot} {RecDate}, {FullName}, {Tag}, {ProgramName}, {SubProgramName}, {Depth}";
         /// <summary>
-        /// Everything released here is static and shared by all instances. Because _isDisposed is
-        /// static too, this body runs only once per process, from whichever instance is finalised
-        /// first.
+        /// Everything released here is static and shared by all instances, so the finaliser runs
+        /// this only at process shutdown, once, and not when one discarded item is collected.
         /// </summary>
         private void Dispose() {
             if( _isDisposed ) return;
@@ -681,7 +680,7 @@ namespace calvaVan.Items {
             GC.SuppressFinalize(this);
         }
         
-        ~RecordItem() => Dispose();
+        ~RecordItem() { if( Environment.HasShutdownStarted ) Dispose(); }
 
         public static bool Equals(RecordItem a, RecordItem b) {
             var result =
