@@ -321,6 +321,10 @@ namespace calvaVan.Tests
                 Assert.Equal(new[] { "\"Columns0\",\"Columns1\"", "\"名前\",\"値\"", "\"番組\",\"1\"", "\"歌\",\"2\"" }, File.ReadAllLines(saved, Sjis));
                 Assert.Equal(3, Common.CSV.View(dgv, saved));
                 Assert.Equal(("Columns0", "歌"), (dgv.Columns[0].HeaderText, dgv.Rows[2].Cells[0].Value));
+                dgv.Rows[0].Cells[0].Value = null;
+                dgv.Save(saved, false);
+                Assert.Equal(3, dgv.View(saved));
+                Assert.Equal(("", "値"), (dgv.Rows[0].Cells[0].Value, dgv.Rows[0].Cells[1].Value));
             }
         }
 
@@ -385,6 +389,8 @@ namespace calvaVan.Tests
             Assert.Equal("http://a.jp/", new Url("http://a.jp/").Domain());
             Assert.Equal("a/b", new Url("http://a.jp:8000/a/b?x=1").Path);
             Assert.Equal("a b", new Url("http://a.jp/?q=a+b").Query["q"]);
+            Assert.Equal("2", new Url("http://a.jp/?x=1&x=2").Query["x"]);
+            Assert.Equal(("jp", "a"), (new Url("http://a.jp").Top, new Url("http://a.jp:8000").Third));
             Assert.Null(new Url("ftp://a.jp/").Scheme);
             Assert.Equal("a/b/c", Url.Combine("a", "b", null, "c"));
         }
