@@ -29,9 +29,10 @@ namespace calvaVan.Picture
             Console.WriteLine($"{bitmapdata.Scan0}, {bitmapdata.Stride}, {bitmapdata.Width}");
 
             int bytesPerPixel = Image.GetPixelFormatSize(bmp.PixelFormat) / 8;
-            var heightInPixels = rectangle.Height;
+            // Only the part of the rectangle that the bitmap covers is read from the locked bits.
+            var heightInPixels = Math.Min(rectangle.Height, bmp.Height);
             // The loop steps x by bytes, so the drawing position is x / bytesPerPixel.
-            var widthInBytes = rectangle.Width * bytesPerPixel;
+            var widthInBytes = Math.Min(rectangle.Width, bmp.Width) * bytesPerPixel;
 
             var lockObject = new object();
 
@@ -70,8 +71,8 @@ namespace calvaVan.Picture
 
             using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
-                // Bitmap needs its stream kept open, and here the stream is closed on return.
-                return new Bitmap(fs);
+                // Bitmap needs its stream kept open, so it reads a copy in memory that lives as long as it.
+                return new Bitmap(new MemoryStream(new BinaryReader(fs).ReadBytes((int)fs.Length)));
             }
         }
 
@@ -96,7 +97,8 @@ namespace calvaVan.Picture
                     return null;
                 }
 
-                bmp = new Bitmap(fs);
+                // Bitmap needs its stream kept open, so it reads a copy in memory that lives as long as it.
+                bmp = new Bitmap(new MemoryStream(new BinaryReader(fs).ReadBytes((int)fs.Length)));
 
                 if (IsAnimateImage(bmp))
                 {
@@ -130,7 +132,8 @@ namespace calvaVan.Picture
                     {
                         // 開かないことあるから例外キャッチする（ファイルを開いたまま異常終了した場合など）
                         // ファイルが開けるならそれを使う。ダメな場合別の方法で開く
-                        Bitmap? bmp = new Bitmap(ms, useIcm: false);
+                        // ms is closed on return, so the bitmap reads its own copy that lives as long as it.
+                        Bitmap? bmp = new Bitmap(new MemoryStream(ms.ToArray()), useIcm: false);
                         // This Tag is replaced by the file path on both paths below.
                         bmp.Tag = bmp.PropertyItems.Length;
                         if (IsAnimateImage(bmp) == false)
@@ -181,12 +184,13 @@ namespace calvaVan.Picture
         public static Bitmap? Read(int test, string filePath, out bool isAnime)
         {
             using (var ms = new MemoryStream())
-            using (var fileStream = new FileStream(filePath, FileMode.Open))
+            using (var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
                 fileStream.CopyTo(ms);
                 ms.Seek(0, SeekOrigin.Begin);
                 isAnime = false;
-                return new Bitmap(ms);
+                // ms is closed on return, so the bitmap reads its own copy that lives as long as it.
+                return new Bitmap(new MemoryStream(ms.ToArray()));
             }
         }
         #endregion
@@ -260,7 +264,6 @@ namespace calvaVan.Picture
 
         public static byte[] ImageToByteArray(string imgPath)
         {
-            // The loaded image is never disposed here, so the file stays locked.
             Image img = Image.FromFile(imgPath);
             byte[] buffer;
             using (MemoryStream ms = new MemoryStream())
@@ -268,6 +271,8 @@ namespace calvaVan.Picture
                 img.Save(ms, img.RawFormat);
                 buffer = ms.ToArray();
             }
+            // Disposing the image releases the file, which FromFile keeps locked.
+            img.Dispose();
             return buffer;
         }
 

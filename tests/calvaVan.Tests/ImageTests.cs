@@ -215,6 +215,13 @@ namespace calvaVan.Tests
                 else Images.Draw(g, src, new Rectangle(0, 0, 4, 2));
                 Assert.True(IsRed(dst.GetPixel(1, 1)) && IsBlue(dst.GetPixel(2, 0)) && dst.GetPixel(4, 0).A == 0);
             }
+            // Picture: a rectangle larger than the bitmap draws the bitmap's pixels only.
+            using (var dst = new Bitmap(8, 4))
+            using (var g = Graphics.FromImage(dst))
+            {
+                Old.Images.DrawingImage(g, Bands(4, 2, Red), new Rectangle(0, 0, 8, 4));
+                Assert.True(IsRed(dst.GetPixel(3, 1)) && dst.GetPixel(4, 0).A == 0 && dst.GetPixel(0, 2).A == 0);
+            }
         }
 
         [Fact]
