@@ -197,8 +197,8 @@ namespace calvaVan.Picture {
 
 		public void Move(int x, int y, PointF _oldPoint, int test) {
 			this._mat.Translate(x - _oldPoint.X, y - _oldPoint.Y, MatrixOrder.Append);
-			// Passes CurrentBmp itself, which DrawImage disposes after drawing.
-			this.DrawImage(this.CurrentBmp, this.Effect);
+			// Passes null, so DrawImage draws (and disposes) a copy of CurrentBmp, not CurrentBmp itself.
+			this.DrawImage(null, this.Effect);
 		}
 		/// <summary>
 		/// Moves the center to the origin, scales, then moves back, so the point under center stays

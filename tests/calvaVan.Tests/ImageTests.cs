@@ -368,6 +368,8 @@ namespace calvaVan.Tests
                 d.SetdrawBackGround(true);
                 d.Move(0, 0, new PointF(0, 0));
                 Assert.True(Px(pbx.Image, 10, 50).R > 200 && Px(pbx.Image, 10, 50).G < 150 && IsRed(Px(pbx.Image, 60, 50)));
+                // Move with a number draws a copy too, so CurrentBmp stays for the Scale below.
+                d.Move(0, 0, new PointF(0, 0), 0);
                 Assert.Equal(300f, d.Scale(1, new PointF(0, 0)), 3);
                 d.ImageCombine(p1, p2, Old.ImageFilter.Mode.Gray);
                 Assert.Equal(Color.FromArgb(29, 29, 29).ToArgb(), Px(pbx.Image, 80, 10).ToArgb());
