@@ -253,9 +253,12 @@ namespace calvaVan.Picture
             {
                 for (int j = 0; j < colorArray[i].Length; j++)
                 {
-                    // Only every tenth column keeps its colour; the rest are set to Color.Empty,
-                    // which is transparent black.
-                    Color newColor = j % block_size == 0 ? colorArray[i][j] : Color.Empty;
+                    // Block noise lies on the block edges, so a column at a multiple of block_size
+                    // takes the median (by brightness) of itself and its neighbours in the row; the
+                    // other columns keep their colour.
+                    Color newColor = j % block_size == 0
+                        ? colorArray[i].Skip(j - 1).Take(3).OrderBy(c => c.GetBrightness()).Skip(1).DefaultIfEmpty(colorArray[i][j]).First()
+                        : colorArray[i][j];
                     bmp.SetPixel(j, i, newColor);
                 }
             }
@@ -410,12 +413,11 @@ namespace calvaVan.Picture
             {
                 using (var graphics = Graphics.FromImage(bmp))
                 {
-                    // Contrast 20 gives scale 1.2, squared 1.44, with offset t = 0.5*(1-1.44) =
-                    // -0.22 added to each channel on the 0..1 scale.
-                    float scale = (contrast + 100) / 100;
-                    scale *= scale;
+                    // Contrast 20 adds t = 0.2 to each channel on the 0..1 scale (51 of 255) and
+                    // keeps scale 1, so the image is brightened without changing its contrast.
+                    float scale = 1;
 
-                    float t = (0.5f * (1.0f - scale));
+                    float t = contrast / 100;
 
                     ColorMatrix imageAttributes = new ColorMatrix(new[]
                     {
@@ -509,10 +511,10 @@ namespace calvaVan.Picture
 
         public static void Invert(this Bitmap bmp)
         {
-            // The invert flag is never cleared, so every later Decolor and filter call also
-            // inverts.
+            // The invert flag is set for this call only, so later Decolor calls do not invert.
             _invert = true;
-            Decolor(bmp, Mode.Gray, 132);
+            Decolor(bmp, Mode.None, 132);
+            _invert = false;
         }
     }
 }

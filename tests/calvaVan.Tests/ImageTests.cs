@@ -272,7 +272,10 @@ namespace calvaVan.Tests
                 Assert.Equal(Color.FromArgb(131, 131, 131).ToArgb(), i.GetPixel(0, 0).ToArgb());
                 var o = Bands(2, 1, Color.FromArgb(200, 100, 50));
                 Old.ImageFilter.Invert(o);
-                Assert.Equal(Color.FromArgb(131, 131, 131).ToArgb(), o.GetPixel(0, 0).ToArgb());
+                Assert.Equal(Color.FromArgb(55, 155, 205).ToArgb(), o.GetPixel(0, 0).ToArgb());
+                // Picture's Invert inverts the colours for that call only.
+                Old.ImageFilter.Decolor(o, Old.ImageFilter.Mode.None);
+                Assert.Equal(Color.FromArgb(55, 155, 205).ToArgb(), o.GetPixel(0, 0).ToArgb());
             }
             finally
             {
@@ -280,13 +283,17 @@ namespace calvaVan.Tests
                 NoInvert(typeof(Old.ImageFilter));
             }
 
-            foreach (var old in new[] { false, true })
             {
                 var m = new Bitmap(12, 1);
                 using (var g = Graphics.FromImage(m)) g.Clear(Red);
-                if (old) Old.ImageFilter.Median(m); else m.Median();
+                m.Median();
                 Assert.Equal(new[] { 255, 0, 255, 0 }, new[] { 0, 1, 10, 11 }.Select(x => (int)m.GetPixel(x, 0).A));
             }
+            // Picture.Median: the block edge (column 10) takes the median of its row neighbours, the rest stay.
+            var n = Bands(12, 1, Red);
+            n.SetPixel(10, 0, Color.White);
+            Old.ImageFilter.Median(n);
+            Assert.True(new[] { 0, 1, 10, 11 }.All(x => IsRed(n.GetPixel(x, 0))));
         }
 
         [Fact]
@@ -303,6 +310,9 @@ namespace calvaVan.Tests
             var old = Bands(2, 1, Color.FromArgb(200, 200, 200));
             old.Tag = "b";
             Assert.True((await Old.ImageFilter.Brightness(old, -20)).GetPixel(0, 0).R < 190);
+            var dark = Bands(2, 1, Color.FromArgb(50, 50, 50));
+            dark.Tag = "c";
+            Assert.True((await Old.ImageFilter.Brightness(dark, 10)).GetPixel(0, 0).R > 60);
         }
 
         [Fact]
