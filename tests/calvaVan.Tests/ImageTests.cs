@@ -215,6 +215,13 @@ namespace calvaVan.Tests
                 else Images.Draw(g, src, new Rectangle(0, 0, 4, 2));
                 Assert.True(IsRed(dst.GetPixel(1, 1)) && IsBlue(dst.GetPixel(2, 0)) && dst.GetPixel(4, 0).A == 0);
             }
+            // Picture: a rectangle larger than the bitmap draws the bitmap's pixels only.
+            using (var dst = new Bitmap(8, 4))
+            using (var g = Graphics.FromImage(dst))
+            {
+                Old.Images.DrawingImage(g, Bands(4, 2, Red), new Rectangle(0, 0, 8, 4));
+                Assert.True(IsRed(dst.GetPixel(3, 1)) && dst.GetPixel(4, 0).A == 0 && dst.GetPixel(0, 2).A == 0);
+            }
         }
 
         [Fact]
@@ -265,7 +272,10 @@ namespace calvaVan.Tests
                 Assert.Equal(Color.FromArgb(131, 131, 131).ToArgb(), i.GetPixel(0, 0).ToArgb());
                 var o = Bands(2, 1, Color.FromArgb(200, 100, 50));
                 Old.ImageFilter.Invert(o);
-                Assert.Equal(Color.FromArgb(131, 131, 131).ToArgb(), o.GetPixel(0, 0).ToArgb());
+                Assert.Equal(Color.FromArgb(55, 155, 205).ToArgb(), o.GetPixel(0, 0).ToArgb());
+                // Picture's Invert inverts the colours for that call only.
+                Old.ImageFilter.Decolor(o, Old.ImageFilter.Mode.None);
+                Assert.Equal(Color.FromArgb(55, 155, 205).ToArgb(), o.GetPixel(0, 0).ToArgb());
             }
             finally
             {
@@ -273,13 +283,17 @@ namespace calvaVan.Tests
                 NoInvert(typeof(Old.ImageFilter));
             }
 
-            foreach (var old in new[] { false, true })
             {
                 var m = new Bitmap(12, 1);
                 using (var g = Graphics.FromImage(m)) g.Clear(Red);
-                if (old) Old.ImageFilter.Median(m); else m.Median();
+                m.Median();
                 Assert.Equal(new[] { 255, 0, 255, 0 }, new[] { 0, 1, 10, 11 }.Select(x => (int)m.GetPixel(x, 0).A));
             }
+            // Picture.Median: the block edge (column 10) takes the median of its row neighbours, the rest stay.
+            var n = Bands(12, 1, Red);
+            n.SetPixel(10, 0, Color.White);
+            Old.ImageFilter.Median(n);
+            Assert.True(new[] { 0, 1, 10, 11 }.All(x => IsRed(n.GetPixel(x, 0))));
         }
 
         [Fact]
@@ -296,6 +310,9 @@ namespace calvaVan.Tests
             var old = Bands(2, 1, Color.FromArgb(200, 200, 200));
             old.Tag = "b";
             Assert.True((await Old.ImageFilter.Brightness(old, -20)).GetPixel(0, 0).R < 190);
+            var dark = Bands(2, 1, Color.FromArgb(50, 50, 50));
+            dark.Tag = "c";
+            Assert.True((await Old.ImageFilter.Brightness(dark, 10)).GetPixel(0, 0).R > 60);
         }
 
         [Fact]
@@ -361,6 +378,8 @@ namespace calvaVan.Tests
                 d.SetdrawBackGround(true);
                 d.Move(0, 0, new PointF(0, 0));
                 Assert.True(Px(pbx.Image, 10, 50).R > 200 && Px(pbx.Image, 10, 50).G < 150 && IsRed(Px(pbx.Image, 60, 50)));
+                // Move with a number draws a copy too, so CurrentBmp stays for the Scale below.
+                d.Move(0, 0, new PointF(0, 0), 0);
                 Assert.Equal(300f, d.Scale(1, new PointF(0, 0)), 3);
                 d.ImageCombine(p1, p2, Old.ImageFilter.Mode.Gray);
                 Assert.Equal(Color.FromArgb(29, 29, 29).ToArgb(), Px(pbx.Image, 80, 10).ToArgb());
