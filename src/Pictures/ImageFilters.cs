@@ -15,14 +15,10 @@ namespace calvaVan.Pictures
         [Description("バイナリ")]
         Binary = 1 << 1,
 
-        /// <summary>
-        /// Sepia is 3, equal to Gray | Binary, so testing for Sepia with HasFlag also matches a
-        /// combination of those two.
-        /// </summary>
         [Description("セピア")]
-        Sepia = 3,
+        Sepia = 1 << 2,
 
         [Description("ナイト")]
-        Night = 4
+        Night = 1 << 3
     }
 }

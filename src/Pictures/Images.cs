@@ -516,7 +516,8 @@ namespace calvaVan.Pictures
         public static Size GetSizeFixedWidth(Bitmap bmp, Size dstSize, float defaultScale = 1.0f)
         {
             var size = GetScalingSize(bmp, dstSize, defaultScale);
-            if (size.Width > size.Height)
+            // A zero width (a null bitmap, or one too narrow to scale) is returned unchanged.
+            if (size.Width > size.Height || size.Width == 0)
             {
                 return size;
             }

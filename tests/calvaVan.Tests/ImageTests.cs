@@ -225,23 +225,27 @@ namespace calvaVan.Tests
             Assert.Equal(new Size(0, 0), Images.GetScalingSize(null, new Size(40, 40)));
             Assert.Equal(new Size(40, 30), Images.GetSizeFixedWidth(new Bitmap(80, 60), new Size(40, 40)));
             Assert.Equal(new Size(40, 80), Images.GetSizeFixedWidth(new Bitmap(30, 60), new Size(40, 40)));
+            Assert.Equal(new Size(0, 0), Images.GetSizeFixedWidth(null, new Size(40, 40)));
         }
 
         [Fact]
         public void J45_Filters_PixelResults_BothVersions()
         {
             // (200, 100, 50) has the gray value 124.
-            var cases = new Dictionary<int, Color>
+            var cases = new Dictionary<ImageFilters, Color>
             {
-                { 0, Color.FromArgb(200, 100, 50) }, { 1, Color.FromArgb(124, 124, 124) }, { 2, Color.FromArgb(0, 0, 0) },
-                { 3, Color.FromArgb(124, 114, 91) }, { 4, Color.FromArgb(200, 92, 37) }
+                { ImageFilters.None, Color.FromArgb(200, 100, 50) }, { ImageFilters.Gray, Color.FromArgb(124, 124, 124) },
+                { ImageFilters.Binary, Color.FromArgb(0, 0, 0) }, { ImageFilters.Sepia, Color.FromArgb(124, 114, 91) },
+                { ImageFilters.Night, Color.FromArgb(200, 92, 37) }
             };
+            // Each filter is a flag of its own: gray and binary together are not sepia.
+            Assert.False(ImageFilters.Sepia.HasFlag(ImageFilters.Gray) || (ImageFilters.Gray | ImageFilters.Binary) == ImageFilters.Sepia);
             foreach (var c in cases)
             {
                 var a = Bands(2, 1, Color.FromArgb(200, 100, 50));
                 var b = Bands(2, 1, Color.FromArgb(200, 100, 50));
-                a.Decolor((ImageFilters)c.Key);
-                Old.ImageFilter.Decolor(b, (Old.ImageFilter.Mode)c.Key);
+                a.Decolor(c.Key);
+                Old.ImageFilter.Decolor(b, (Old.ImageFilter.Mode)Enum.Parse(typeof(Old.ImageFilter.Mode), c.Key.ToString()));
                 Assert.Equal(c.Value.ToArgb(), a.GetPixel(1, 0).ToArgb());
                 Assert.Equal(c.Value.ToArgb(), b.GetPixel(1, 0).ToArgb());
             }
