@@ -441,6 +441,7 @@ namespace calvaVan.Pictures
                     }
                 }
             }
+            img1.Dispose(); img2.Dispose();
 
             SetBmp(bmp);
             // SetBmp keeps its own copy, and DrawImage disposes bmp after drawing it.

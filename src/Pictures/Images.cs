@@ -120,7 +120,12 @@ namespace calvaVan.Pictures
 
             using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
-                return new Bitmap(fs);
+                // GDI+ reads the stream for the bitmap's whole life, so it gets a copy in memory
+                // that stays open, and the file is closed.
+                var ms = new MemoryStream();
+                fs.CopyTo(ms);
+                ms.Seek(0, SeekOrigin.Begin);
+                return new Bitmap(ms);
             }
         }
 
@@ -283,7 +288,8 @@ namespace calvaVan.Pictures
                     ms.Seek(0, SeekOrigin.Begin);
                     // This is always false, whatever the file holds.
                     isAnime = false;
-                    return new Bitmap(ms);
+                    // The bitmap gets a stream of its own that stays open, as GDI+ reads it later.
+                    return new Bitmap(new MemoryStream(ms.ToArray()));
                 }
             }
         }
@@ -303,6 +309,7 @@ namespace calvaVan.Pictures
         {
             var img = Image.FromFile(imgPath);
             byte[] byteArray;
+            using (img)
             using (var ms = new MemoryStream())
             {
                 // RawFormat re-encodes in the format the file was loaded from.
@@ -472,11 +479,9 @@ namespace calvaVan.Pictures
                 try
                 {
                     var bytes = System.Convert.FromBase64String(base64);
-                    using (var ms = new MemoryStream(bytes))
-                    {
-                        // Image.FromStream throws on bad data, which Mono's new Bitmap(stream) does not.
-                        return (Bitmap)Image.FromStream(ms);
-                    }
+                    // Image.FromStream throws on bad data, which Mono's new Bitmap(stream) does not. The
+                    // stream stays open, as GDI+ reads it for the bitmap's whole life.
+                    return (Bitmap)Image.FromStream(new MemoryStream(bytes));
                 }
                 catch (Exception e)
                 {
