@@ -231,8 +231,7 @@ namespace calvaVan.Pictures
                 }
             }
 
-            // _invert is static and nothing here resets it. Once Invert has run, every later
-            // conversion is inverted, including None.
+            // _invert is set by Invert for its own call only.
             if (_invert)
             {
                 // For 0-255, XOR with 0xFF equals 255 minus the value.
@@ -260,8 +259,9 @@ namespace calvaVan.Pictures
                 }
             }
 
-            // Columns 0, 10, 20 and so on keep their colour. All other pixels become Color.Empty,
-            // whose ARGB value is 0. Pixels are read into srcPixel before any are written.
+            // Block noise lies on the block edges, so columns 0, 10, 20 and so on take the median (by
+            // brightness) of themselves and their neighbours in the row; the other columns keep their
+            // colour. Pixels are read into srcPixel before any are written.
             int Hdiv = 10;// 水平方向の分割幅 
             for (var sign = 0; sign < srcPixel.Length; sign++)
             {
@@ -271,8 +271,8 @@ namespace calvaVan.Pictures
                     
                     if(i % Hdiv == 0)
                     {
-                        c = srcPixel[sign][i];
-                    }else { c = Color.Empty; }
+                        c = srcPixel[sign].Skip(i - 1).Take(3).OrderBy(p => p.GetBrightness()).Skip(1).DefaultIfEmpty(srcPixel[sign][i]).First();
+                    }else { c = srcPixel[sign][i]; }
     
                     bmp.SetPixel(i, sign, c);
                 }
@@ -367,12 +367,10 @@ namespace calvaVan.Pictures
             {
                 using (var g = Graphics.FromImage(bmp))
                 {
-                    // Contrast pivots around mid grey. A value of 10 gives c = 1.1² = 1.21 and ca
-                    // = -0.105, so a channel at 0.5 stays 0.5 while 0.6 becomes 0.621. A value of
-                    // 0 leaves colours unchanged, and ±60 keeps c between 0.16 and 2.56.
-                    float c = (100 + contrast) / 100.0f;
-                    c = c * c;
-                    float ca = 0.5f * (1f - c);
+                    // A value of 10 adds ca = 0.1 to each channel on the 0..1 scale (25.5 of 255)
+                    // and keeps c = 1, so the image is brightened without changing its contrast.
+                    float c = 1f;
+                    float ca = contrast / 100.0f;
                     var m = new ColorMatrix(
                         new float[][] {
                             new float[] { c, 0, 0, 0, 0 },    // R
@@ -407,10 +405,10 @@ namespace calvaVan.Pictures
         /// </summary>
         public static void Invert(this Bitmap bmp)
         {
-            // Sets the static flag before the gray conversion. The bitmap comes out as inverted
-            // gray, and all later conversions invert too.
+            // The static flag is set for this call only, so later conversions do not invert.
             _invert = true;
-            Decolor(bmp);
+            Decolor(bmp, ImageFilters.None);
+            _invert = false;
         }
     }
 }

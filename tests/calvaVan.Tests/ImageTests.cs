@@ -94,9 +94,6 @@ namespace calvaVan.Tests
             return done();
         }
 
-        static void NoInvert(Type filter) =>
-            filter.GetField("_invert", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-
         [Fact]
         public void J43_Read_EachForm_Base64_Bytes_Format_Clipboard()
         {
@@ -268,36 +265,23 @@ namespace calvaVan.Tests
                 Assert.True(p.R == p.G && p.G == p.B && p.R > 60 && p.R < 90);
             }
 
-            // Invert stays on for later conversions (a static flag), so the test turns it off again.
-            try
+            // Invert inverts the colours for that call only.
+            foreach (var old in new[] { false, true })
             {
-                var i = Bands(2, 1, Color.FromArgb(200, 100, 50));
-                i.Invert();
-                Assert.Equal(Color.FromArgb(131, 131, 131).ToArgb(), i.GetPixel(0, 0).ToArgb());
                 var o = Bands(2, 1, Color.FromArgb(200, 100, 50));
-                Old.ImageFilter.Invert(o);
+                if (old) Old.ImageFilter.Invert(o); else o.Invert();
+                if (old) Old.ImageFilter.Decolor(o, Old.ImageFilter.Mode.None); else o.Decolor(ImageFilters.None);
                 Assert.Equal(Color.FromArgb(55, 155, 205).ToArgb(), o.GetPixel(0, 0).ToArgb());
-                // Picture's Invert inverts the colours for that call only.
-                Old.ImageFilter.Decolor(o, Old.ImageFilter.Mode.None);
-                Assert.Equal(Color.FromArgb(55, 155, 205).ToArgb(), o.GetPixel(0, 0).ToArgb());
-            }
-            finally
-            {
-                NoInvert(typeof(ImageProcessor));
-                NoInvert(typeof(Old.ImageFilter));
             }
 
+            // Median: the block edge (column 10) takes the median of its row neighbours, the rest stay.
+            foreach (var old in new[] { false, true })
             {
-                var m = new Bitmap(12, 1);
-                using (var g = Graphics.FromImage(m)) g.Clear(Red);
-                m.Median();
-                Assert.Equal(new[] { 255, 0, 255, 0 }, new[] { 0, 1, 10, 11 }.Select(x => (int)m.GetPixel(x, 0).A));
+                var n = Bands(12, 1, Red);
+                n.SetPixel(10, 0, Color.White);
+                if (old) Old.ImageFilter.Median(n); else n.Median();
+                Assert.True(new[] { 0, 1, 10, 11 }.All(x => IsRed(n.GetPixel(x, 0))));
             }
-            // Picture.Median: the block edge (column 10) takes the median of its row neighbours, the rest stay.
-            var n = Bands(12, 1, Red);
-            n.SetPixel(10, 0, Color.White);
-            Old.ImageFilter.Median(n);
-            Assert.True(new[] { 0, 1, 10, 11 }.All(x => IsRed(n.GetPixel(x, 0))));
         }
 
         [Fact]
@@ -314,9 +298,12 @@ namespace calvaVan.Tests
             var old = Bands(2, 1, Color.FromArgb(200, 200, 200));
             old.Tag = "b";
             Assert.True((await Old.ImageFilter.Brightness(old, -20)).GetPixel(0, 0).R < 190);
+            // A positive step brightens a dark pixel too.
             var dark = Bands(2, 1, Color.FromArgb(50, 50, 50));
             dark.Tag = "c";
             Assert.True((await Old.ImageFilter.Brightness(dark, 10)).GetPixel(0, 0).R > 60);
+            dark.Tag = "d";
+            Assert.True((await dark.Brightness(10)).GetPixel(0, 0).R > 60);
         }
 
         [Fact]
