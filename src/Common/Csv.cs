@@ -13,10 +13,11 @@ namespace calvaVan.Common
         private static readonly Regex _regex;
 
         /// <summary>
-        /// Fields are split on either commas or tabs.
+        /// Fields are split on either commas or tabs. A field in quotes keeps its commas and tabs,
+        /// and ends at a quote followed by a comma, a tab or the line end.
         /// </summary>
         static CSV()
-            => _regex = new Regex(",|\\t");
+            => _regex = new Regex("(?<=^|,|\\t)(?:\"(?:[^\"]|\"(?!,|\\t|$))*\"(?=,|\\t|$)|[^,\\t]*)");
 
         /// <summary>
         /// 指定numberスキップしてcsvの行数を返す
@@ -39,7 +40,7 @@ namespace calvaVan.Common
         {
             return Log.ReadLines(csv, CharCode.ShiftJIS)
                 .Where(s => s.Length > 0)
-                .Select(s => _regex.Split(s.Replace("\"", "")))
+                .Select(s => _regex.Matches(s).Cast<Match>().Select(m => m.Value.Replace("\"", "")).ToArray())
                 .Where(l => l.Length >= 2)
                 .Select(l => new CSVDB { Column1 = l[0], Column2 = l[1], Columns = l.ToList() })
                 .Skip(skip)
@@ -64,11 +65,10 @@ namespace calvaVan.Common
             var header = string.Join(",", csvHeader);
             csvBuilder.Add(header + Const.CRLF);
 
-            var rows = dgv.Rows.Cast<DataGridViewRow>().Select(r =>
+            var rows = dgv.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r =>
             {
-                // Null cells are left out, which shifts the later values in that row one column
-                // left.
-                var cells = r.Cells.Cast<DataGridViewCell>().Where(c => c.Value != null).Select(c => $"\"{c.Value}\"");
+                // A null cell is written as "", so the later values in that row keep their columns.
+                var cells = r.Cells.Cast<DataGridViewCell>().Select(c => $"\"{c.Value}\"");
                 return string.Join(",", cells);
             });
             var records = string.Join(Const.CRLF, rows);

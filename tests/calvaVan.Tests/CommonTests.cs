@@ -304,6 +304,16 @@ namespace calvaVan.Tests
             Assert.EndsWith("_net48x", PathInfo.GetUID("x"));
         }
 
+        [Fact]
+        public void Csv_SaveAndReadKeepEachColumn()
+        {
+            var path = Path.Combine(NewDir(), "a.csv");
+            var dgv = new DataGridView { ColumnCount = 3 };
+            dgv.Rows.Add("a,b", null, "c");
+            CSV.Save(dgv, path);
+            Assert.Equal(new[] { "a,b", "", "c" }, CSV.Read(path, 1).Single().Columns);
+        }
+
         public class Options
         {
             [Description("幅")] public int Width { get; set; } = 640;
