@@ -172,7 +172,8 @@ namespace calvaVan.Common
         public static string ReplaceDirectory(string fullpath, string oldroot, string newroot)
         {
             // An exact match returns newroot as is. Otherwise a trailing backslash is dropped from
-            // oldroot first. So "C:\a\x.txt" with "C:\a\" and "D:\b" gives "D:\b\x.txt".
+            // oldroot first. So "C:\a\x.txt" with "C:\a\" and "D:\b" gives "D:\b\x.txt". A path
+            // outside oldroot, such as "C:\ab\x.txt", is returned as is.
             if (fullpath == oldroot)
             {
                 return newroot;
@@ -181,7 +182,11 @@ namespace calvaVan.Common
             {
                 oldroot = oldroot.Substring(0, oldroot.Length - 1);
             }
-            return fullpath.Replace(oldroot, newroot);
+            if (fullpath.StartsWith(oldroot, StringComparison.Ordinal) && (fullpath.Length == oldroot.Length || "\\/".IndexOf(fullpath[oldroot.Length]) >= 0))
+            {
+                return newroot + fullpath.Substring(oldroot.Length);
+            }
+            return fullpath;
         }
 
         public override string ToString()

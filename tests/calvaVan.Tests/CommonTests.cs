@@ -297,6 +297,7 @@ namespace calvaVan.Tests
             Assert.True(PathInfo.IsFile("/tmp/a.mp4"));
             Assert.True(PathInfo.IsDirectory("/tmp/v1.0"));
             Assert.Equal(@"D:\b\x.txt", PathInfo.ReplaceDirectory(@"C:\a\x.txt", @"C:\a\", @"D:\b"));
+            Assert.Equal(@"C:\ab\x.txt", PathInfo.ReplaceDirectory(@"C:\ab\x.txt", @"C:\a", @"D:\b"));
             Assert.True(PathInfo.Check(@"C:\x"));
             Assert.False(PathInfo.Check("tmp"));
             Assert.Equal("a > ... > b > c > f.txt", PathInfo.GeneratePathStrings(@"C:\a\b\c\f.txt"));
