@@ -23,7 +23,7 @@ namespace calvaVan.Common
 
 			if( key != null )
 			{
-				return retList.Where( v => Path.GetFileName( v ) == key.ToLower() ).ToList();
+				return retList.Where( v => Path.GetFileName( v ).ToLower() == key.ToLower() ).ToList();
 			}
 			else
 			{

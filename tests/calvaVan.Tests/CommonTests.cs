@@ -347,6 +347,10 @@ namespace calvaVan.Tests
             Assert.Matches(@"^[1-9]\S* \(\d+\.\d\d%\) / \S+$", SystemInfo.GetMemoryInfo());
             Assert.Matches(@"^Total: \S+ / Usage: \S+ \(\d+\.\d\d%\) / Available: \S+ \(\d+\.\d\d%\)$", SystemInfo.GetDiskInfo("/tmp"));
             Assert.Equal("未対応のパス形式です", SystemInfo.GetDiskInfo(@"\\server\share"));
+            var envPath = Environment.GetEnvironmentVariable("Path");
+            Environment.SetEnvironmentVariable("Path", "/x/FFmpeg;/y");
+            Assert.Equal(new[] { "/x/FFmpeg" }, SystemInfo.GetEnvironmentVariables("FFmpeg"));
+            Environment.SetEnvironmentVariable("Path", envPath);
 
             var dir = NewDir();
             Touch(dir, "a.cs", "class A\n{\n\n}\n");
