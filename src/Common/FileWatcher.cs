@@ -71,7 +71,7 @@ namespace calvaVan.Common
                 throw new DirectoryNotFoundException();
             }
 
-            _watcher = new FileSystemWatcher();
+            _watcher = new FileSystemWatcher { IncludeSubdirectories = true };
             TargetDirectory = targetDirectory;
 
             // The handlers are added once here, so Stop then Start raises each event once.
@@ -110,13 +110,11 @@ namespace calvaVan.Common
         /// </summary>
         public void Start()
         {
-            // Path and Filter are assigned their own current values, so whatever was set through
-            // the properties stays in effect.
+            // Path, Filter and IncludeSubdirectories are assigned their own current values, so
+            // whatever was set through the properties stays in effect.
             _watcher.Path = TargetDirectory;
             _watcher.Filter = Filter;
-            // IncludeSubdirectories is forced to true here, which overrides any value set through
-            // the property.
-            _watcher.IncludeSubdirectories = true;
+            _watcher.IncludeSubdirectories = IncludeSubdirectories;
             _watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite;
             _watcher.EnableRaisingEvents = true;
         }

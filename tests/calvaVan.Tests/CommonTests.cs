@@ -513,13 +513,18 @@ namespace calvaVan.Tests
                 Assert.Contains("Updated a.txt", events);
                 Assert.Contains(events, e => e == "Created b.txt" || e == "Renamed b.txt a.txt");
 
+                Touch(dir, "sub/s.txt");
+                WaitFor(() => events.Contains("Created s.txt"));
                 watcher.Stop();
+                watcher.IncludeSubdirectories = false;
                 watcher.Start();
                 Thread.Sleep(500);
+                Touch(dir, "sub/d.txt");
                 Touch(dir, "c.txt");
                 WaitFor(() => events.Contains("Created c.txt"));
                 Thread.Sleep(1000);
                 Assert.Single(events, "Created c.txt");
+                Assert.DoesNotContain("Created d.txt", events);
             }
             // Watcher: its Changed leaves out names with a tilde, and an error (raised as FileSystemWatcher does) sets IsError
             using (var watcher = new Watcher(dir) { IgnoreTempFile = true })
