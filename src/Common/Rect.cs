@@ -52,7 +52,7 @@ namespace calvaVan.Common
 			int w = ( parent.Width * child.Height ) / parent.Height;
 			int h = ( parent.Height * child.Width ) / parent.Width;
 
-			return new Size( w, h );
+			return w <= child.Width ? new Size( w, child.Height ) : new Size( child.Width, h );
 		}
 
 		public static Size GetSizeFixedWidth( Size size, int dstWidth, int additional = 0 )

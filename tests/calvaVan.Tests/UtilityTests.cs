@@ -136,6 +136,7 @@ namespace calvaVan.Tests
             Assert.Equal(new Point(50, 25), Rect.GetCenter_Container(new Size(200, 100), new Size(100, 50)));
             Assert.Equal(new Point(0, 0), Rect.GetCenter_Screen_Adjust(new Rectangle(0, 0, 10, 10), new Size(50, 50)));
             Assert.Equal(new Size(100, 50), Rect.GetSizeFixedWidth(new Size(200, 100), 100));
+            Assert.Equal(new Size(100, 50), Rect.GetScalingSize(new Size(200, 100), new Size(100, 100)));
             Assert.Equal(720, Rect.CalculationFromRatio(1280));
             using (var bmp = new Bitmap(400, 200))
                 Assert.Equal(new Size(100, 50), Rect.GetScalingSize(bmp, new Size(100, 100)));
