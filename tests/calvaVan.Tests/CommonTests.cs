@@ -303,11 +303,22 @@ namespace calvaVan.Tests
             Assert.True(PathInfo.IsFile("/tmp/a.mp4"));
             Assert.True(PathInfo.IsDirectory("/tmp/v1.0"));
             Assert.Equal(@"D:\b\x.txt", PathInfo.ReplaceDirectory(@"C:\a\x.txt", @"C:\a\", @"D:\b"));
+            Assert.Equal(@"C:\ab\x.txt", PathInfo.ReplaceDirectory(@"C:\ab\x.txt", @"C:\a", @"D:\b"));
             Assert.True(PathInfo.Check(@"C:\x"));
             Assert.False(PathInfo.Check("tmp"));
             Assert.Equal("a > ... > b > c > f.txt", PathInfo.GeneratePathStrings(@"C:\a\b\c\f.txt"));
             Assert.Equal("a > ... > b > c > f.txt", PathInfo.GeneratePathStrings("/a/b/c/f.txt"));
             Assert.EndsWith("_net48x", PathInfo.GetUID("x"));
+        }
+
+        [Fact]
+        public void Csv_SaveAndReadKeepEachColumn()
+        {
+            var path = Path.Combine(NewDir(), "a.csv");
+            var dgv = new DataGridView { ColumnCount = 3 };
+            dgv.Rows.Add("a,b", null, "c");
+            CSV.Save(dgv, path);
+            Assert.Equal(new[] { "a,b", "", "c" }, CSV.Read(path, 1).Single().Columns);
         }
 
         public class Options
@@ -342,6 +353,10 @@ namespace calvaVan.Tests
             Assert.Matches(@"^[1-9]\S* \(\d+\.\d\d%\) / \S+$", SystemInfo.GetMemoryInfo());
             Assert.Matches(@"^Total: \S+ / Usage: \S+ \(\d+\.\d\d%\) / Available: \S+ \(\d+\.\d\d%\)$", SystemInfo.GetDiskInfo("/tmp"));
             Assert.Equal("未対応のパス形式です", SystemInfo.GetDiskInfo(@"\\server\share"));
+            var envPath = Environment.GetEnvironmentVariable("Path");
+            Environment.SetEnvironmentVariable("Path", "/x/FFmpeg;/y");
+            Assert.Equal(new[] { "/x/FFmpeg" }, SystemInfo.GetEnvironmentVariables("FFmpeg"));
+            Environment.SetEnvironmentVariable("Path", envPath);
 
             var dir = NewDir();
             Touch(dir, "a.cs", "class A\n{\n\n}\n");
@@ -504,13 +519,18 @@ namespace calvaVan.Tests
                 Assert.Contains("Updated a.txt", events);
                 Assert.Contains(events, e => e == "Created b.txt" || e == "Renamed b.txt a.txt");
 
+                Touch(dir, "sub/s.txt");
+                WaitFor(() => events.Contains("Created s.txt"));
                 watcher.Stop();
+                watcher.IncludeSubdirectories = false;
                 watcher.Start();
                 Thread.Sleep(500);
+                Touch(dir, "sub/d.txt");
                 Touch(dir, "c.txt");
                 WaitFor(() => events.Contains("Created c.txt"));
                 Thread.Sleep(1000);
                 Assert.Single(events, "Created c.txt");
+                Assert.DoesNotContain("Created d.txt", events);
             }
             // Watcher: its Changed leaves out names with a tilde, and an error (raised as FileSystemWatcher does) sets IsError
             using (var watcher = new Watcher(dir) { IgnoreTempFile = true })
