@@ -79,9 +79,9 @@ namespace calvaVan.Controls
         {
             int dispValue = 0;
 
-            // Non-int values show as 0, then the value is clamped, e.g. 150 with range 0 to 100
-            // shows a full bar.
-            if (value.GetType() == typeof(int))
+            // Non-int values and null show as 0, then the value is clamped, e.g. 150 with range 0
+            // to 100 shows a full bar.
+            if (value is int)
                 dispValue = (int)value;
 
             if (dispValue < Minimum) dispValue = Minimum;

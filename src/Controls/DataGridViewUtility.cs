@@ -1,5 +1,6 @@
 using calvaVan.Common;
 using calvaVan.Global;
+using calvaVan.Tasks;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -213,7 +214,7 @@ namespace calvaVan.Controls
 
         /// <summary>
         /// async void, so callers cannot await it and exceptions are not seen by the caller. The
-        /// rows are changed from a thread pool thread, not the UI thread.
+        /// rows are changed on the UI thread, as Melvomex3DataGridView.RowSelected does.
         /// </summary>
         public static async void RowSelected(this DataGridView dgv, List<int> idx)
         {
@@ -223,7 +224,7 @@ namespace calvaVan.Controls
             // Sorts the caller's list in place.
             idx.Sort();
 
-            await Task.Run(() =>
+            await dgv.TaskRun(() =>
             {
                 foreach (DataGridViewRow row in dgv.Rows)
                 {

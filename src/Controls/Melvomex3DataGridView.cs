@@ -625,15 +625,16 @@ namespace calvaVan.Controls
             var list = new List<object>();
 
             // header
-            var header = Columns.Cast<DataGridViewColumn>().Select(c => "\"" + c.HeaderText + "\"");
+            var header = Columns.Cast<DataGridViewColumn>().Select(c => "\"" + c.HeaderText.Replace("\"", "\"\"") + "\"");
             string headerText = string.Join(separator, header) + Const.CRLF;
             list.Add(headerText);
 
             // body
-            var body = Rows.Cast<DataGridViewRow>().Select(r =>
+            var body = Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r =>
             {
-                // Null cells are left out of the line entirely, so such rows have fewer fields.
-                var cells = r.Cells.Cast<DataGridViewCell>().Where(c => c.Value != null).Select(c => needQuarto ? string.Format("\"{0}\"", c.Value) : string.Format("{0}", c.Value));
+                // The row for a new entry is left out; null cells are written as empty fields, and
+                // quotes inside a quoted field are doubled.
+                var cells = r.Cells.Cast<DataGridViewCell>().Select(c => needQuarto ? string.Format("\"{0}\"", $"{c.Value}".Replace("\"", "\"\"")) : string.Format("{0}", c.Value));
                 return string.Join(separator, cells);
             });
             // Lines are joined with CRLF and the last line gets no trailing newline.

@@ -250,8 +250,9 @@ namespace calvaVan.Tests
                 Assert.Equal(9, dgv.ChangeOrderRows(9));
 
                 var csv = Path.Combine(Dir, "grid.csv");
+                dgv.Rows.Add(null, "4\"");
                 dgv.Save(csv);
-                Assert.Equal(new[] { "\"名前\",\"数\"", "\"b\",\"2\"", "\"c\",\"1\"", "\"a\",\"9\"", "\"a\",\"3\"" }, File.ReadAllLines(csv));
+                Assert.Equal(new[] { "\"名前\",\"数\"", "\"b\",\"2\"", "\"c\",\"1\"", "\"a\",\"9\"", "\"a\",\"3\"", "\"\",\"4\"\"\"" }, File.ReadAllLines(csv));
 
                 // DataGridViewUtility and UDgv on a plain grid
                 bars.Initialize(new DataGridViewStyle { Columns = { "進捗" }, CheckBox = true, Style = Style.Ocean, Dock = DockStyle.None });
@@ -279,6 +280,7 @@ namespace calvaVan.Tests
                 Assert.Equal(Theme.Get(Style.Sakura).BackColorSub, bars.BackgroundColor);
                 bars.Rows[0].SetRowsColor(Color.Red);
                 Assert.Equal(Color.Red, bars.Rows[0].DefaultCellStyle.SelectionBackColor);
+                bars.Rows.Add(true, 1, null);  // a cell without a value paints as Minimum
                 using (var bmp = new Bitmap(bars.Width, bars.Height))
                 {
                     bars.DrawToBitmap(bmp, new Rectangle(Point.Empty, bars.Size));
@@ -292,6 +294,7 @@ namespace calvaVan.Tests
                     Assert.NotEqual(at(0, 0.1), at(2, 0.1));
                     Assert.Equal(at(0, 0.9), at(2, 0.9));
                     Assert.NotEqual(at(1, 0.9), at(2, 0.9));
+                    Assert.Equal(at(0, 0.1), at(3, 0.1));
                 }
             }
         }
