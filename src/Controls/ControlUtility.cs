@@ -142,9 +142,9 @@ namespace calvaVan.Controls {
         public static bool IsEnableDoubleBuffer() {
             var isEnable = false;
             try {
-                var managementClass = new ManagementClass("Win32_OperatingSystem");      // システム情報の作成
-                var objCol = managementClass.GetInstances();                             // システム情報の取得
-                var classInstance = objCol.Cast<ManagementObject>().FirstOrDefault();    // インスタンスの取得
+                using var managementClass = new ManagementClass("Win32_OperatingSystem");      // システム情報の作成
+                using var objCol = managementClass.GetInstances();                             // システム情報の取得
+                using var classInstance = objCol.Cast<ManagementObject>().FirstOrDefault();    // インスタンスの取得
 
                 if (classInstance == null) {
                     return isEnable;
@@ -182,6 +182,7 @@ namespace calvaVan.Controls {
             }
 
             _registedItems.Add(ctrl);
+            ctrl.Disposed += (s, e) => _registedItems.Remove(ctrl);
             ctrl.DownAndUp();
             if (drag) {
                 // ドラッグをするコントロールのスタイルを変更

@@ -21,9 +21,9 @@ namespace calvaVan.Controls
 
         public bool PreFilterMessage(ref Message m)
         {
-            // Every message overwrites the flag, so it stays true only until the next message
-            // passes through.
-            _compositing = (m.Msg == 0x010D /* WM_IME_STARTCOMPOSITION */);
+            // The flag is set when a composition starts and cleared only when it ends.
+            if (m.Msg == 0x010D /* WM_IME_STARTCOMPOSITION */) _compositing = true;
+            else if (m.Msg == 0x010E /* WM_IME_ENDCOMPOSITION */) _compositing = false;
             // Returning false lets every message continue to its target.
             return false;
         }

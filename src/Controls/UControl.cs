@@ -148,9 +148,9 @@ namespace calvaVan.Controls
             var ret = false;
             try
             {
-                var mc = new ManagementClass("Win32_OperatingSystem");
-                var instances = mc.GetInstances();
-                var inst = instances.Cast<ManagementObject>().FirstOrDefault();
+                using var mc = new ManagementClass("Win32_OperatingSystem");
+                using var instances = mc.GetInstances();
+                using var inst = instances.Cast<ManagementObject>().FirstOrDefault();
                 if (inst == null) return ret;
                 if (float.TryParse(inst["FreePhysicalMemory"].ToString(), out float result))
                     ret = result >= _threshold;
@@ -192,6 +192,7 @@ namespace calvaVan.Controls
             var ptr = child?.Handle ?? ctrl.Handle;
             if (_eventItems.ContainsKey(ptr)) return;
             _eventItems.Add(ptr, new MouseEventItem(ctrl, child));
+            (child ?? ctrl).Disposed += (s, e) => _eventItems.Remove(ptr);
             if (child != null) DownAndUp(child);
             else DownAndUp(ctrl);
             // A Fill-docked control cannot be moved, so only the press and release hooks are

@@ -349,6 +349,14 @@ namespace calvaVan.Tests
                 Assert.True(UControl.IsClick());
                 Raise(panel, "OnMouseMove", Click(new Point(grab.X + 15, grab.Y + 7)));
                 Assert.Equal(new Point(315, 107), panel.Location);
+                // a disposed control leaves the registries (its handle value may come again)
+                var gone = new Panel();
+                form.Controls.Add(gone);
+                UControl.Mouse(gone); ControlUtility.Mouse(gone);
+                var handle = gone.Handle;
+                gone.Dispose();
+                Assert.False(((System.Collections.IDictionary)typeof(UControl).GetField("_eventItems", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Contains(handle));
+                Assert.DoesNotContain(gone, (List<Control>)typeof(ControlUtility).GetField("_registedItems", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
 
                 // only a file list is taken from a drop
                 string[] dropped = null;
@@ -378,6 +386,9 @@ namespace calvaVan.Tests
                 ime.PreFilterMessage(ref start);
                 Assert.True(ime.Compositing);
                 form.Invalidate(); Pump();
+                Assert.True(ime.Compositing);
+                var end = Message.Create(form.Handle, 0x010E, IntPtr.Zero, IntPtr.Zero);
+                ime.PreFilterMessage(ref end);
                 Assert.False(ime.Compositing);
                 Application.RemoveMessageFilter(ime);
             }
