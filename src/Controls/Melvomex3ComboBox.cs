@@ -172,7 +172,7 @@ namespace calvaVan.Controls
             {
                 SelectedItem = selectedItem.ToString();
             }
-            else
+            else if (strs.Length > 0)
             {
                 SelectedIndex = 0;
             }

@@ -89,7 +89,8 @@ namespace calvaVan.Controls
                 return;
             }
 
-            if (Bounds.Contains(e.Location) == false)
+            // The location is relative to this label, so it is tested against the label's own size.
+            if (new Rectangle(Point.Empty, Size).Contains(e.Location) == false)
             {
                 // Clearing the menu here stops a stale mode menu from opening when the click was
                 // outside this label.

@@ -134,6 +134,8 @@ namespace calvaVan.Tests
             using (var form = Shown(button, combo, styles, date, scroll, tab, bar))
             {
                 Theme.Set(form, Style.Dark);
+                combo.Initialize(new string[0]);
+                Assert.Equal(-1, combo.SelectedIndex);
                 combo.Initialize(new[] { "a", "b", "c" }, "a");
                 // a wheel notch down moves one item (Mono passes a plain MouseEventArgs)
                 Raise(combo, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 5, 5, -120));
@@ -598,6 +600,9 @@ namespace calvaVan.Tests
                 menu.Items[2].PerformClick();
                 Assert.Equal(SystemInfoType.Memory, label.InfoType);
                 menu.Close();
+                // Windows gives the label a point of its own: its top right corner is on it
+                Raise(label, "OnMouseDown", Click(new Point(label.Width - 2, 1)));
+                Assert.Equal(SystemInfoType.DriveInfo, label.InfoType);
             }
         }
 
