@@ -134,6 +134,8 @@ namespace calvaVan.Tests
             using (var form = Shown(button, combo, styles, date, scroll, tab, bar))
             {
                 Theme.Set(form, Style.Dark);
+                combo.Initialize(new string[0]);
+                Assert.Equal(-1, combo.SelectedIndex);
                 combo.Initialize(new[] { "a", "b", "c" }, "a");
                 // a wheel notch down moves one item (Mono passes a plain MouseEventArgs)
                 Raise(combo, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 5, 5, -120));
@@ -250,8 +252,9 @@ namespace calvaVan.Tests
                 Assert.Equal(9, dgv.ChangeOrderRows(9));
 
                 var csv = Path.Combine(Dir, "grid.csv");
+                dgv.Rows.Add(null, "4\"");
                 dgv.Save(csv);
-                Assert.Equal(new[] { "\"名前\",\"数\"", "\"b\",\"2\"", "\"c\",\"1\"", "\"a\",\"9\"", "\"a\",\"3\"" }, File.ReadAllLines(csv));
+                Assert.Equal(new[] { "\"名前\",\"数\"", "\"b\",\"2\"", "\"c\",\"1\"", "\"a\",\"9\"", "\"a\",\"3\"", "\"\",\"4\"\"\"" }, File.ReadAllLines(csv));
 
                 // DataGridViewUtility and UDgv on a plain grid
                 bars.Initialize(new DataGridViewStyle { Columns = { "進捗" }, CheckBox = true, Style = Style.Ocean, Dock = DockStyle.None });
@@ -279,6 +282,7 @@ namespace calvaVan.Tests
                 Assert.Equal(Theme.Get(Style.Sakura).BackColorSub, bars.BackgroundColor);
                 bars.Rows[0].SetRowsColor(Color.Red);
                 Assert.Equal(Color.Red, bars.Rows[0].DefaultCellStyle.SelectionBackColor);
+                bars.Rows.Add(true, 1, null);  // a cell without a value paints as Minimum
                 using (var bmp = new Bitmap(bars.Width, bars.Height))
                 {
                     bars.DrawToBitmap(bmp, new Rectangle(Point.Empty, bars.Size));
@@ -292,6 +296,7 @@ namespace calvaVan.Tests
                     Assert.NotEqual(at(0, 0.1), at(2, 0.1));
                     Assert.Equal(at(0, 0.9), at(2, 0.9));
                     Assert.NotEqual(at(1, 0.9), at(2, 0.9));
+                    Assert.Equal(at(0, 0.1), at(3, 0.1));
                 }
             }
         }
@@ -346,6 +351,14 @@ namespace calvaVan.Tests
                 Assert.True(UControl.IsClick());
                 Raise(panel, "OnMouseMove", Click(new Point(grab.X + 15, grab.Y + 7)));
                 Assert.Equal(new Point(315, 107), panel.Location);
+                // a disposed control leaves the registries (its handle value may come again)
+                var gone = new Panel();
+                form.Controls.Add(gone);
+                UControl.Mouse(gone); ControlUtility.Mouse(gone);
+                var handle = gone.Handle;
+                gone.Dispose();
+                Assert.False(((System.Collections.IDictionary)typeof(UControl).GetField("_eventItems", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Contains(handle));
+                Assert.DoesNotContain(gone, (List<Control>)typeof(ControlUtility).GetField("_registedItems", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
 
                 // only a file list is taken from a drop
                 string[] dropped = null;
@@ -375,6 +388,9 @@ namespace calvaVan.Tests
                 ime.PreFilterMessage(ref start);
                 Assert.True(ime.Compositing);
                 form.Invalidate(); Pump();
+                Assert.True(ime.Compositing);
+                var end = Message.Create(form.Handle, 0x010E, IntPtr.Zero, IntPtr.Zero);
+                ime.PreFilterMessage(ref end);
                 Assert.False(ime.Compositing);
                 Application.RemoveMessageFilter(ime);
             }
@@ -584,6 +600,9 @@ namespace calvaVan.Tests
                 menu.Items[2].PerformClick();
                 Assert.Equal(SystemInfoType.Memory, label.InfoType);
                 menu.Close();
+                // Windows gives the label a point of its own: its top right corner is on it
+                Raise(label, "OnMouseDown", Click(new Point(label.Width - 2, 1)));
+                Assert.Equal(SystemInfoType.DriveInfo, label.InfoType);
             }
         }
 
