@@ -60,6 +60,7 @@ namespace calvaVan.Picture {
 					}
 				}
 			}
+			bitmap1.Dispose(); bitmap2.Dispose();
 			// SetBmp stores its own copy, so disposing combineBitmap in DrawImage leaves
 			// CurrentBmp usable.
 			this.SetBmp(combineBitmap);
