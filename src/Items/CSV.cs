@@ -19,18 +19,18 @@ namespace calvaVan.Items
         private static readonly Regex _regexSeparator;
         static CSV()
         {
-            _regexSeparator = new Regex(",|\t");
+            _regexSeparator = new Regex("(?<=^|,|\t)(?:\"(?:[^\"]|\"(?!,|\t|$))*\"(?=,|\t|$)|[^,\t]*)");
         }
         /// <summary>
-        /// Quotes are stripped before splitting, so a quoted field holding a comma or tab is cut in
-        /// two. Lines with fewer than two fields are dropped before skip is applied, so skip counts
-        /// kept lines only.
+        /// Fields are split on commas or tabs outside quotes, then their quotes are stripped, so a
+        /// quoted field keeps its commas and tabs. Lines with fewer than two fields are dropped
+        /// before skip is applied, so skip counts kept lines only.
         /// </summary>
         public static List<CsvItem> Read(string path, int skip = 0)
         {
             return Log
                 .ReadLines(path, CharCode.ShiftJIS)
-                .Select(s => _regexSeparator.Split(s.Replace("\"", "").Replace("'", "")))
+                .Select(s => _regexSeparator.Matches(s).Cast<Match>().Select(m => m.Value.Replace("\"", "").Replace("'", "")).ToArray())
                 .Where(l => l.Length >= 2)
                 .Select(l => { return new CsvItem() { Cell1 = l[0], Cell2 = l[1], Cells = l.ToList() }; })
                 .Skip(skip)

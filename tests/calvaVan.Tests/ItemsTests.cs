@@ -325,6 +325,11 @@ namespace calvaVan.Tests
                 dgv.Save(saved, false);
                 Assert.Equal(3, dgv.View(saved));
                 Assert.Equal(("", "値"), (dgv.Rows[0].Cells[0].Value, dgv.Rows[0].Cells[1].Value));
+                // A quoted field keeps its comma.
+                dgv.Rows[0].Cells[0].Value = "a,b";
+                dgv.Save(saved);
+                Assert.Equal(3, dgv.View(saved));
+                Assert.Equal("a,b", dgv.Rows[0].Cells[0].Value);
             }
         }
 
