@@ -125,8 +125,7 @@ namespace calvaVan.Pictures
                     // Every call overwrites Effect, which is why Move and Scale pass Effect back
                     // to keep the current filter.
                     Effect = effect;
-                    // Even ImageFilters.None goes through Decolor, so an inversion switched on by
-                    // ImageProcessor.Invert still applies.
+                    // Even ImageFilters.None goes through Decolor.
                     bmp.Decolor(Effect);
                     // libgdiplus ignores flips on a bitmap a Graphics was made on (as on the copy
                     // above), so a clone of it is flipped.
