@@ -10,7 +10,7 @@ namespace calvaVan.Common
 {
     public static class CSV
     {
-        private static readonly Regex _regex;
+        internal static readonly Regex _regex;
 
         /// <summary>
         /// Fields are split on either commas or tabs. A field in quotes keeps its commas and tabs,

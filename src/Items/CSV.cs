@@ -19,7 +19,8 @@ namespace calvaVan.Items
         private static readonly Regex _regexSeparator;
         static CSV()
         {
-            _regexSeparator = new Regex("(?<=^|,|\t)(?:\"(?:[^\"]|\"(?!,|\t|$))*\"(?=,|\t|$)|[^,\t]*)");
+            // The same field pattern as Common.CSV.Read.
+            _regexSeparator = Common.CSV._regex;
         }
         /// <summary>
         /// Fields are split on commas or tabs outside quotes, then their quotes are stripped, so a
